@@ -1,0 +1,15 @@
+using Zenvatix.Matter.Core.Connection.Messages.InteractionModel.InvokeMessage;
+using Zenvatix.Matter.Core.Utilities.Clusters.DoorLock;
+using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
+using Zenvatix.Matter.Shared;
+
+namespace Zenvatix.Matter.Control.Clusters.DoorLock
+{
+    public enum LockState : byte
+    {
+        NotFullyLocked = 0,
+        Locked = 1,
+        Unlocked = 2,
+        Unlatched = 3,
+    }
+}

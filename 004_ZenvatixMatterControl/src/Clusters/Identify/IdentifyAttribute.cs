@@ -1,0 +1,13 @@
+using Zenvatix.Matter.Core.Connection.Messages.InteractionModel.InvokeMessage;
+using Zenvatix.Matter.Core.Utilities.Clusters.Identify;
+using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
+using Zenvatix.Matter.Shared;
+
+namespace Zenvatix.Matter.Control.Clusters.Identify
+{
+    public enum IdentifyAttribute
+    {
+        IdentifyTime = 0x00,
+        IdentifyType = 0x01,
+    };
+}

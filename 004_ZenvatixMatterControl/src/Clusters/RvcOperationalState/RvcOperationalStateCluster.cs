@@ -1,0 +1,139 @@
+using System;
+using System.Linq;
+using System.Text;
+using Zenvatix.Matter.Control.Clusters.ModeBase;
+using Zenvatix.Matter.Core;
+using Zenvatix.Matter.Core.Utilities;
+using Zenvatix.Matter.Core.Utilities.Clusters;
+using Zenvatix.Matter.Core.Utilities.MessageFrames;
+using Zenvatix.Matter.Core.Utilities.Security;
+using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
+using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv.TlvTypes;
+using Zenvatix.Matter.Shared;
+
+namespace Zenvatix.Matter.Control.Clusters.RvcOperationalState
+{
+    public class RvcOperationalStateCluster : OperationalState.AOperationalStateCluster, IMatterCluster
+    {
+        /// <summary>
+        /// Creates a new instance of the RvcOperationalState cluster class.
+        /// </summary>
+        public RvcOperationalStateCluster()
+        {
+            Cluster = Zenvatix.Matter.Core.Utilities.Clusters.Cluster.RvcOperationalState;
+        }
+
+        private static string ReturnText = "";
+
+        /// <summary>
+        /// Sends a go to home message to robot vac cleaner.
+        /// </summary>
+        public async void GoHomeAsync()
+        {
+            var response = await this.SendCommandAsync(0x80, MessageId, ReturnText, false);
+            this.GoHomeResponse(response, ReturnText);
+        }
+
+        public void ProcessData(ushort attribute, ATlvElement data)
+        {
+            var pathId = (OperationalState.OperationalStateAttribute)((byte)attribute);
+
+            if (data == null)
+            {
+                return;
+            }
+
+            switch (pathId)
+            {
+                case OperationalState.OperationalStateAttribute.PhaseList:
+                    base.ProcessPhaseListTlv(data);
+                    break;
+                case OperationalState.OperationalStateAttribute.CurrentPhase:
+                    var currentPhase = TlvConverter.ConvertToUshort(data);
+                    base.CurrentOperationalPhase = "";
+                    if (base.OperationalPhaseList.Length > currentPhase)
+                    {
+                        base.CurrentOperationalPhase = OperationalPhaseList[currentPhase];
+                    }
+                    this.CallBack(this.CurrentPhaseCallback, this.CurrentOperationalPhase);
+                    break;
+                case OperationalState.OperationalStateAttribute.CountdownTime:
+                    base.CountdownTime = (ushort)TlvConverter.ConvertToUlong(data);
+                    this.CallBack(this.CountdownTimeCallback, this.CountdownTime);
+                    break;
+                case OperationalState.OperationalStateAttribute.OperationalState:
+
+                    this.CurrentOperationalState = (OperationalState.CurrentOperationalState)TlvConverter.ConvertToUshort(data);
+                    this.CallBack(this.OperationalStateCallback, (ushort)this.CurrentOperationalState);
+                    break;
+                case OperationalState.OperationalStateAttribute.OperationalError:
+                    this.ProcessOperationalErrorTlv(data);
+                    break;
+                case OperationalState.OperationalStateAttribute.OperationalStateList:
+                    break;
+                default:
+                    break;
+            }
+        }
+        private void ProcessOperationalErrorTlv(ATlvElement element)
+        {
+            try
+            {
+                var errorState = ((element as ATlvContainer).GetTlvElement(0ul));
+                var errorStateId = (byte)TlvConverter.ConvertToUshort(errorState);
+
+                this.CallBack(this.OperationalErrorCallback, (ushort)errorStateId);
+            }
+            catch (Exception ex)
+            {
+                Logger.Warning(Cluster.ToString(), "OperationalError", $"Failed to set the operational error {ex}");
+            }
+        }
+
+        /// <summary>
+        /// Completes the response back from the go to home request.
+        /// </summary>
+        /// <param name="messageFrame">The message frame containing the response.</param>
+        /// <param name="messageId">The message ID used in the tracking.</param>
+        internal override void GoHomeResponse(MessageFrame messageFrame, string messageId)
+        {
+            var builder = new StringBuilder(messageId + ":");
+
+            if (messageFrame == null)
+            {
+                builder.Append(StatusCode.Failure);
+                this.WriteLog(builder.ToString());
+                this.CallBack(this.CommandEnumCallback, (ushort)MtrControlReturn.UnableToCompleteOperation);
+                return;
+            }
+            try
+            {
+                var invokeResponse = new Core.Utilities.MessageFrames.InvokeRequestResponse(messageFrame, this.MatterDevice.EncryptionKeys.R2iKey, true, true, this.MatterDevice.Node.NodeId);
+
+                var aTlvElement = invokeResponse.GetResponseValue();
+                var aTlvContainer = aTlvElement as ATlvContainer;
+                MtrControlReturn returnValue;
+
+                if (aTlvContainer != null)
+                {
+                    returnValue = (MtrControlReturn)TlvConverter.ConvertToUshort(aTlvContainer.GetTlvElement(0uL));
+                    builder.Append(returnValue);
+                }
+                else
+                {
+                    var statusCode = TlvConverter.ConvertToUshort(aTlvElement);
+                    returnValue = MtrControlReturn.UnableToCompleteOperation;
+                    builder.Append((StatusCode)TlvConverter.ConvertToUshort(aTlvElement));
+                    builder.Append(":");
+                    builder.Append(returnValue);
+                }
+                this.WriteLog(builder.ToString());
+                this.CallBack(this.CommandEnumCallback, (ushort)returnValue);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(this.Cluster.ToString(), "GoHomeResponse", $"failed to process the response for messageId {messageId} with exception {ex}");
+            }
+        }
+    }
+}

@@ -1,0 +1,1301 @@
+namespace midaLio;
+
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Zenvatix.Matter.Control;
+using Zenvatix.Matter.Control.Control;
+using Zenvatix.Matter.Core.Commissioning;
+using Zenvatix.Matter.Core.Commissioning.Case.Status;
+using Zenvatix.Matter.Core.Connection.Exchange;
+using Zenvatix.Matter.Core.Pase.Connection.Events;
+using Zenvatix.Matter.Core.Pase.Connection.Transport;
+using Zenvatix.Matter.Core.Utilities;
+using Zenvatix.Matter.Core.Utilities.Clusters;
+using Zenvatix.Matter.Core.Utilities.Cryptography;
+using Zenvatix.Matter.Core.Utilities.Icd;
+using Zenvatix.Matter.Core.Utilities.MessageFrames;
+using Zenvatix.Matter.Core.Utilities.MessageFrames.InformationBlocks;
+using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
+using Zenvatix.Matter.Shared;
+
+/// <summary>
+///     Represents a commissioned Matter device with an active CASE session.
+///     Provides attribute reads, invoke commands, and subscriptions.
+/// </summary>
+internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
+{
+    private static readonly TimeSpan MinimumProbeGrace = TimeSpan.FromSeconds(60);
+
+    private readonly SemaphoreSlim _sendLock = new(1, 1);
+    private readonly IDeviceLicence _licence;
+
+    private CommissionedDevice _commissionedDevice;
+    private ExchangeManager _exchangeManager;
+    private IConnection _connection;
+    private byte[] _resumptionId;
+    private Dictionary<ushort, o> _endpoints;
+    private Dictionary<ushort, Cluster[]> _topology;
+    private byte[] _statusResponsePayload;
+    private ulong _lastEventNumber;
+    private bool _eventBaselineEstablished;
+    private EventHandler<DataReceivedEventArgs> _dataReceivedHandler;
+    private bool _isSubscribed;
+    private MessageFrame _lastFrame;
+    private uint? _subscriptionId;
+    private TimeSpan _maxInterval;
+    private bool _resubscribePending;
+
+    private DateTime _lastReportTime = DateTime.MinValue;
+    private readonly object _livenessLock = new();
+    private DateTime _lastSubscriptionActivity = DateTime.MinValue;
+    private bool _disposed;
+
+    public ConnectedDevice(EncryptionKeys encryptionKeys, CommissionedDevice device, ushort sessionId,
+        ExchangeManager exchangeManager, IConnection connection, byte[] resumptionId) : base(sessionId,
+        encryptionKeys, device.NodeId)
+    {
+        this.SetDevice(device);
+        this.SetExchangeManager(exchangeManager);
+        this.GetExchangeManager()
+            .OnExchangeTimeout += this.OnExchangeTimeout;
+        this.SetConnection(connection);
+        this.SetResumptionId(resumptionId);
+        this.GetDevice()
+            .ResumptionId = resumptionId;
+        this.SetEndpoints(new Dictionary<ushort, o>());
+        this.SetTopology(new Dictionary<ushort, Cluster[]>());
+        this._licence = MatterPlatform.f();
+    }
+
+    /// <summary>Gets the underlying commissioned device descriptor.</summary>
+    public CommissionedDevice GetDevice()
+    {
+        return _commissionedDevice;
+    }
+
+    /// <summary>Sets the underlying commissioned device descriptor.</summary>
+    public void SetDevice(CommissionedDevice commissionedDevice)
+    {
+        _commissionedDevice = commissionedDevice;
+    }
+
+    /// <summary>Gets the exchange manager.</summary>
+    public ExchangeManager GetExchangeManager()
+    {
+        return _exchangeManager;
+    }
+
+    /// <summary>Sets the exchange manager.</summary>
+    public void SetExchangeManager(ExchangeManager exchangeManager)
+    {
+        _exchangeManager = exchangeManager;
+    }
+
+    /// <summary>Gets the underlying connection.</summary>
+    public IConnection GetConnection()
+    {
+        return _connection;
+    }
+
+    /// <summary>Sets the underlying connection.</summary>
+    public void SetConnection(IConnection connection)
+    {
+        _connection = connection;
+    }
+
+    /// <summary>Gets the CASE resumption ID for this session.</summary>
+    public byte[] GetResumptionId()
+    {
+        return _resumptionId;
+    }
+
+    /// <summary>Sets the CASE resumption ID.</summary>
+    public void SetResumptionId(byte[] resumptionId)
+    {
+        _resumptionId = resumptionId;
+    }
+
+    /// <summary>Gets the endpoint-to-cluster-interface mapping.</summary>
+    private Dictionary<ushort, o> GetEndpoints()
+    {
+        return _endpoints;
+    }
+
+    /// <summary>Sets the endpoint-to-cluster-interface mapping.</summary>
+    private void SetEndpoints(Dictionary<ushort, o> endpoints)
+    {
+        _endpoints = endpoints;
+    }
+
+    /// <summary>Gets the topology read from the device.</summary>
+    private Dictionary<ushort, Cluster[]> GetTopology()
+    {
+        return _topology;
+    }
+
+    /// <summary>Sets the topology.</summary>
+    private void SetTopology(Dictionary<ushort, Cluster[]> topology)
+    {
+        _topology = topology;
+    }
+
+    /// <summary>Gets the status response payload resent for a repeated report.</summary>
+    private byte[] GetStatusResponsePayload()
+    {
+        return _statusResponsePayload;
+    }
+
+    /// <summary>Sets the status response payload resent for a repeated report.</summary>
+    private void SetStatusResponsePayload(byte[] payload)
+    {
+        _statusResponsePayload = payload;
+    }
+
+    /// <summary>Gets (or creates) the data received event handler.</summary>
+    internal EventHandler<DataReceivedEventArgs> GetDataReceivedHandler()
+    {
+        return _dataReceivedHandler ?? (_dataReceivedHandler = OnConnectionDataReceived);
+    }
+
+    /// <summary>
+    ///     Checks if the device has the ICD Management cluster (0x0046).
+    /// </summary>
+    internal bool IsIcdDevice()
+    {
+        return GetTopology().Values.Any(clusters => clusters.Contains((Cluster)0x0046));
+    }
+
+    /// <summary>The device's node ID.</summary>
+    public ulong NodeId => this.GetDevice()
+        .NodeId;
+
+    /// <summary>The commissioned device ID.</summary>
+    public ushort DeviceId => this.GetDevice()
+        .DeviceId;
+
+    /// <summary>The Crestron friendly name, or empty.</summary>
+    public string FriendlyName => this.GetDevice()
+        .FriendlyName;
+
+    /// <summary>Whether the secure channel is currently connected.</summary>
+    public bool IsConnected => GetConnection() != null && GetConnection()
+        .Connected;
+
+    /// <summary>Whether this device has active subscriptions.</summary>
+    public bool IsSubscribed => _isSubscribed;
+
+    /// <summary>Sets the subscription state.</summary>
+    internal void SetSubscribed(bool isSubscribed)
+    {
+        _isSubscribed = isSubscribed;
+    }
+
+    /// <summary>Discovered endpoint-cluster topology.</summary>
+    public IReadOnlyDictionary<ushort, IReadOnlyList<Cluster>> DiscoveredClusters
+    {
+        get
+        {
+            var result = new Dictionary<ushort, IReadOnlyList<Cluster>>();
+            foreach (var entry in GetTopology())
+            {
+                result.Add(entry.Key, entry.Value);
+            }
+
+            return result;
+        }
+    }
+
+    /// <summary>Whether the endpoint supports a specific cluster.</summary>
+    internal bool HasCluster(ushort endpoint, Cluster cluster)
+    {
+        return GetTopology().TryGetValue(endpoint, out var clusters) && clusters.Contains(cluster);
+    }
+
+    /// <summary>Whether the endpoint is part of the discovered topology.</summary>
+    internal bool HasEndpoint(ushort endpoint)
+    {
+        return GetTopology().ContainsKey(endpoint);
+    }
+
+    /// <summary>Whether the endpoint has an interface instance for the cluster.</summary>
+    internal bool HasClusterInterface(ushort endpoint, Cluster cluster)
+    {
+        return GetEndpoints().TryGetValue(endpoint, out var endpointInterface) && endpointInterface.ir()
+            .ContainsKey(cluster);
+    }
+
+    /// <summary>
+    ///     Reads the Descriptor parts list and the server list of every endpoint.
+    /// </summary>
+    internal async Task DiscoverTopologyAsync()
+    {
+        var endpointIds = await ReadPartsListAsync();
+        if (!endpointIds.Contains(0))
+        {
+            endpointIds.Insert(0, 0);
+        }
+
+        var topology = new Dictionary<ushort, Cluster[]>();
+        foreach (var endpointId in endpointIds)
+        {
+            var clusters = await ReadServerListAsync(endpointId);
+            topology[endpointId] = clusters;
+        }
+
+        SetTopology(topology);
+    }
+
+    /// <summary>Whether the device exposes the Bridged Device Basic Information cluster (0x0039).</summary>
+    internal bool IsBridge()
+    {
+        return GetTopology().Values.Any(clusters => clusters.Contains((Cluster)0x0039));
+    }
+
+    internal IReadOnlyList<SubscriptionAttributePath> GetBridgeSubscriptionPaths()
+    {
+        if (!IsBridge())
+        {
+            return [];
+        }
+
+        return
+        [
+            new SubscriptionAttributePath(null, 0x001D, 3),
+            new SubscriptionAttributePath(null, 0x0039, null)
+        ];
+    }
+
+    internal async Task<List<EndpointInfo>> ReadEndpointTopologyAsync()
+    {
+        var descriptorReports = await f(null, (Cluster)0x001D, 0);
+        var bridgeReports = IsBridge()
+            ? await f(null, (Cluster)0x0039, 5)
+            : [];
+        return EndpointTopology.Build(GetTopology(), descriptorReports, bridgeReports);
+    }
+
+    internal void RemoveEndpoints(IEnumerable<ushort> endpointIds)
+    {
+        var endpoints = new Dictionary<ushort, o>(GetEndpoints());
+        foreach (var endpointId in endpointIds)
+        {
+            endpoints.Remove(endpointId);
+        }
+
+        SetEndpoints(endpoints);
+    }
+
+    internal Dictionary<ushort, Cluster[]> GetInterfaceClusters()
+    {
+        var result = new Dictionary<ushort, Cluster[]>();
+        foreach (var endpointInterface in GetEndpoints()
+                     .Values)
+        {
+            result.Add(endpointInterface.iq(), endpointInterface.ir()
+                .Keys.ToArray());
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    ///     Gets all endpoint IDs from the Descriptor cluster.
+    /// </summary>
+    private async Task<List<ushort>> ReadPartsListAsync()
+    {
+        var report = await ReadAttributeAsync(0, (Cluster)0x001D, 3);
+        return ParseUshortList(report, "Descriptor.PartsList");
+    }
+
+    /// <summary>Reads the cluster list for a single endpoint.</summary>
+    private async Task<Cluster[]> ReadServerListAsync(ushort endpoint)
+    {
+        var report = await ReadAttributeAsync(endpoint, (Cluster)0x001D, 1);
+        return ParseUshortList(report, $"Descriptor.ServerList ep={endpoint}")
+            .Select(v => (Cluster)v)
+            .ToArray();
+    }
+
+    /// <summary>
+    ///     Parses a TLV array of uint16 values from an attribute report.
+    /// </summary>
+    private List<ushort> ParseUshortList(AttributeReport attributeReport, string label)
+    {
+        if (attributeReport is not { IsStatus: false } || attributeReport.Value is not ATlvContainer aTlvContainer)
+        {
+            throw new InvalidOperationException(FriendlyName + ": could not read " + label + ".");
+        }
+
+        return aTlvContainer.Children.OfType<TlvUnsignedInteger>()
+            .Select(element => (ushort)element.Value)
+            .ToList();
+    }
+
+    /// <summary>
+    ///     Reads a single attribute and returns its report, or null if none matched.
+    /// </summary>
+    internal async Task<AttributeReport> ReadAttributeAsync(ushort endpoint, Cluster cluster, uint attribute)
+    {
+        var reports = await f((ushort?)endpoint, cluster, attribute);
+        return reports.FirstOrDefault(report => report.EndpointId == endpoint &&
+                                                report.ClusterId == (uint)(int)cluster &&
+                                                report.AttributeId == attribute);
+    }
+
+    internal void UpdateSession(CaseResult caseResult, IConnection connection, ExchangeManager exchangeManager)
+    {
+        var oldConnection = GetConnection();
+        var oldExchangeManager = GetExchangeManager();
+        if (oldConnection != null)
+        {
+            oldConnection.DataReceived -= GetDataReceivedHandler();
+        }
+
+        if (oldExchangeManager != null)
+        {
+            oldExchangeManager.OnExchangeTimeout -= OnExchangeTimeout;
+        }
+
+        base.EncryptionKeys = caseResult.EncryptionKeys;
+        base.SessionId = caseResult.SessionId;
+        this.SetResumptionId(caseResult.ResumptionId);
+        this.GetDevice()
+            .ResumptionId = caseResult.ResumptionId;
+        this.GetDevice()
+            .SharedSecret = caseResult.SharedSecret;
+        _lastFrame = null;
+        this.SetSubscribed(false);
+        lock (_livenessLock)
+        {
+            _subscriptionId = null;
+            _maxInterval = TimeSpan.Zero;
+            _lastSubscriptionActivity = DateTime.MinValue;
+            _resubscribePending = false;
+        }
+
+        this.SetExchangeManager(exchangeManager);
+        this.GetExchangeManager()
+            .OnExchangeTimeout += OnExchangeTimeout;
+        this.SetConnection(connection);
+        this.GetConnection()
+            .DataReceived += GetDataReceivedHandler();
+        if (oldExchangeManager != null && oldExchangeManager != exchangeManager)
+        {
+            oldExchangeManager.Dispose();
+        }
+
+        if (oldConnection != null && oldConnection != connection)
+        {
+            oldConnection.Dispose();
+        }
+    }
+
+    /// <summary>
+    ///     Creates cluster interface instances for every discovered endpoint cluster not yet present.
+    /// </summary>
+    internal void CreateClusterInterfaces()
+    {
+        var endpoints = new Dictionary<ushort, o>(GetEndpoints());
+        foreach (var entry in GetTopology())
+        {
+            foreach (var cluster in entry.Value)
+            {
+                if (endpoints.TryGetValue(entry.Key, out var existing) && existing.ir()
+                        .ContainsKey(cluster))
+                {
+                    continue;
+                }
+
+                if (!ClusterFactory.TryCreate(cluster, out var matterCluster))
+                {
+                    continue;
+                }
+
+                matterCluster.f(GetDevice()
+                    .DeviceId, entry.Key);
+                if (!endpoints.TryGetValue(entry.Key, out var endpointInterface))
+                {
+                    endpointInterface = new o(entry.Key, this);
+                    endpoints.Add(entry.Key, endpointInterface);
+                }
+
+                endpointInterface.f(matterCluster);
+            }
+        }
+
+        SetEndpoints(endpoints);
+        _ = Logger.Info("Device", "Device",
+            $"{GetDevice().FriendlyName}: Discovered {GetEndpoints().Values.Sum(e => e.ir().Count)} clusters across {GetEndpoints().Count} endpoints",
+            Array.Empty<object>());
+    }
+
+    /// <summary>
+    ///     Attaches the given cluster instances that belong to this device.
+    /// </summary>
+    internal void AttachClusters(List<AMatterCluster> clusters)
+    {
+        foreach (var matterCluster in clusters)
+        {
+            if (GetDevice()
+                    .CrestronDeviceId != matterCluster.DeviceId)
+            {
+                continue;
+            }
+
+            if (!GetTopology().ContainsKey(matterCluster.Endpoint))
+            {
+                _ = Logger.Warning("Device", "Device",
+                    $"Device {matterCluster.DeviceId:X} @{matterCluster.Endpoint:X} has no Matter Cluster",
+                    Array.Empty<object>());
+                continue;
+            }
+
+            if (!GetTopology()[matterCluster.Endpoint]
+                    .Contains(matterCluster.Cluster))
+            {
+                _ = Logger.Warning("Device", "Device",
+                    $"Device {matterCluster.DeviceId} @{matterCluster.Cluster:X} has no Matter Cluster cluster",
+                    Array.Empty<object>());
+                continue;
+            }
+
+            o endpointInterface = null;
+            if (!GetEndpoints().TryGetValue(matterCluster.Endpoint, out endpointInterface))
+            {
+                endpointInterface = new o(matterCluster.Endpoint, this);
+                GetEndpoints().Add(matterCluster.Endpoint, endpointInterface);
+            }
+
+            endpointInterface.f(matterCluster);
+        }
+    }
+
+    /// <summary>
+    ///     Updates the last attribute report timestamp for liveness tracking.
+    /// </summary>
+    private void MarkReportReceived()
+    {
+        lock (_livenessLock)
+        {
+            _lastReportTime = DateTime.UtcNow;
+        }
+    }
+
+    /// <summary>
+    ///     Gets the maximum reporting interval of the current subscription.
+    /// </summary>
+    internal TimeSpan GetMaxInterval()
+    {
+        lock (_livenessLock)
+        {
+            return _maxInterval;
+        }
+    }
+
+    /// <summary>
+    ///     Stores the subscription ID and maximum interval and restarts the liveness window.
+    /// </summary>
+    internal void SetSubscription(uint? subscriptionId, TimeSpan maxInterval)
+    {
+        lock (_livenessLock)
+        {
+            _subscriptionId = subscriptionId;
+            _maxInterval = maxInterval;
+            _lastSubscriptionActivity = DateTime.UtcNow;
+            _resubscribePending = false;
+        }
+    }
+
+    /// <summary>
+    ///     Marks the subscription baseline and clears a pending reconnect request.
+    /// </summary>
+    private void NoteSubscriptionReport(MessageFrame messageFrame)
+    {
+        // Extract SubscriptionId from Report payload field 0
+        uint? reportSubscriptionId;
+        reportSubscriptionId = messageFrame.Payload.PayloadStructure?.GetTlvElement(0) is TlvUnsignedInteger tlvSafe
+            ? (uint)tlvSafe.Value
+            : null;
+        lock (_livenessLock)
+        {
+            if (_subscriptionId.HasValue && reportSubscriptionId.HasValue &&
+                reportSubscriptionId != _subscriptionId)
+            {
+                // A report for another subscription does not count as activity.
+                return;
+            }
+
+            _lastSubscriptionActivity = DateTime.UtcNow;
+            _resubscribePending = false;
+        }
+    }
+
+    /// <summary>
+    ///     Returns how far the liveness deadline has been exceeded, or null if it has not.
+    ///     The deadline is MaxInterval + max(60s, 25% MaxInterval) after the last subscription activity.
+    /// </summary>
+    internal TimeSpan? GetLivenessOverdue()
+    {
+        lock (_livenessLock)
+        {
+            if (!IsSubscribed || _maxInterval <= TimeSpan.Zero || _lastSubscriptionActivity == DateTime.MinValue)
+            {
+                return null;
+            }
+
+            var probeTimeout = TimeSpan.FromTicks(Math.Max(MinimumProbeGrace.Ticks, _maxInterval.Ticks / 4));
+            var deadline = _lastSubscriptionActivity + _maxInterval + probeTimeout;
+            var remaining = DateTime.UtcNow - deadline;
+            return remaining > TimeSpan.Zero ? remaining : null;
+        }
+    }
+
+    /// <summary>
+    /// Marks a liveness resubscribe as in progress unless one is already pending.
+    /// </summary>
+    internal bool TryBeginResubscribe()
+    {
+        lock (_livenessLock)
+        {
+            if (_resubscribePending)
+            {
+                return false;
+            }
+
+            _resubscribePending = true;
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// Gets the time since the last observed attribute report.
+    /// Returns <see cref="TimeSpan.Zero"/> if no report has been received.
+    /// </summary>
+    internal TimeSpan GetTimeSinceLastReport()
+    {
+        lock (_livenessLock)
+        {
+            if (_lastReportTime == DateTime.MinValue)
+            {
+                return TimeSpan.Zero;
+            }
+
+            return DateTime.UtcNow - _lastReportTime;
+        }
+    }
+
+    // ------------------------------------------------------------------
+    //  CASE Session: Subscription & Event Routing
+    // ------------------------------------------------------------------
+
+    /// <summary>
+    /// Processes incoming encrypted data: decrypts, routes to exchange or
+    /// ExchangeManager, and sends MRP ACKs.
+    /// </summary>
+    internal async void OnDataReceived(byte[] data)
+    {
+        var messageFrame = new MessageFrame(data);
+        if (SafeDataConversions.ConvertToUshort(messageFrame.SessionId) == 0)
+        {
+            this.HandleUnsecuredFrame(messageFrame);
+            return;
+        }
+
+        if (_lastFrame != null && _lastFrame.MessageCounter != null && messageFrame.MessageCounter != null &&
+            _lastFrame.MessageCounter.SequenceEqual(messageFrame.MessageCounter))
+        {
+            this.ResendStatusResponse();
+        }
+
+        _lastFrame = messageFrame;
+        try
+        {
+            messageFrame.Payload.DecodePayload(Decryption.DecryptPayload(messageFrame, base.EncryptionKeys
+                .R2iKey, true, BitConverter.GetBytes(this.GetDevice()
+                .NodeId)));
+            this.GetExchangeManager()
+                .NotePeerActivity();
+            if (messageFrame.Payload.ProtocolOpcode != 1)
+            {
+                this.MarkReportReceived();
+            }
+
+            var flag = this.GetExchangeManager()
+                .HasExchange(SafeDataConversions.ConvertToUshort(messageFrame.Payload.ExchangeId));
+            if (!flag && messageFrame.Payload.ProtocolOpcode == 16)
+            {
+                return;
+            }
+
+            if (flag)
+            {
+                GetExchangeManager()
+                    .HandleIncomingFrame(messageFrame);
+                return;
+            }
+
+            await ig(messageFrame);
+        }
+        catch (Exception ex)
+        {
+            _ = Logger.Error("ConnectedDevice", "PASE", $"Failed to decrypt feedback: {ex}",
+                Array.Empty<object>());
+        }
+    }
+
+    /// <summary>
+    /// Resends the stored status response on the exchange of the last received report.
+    /// </summary>
+    private async void ResendStatusResponse()
+    {
+        var exchangeId = BitConverter.ToUInt16(this
+            ._lastFrame.Payload
+            .ExchangeId, 0);
+        await GetExchangeManager()
+            .JoinExchange(GetConnection(), exchangeId)
+            .SendRequestAsync(GetStatusResponsePayload());
+    }
+
+    /// <summary>
+    ///     Handles an unsecured frame; an ICD check-in message triggers the hub's check-in handling.
+    /// </summary>
+    private void HandleUnsecuredFrame(MessageFrame messageFrame)
+    {
+        try
+        {
+            messageFrame.Payload.DecodePayload(messageFrame.Payload.FullPayloadBytes);
+            if (messageFrame.Payload.ProtocolOpcode != 80)
+            {
+                return;
+            }
+
+            var icdKey = this.GetDevice()
+                .IcdSymmetricKey;
+            if (icdKey == null || icdKey.Length != 16)
+            {
+                _ = Logger.Warning("ConnectedDevice", "CheckIn",
+                    "No ICD key for " + this.GetDevice().FriendlyName + ", ignoring check-in.",
+                    Array.Empty<object>());
+                return;
+            }
+
+            uint counter = 0;
+            if (!CheckInMessage.TryParse(messageFrame.Payload.PayloadBytes, icdKey, out counter))
+            {
+                _ = Logger.Warning("ConnectedDevice", "CheckIn",
+                    "Invalid check-in message from " + this.GetDevice().FriendlyName + ".", Array.Empty<object>());
+                return;
+            }
+
+            if (counter == this.GetDevice()
+                    .IcdCheckInCounter)
+            {
+                return;
+            }
+
+            this.GetDevice()
+                .IcdCheckInCounter = counter;
+            _ = Logger.Info("ConnectedDevice", "CheckIn",
+                $"{this.GetDevice().FriendlyName} checked in (counter {counter})", Array.Empty<object>());
+            MatterHub.Current.hb(this);
+        }
+        catch (Exception ex)
+        {
+            _ = Logger.Error("ConnectedDevice", "CheckIn", "Failed to handle check-in: " + ex.Message,
+                Array.Empty<object>());
+        }
+    }
+
+    /// <summary>
+    ///     Processes subscription report frames in the same order they were received.
+    /// </summary>
+    internal void ProcessReportFrames(List<MessageFrame> frames)
+    {
+        var attributes = new List<AttributeDataIb>();
+        var events = new List<EventDataIb>();
+        foreach (var messageFrame in frames)
+        {
+            var tlvStructure = messageFrame.Payload.PayloadStructure;
+            if (tlvStructure == null)
+            {
+                _ = Logger.Debug("Device", "Device", "Report: NO TLV structure", Array.Empty<object>());
+                continue;
+            }
+
+            if (tlvStructure.TryGetTlvElement(1uL, out var element) &&
+                element is ATlvContainer aTlvContainer)
+            {
+                attributes.AddRange(ParseAttributeReports(aTlvContainer));
+            }
+
+            if (!tlvStructure.TryGetTlvElement(2uL, out var element2) ||
+                !(element2 is ATlvContainer tlvContainer))
+            {
+                continue;
+            }
+
+            events.AddRange(ParseEventReports(tlvContainer));
+        }
+
+        RecordEventNumbers(events);
+        DispatchAttributes(attributes, true);
+    }
+
+    /// <summary>
+    ///     Parses event data information blocks from a TLV EventReports container.
+    /// </summary>
+    private List<EventDataIb> ParseEventReports(ATlvContainer eventReports)
+    {
+        List<EventDataIb> result = [];
+        foreach (var child in eventReports.Children)
+        {
+            try
+            {
+                if (child is not ATlvContainer eventReport)
+                {
+                    return result;
+                }
+
+                // Event status entries carry no event data.
+                if (eventReport.TryGetTlvElement(0uL, out _))
+                {
+                    continue;
+                }
+
+                if (!eventReport.TryGetTlvElement(1uL, out var element))
+                {
+                    continue;
+                }
+
+                var aTlvContainer = element as ATlvContainer;
+                EventPathIB eventPath = null;
+                if (aTlvContainer.TryGetTlvElement(0uL, out var element2))
+                {
+                    var tlvContainer = element2 as ATlvContainer;
+                    var endpoint = tlvContainer.TryGetTlvElement(1uL, out var element3)
+                        ? TlvConverter.ConvertToUshort(element3)
+                        : (ushort)0;
+                    var cluster = (Cluster)(tlvContainer.TryGetTlvElement(2uL, out var element4)
+                        ? TlvConverter.ConvertToUshort(element4)
+                        : 0);
+                    var eventId = (uint)(tlvContainer.TryGetTlvElement(3uL, out var element5)
+                        ? TlvConverter.ConvertToUshort(element5)
+                        : 0);
+                    var isUrgent = tlvContainer.TryGetTlvElement(4uL, out var element6) &&
+                                   TlvConverter.ConvertToBool(element6);
+                    eventPath = new EventPathIB(endpoint, cluster, eventId, isUrgent);
+                }
+
+                var num = 0uL;
+                if (aTlvContainer.TryGetTlvElement(1uL, out var element7))
+                {
+                    num = TlvConverter.ConvertToUlong(element7);
+                }
+
+                var eventPriority = (EventPriority)0;
+                if (aTlvContainer.TryGetTlvElement(2uL, out var element8))
+                {
+                    eventPriority = (EventPriority)TlvConverter.ConvertToUshort(element8);
+                }
+
+                ATlvContainer aTlvContainer2 = null;
+                if (aTlvContainer.TryGetTlvElement(7uL, out var element9))
+                {
+                    aTlvContainer2 = element9 as ATlvContainer;
+                }
+
+                var item = new EventDataIb(eventPath, num, eventPriority, aTlvContainer2);
+                result.Add(item);
+            }
+            catch (Exception ex)
+            {
+                _ = Logger.Error("ConnectedDevice", "ConnectedDevice",
+                    $"Error extracting event data: {ex}", Array.Empty<object>());
+            }
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    ///     Parses attribute data information blocks from a TLV AttributeReports container.
+    /// </summary>
+    private List<AttributeDataIb> ParseAttributeReports(ATlvContainer attributeReports)
+    {
+        List<AttributeDataIb> result = [];
+        foreach (var child in attributeReports.Children)
+        {
+            try
+            {
+                if (child is ATlvContainer aTlvContainer && aTlvContainer.TryGetTlvElement(1uL, out var element))
+                {
+                    var aTlvContainer2 = element as ATlvContainer;
+                    var endpoint = (ushort)0;
+                    var cluster = (Cluster)0;
+                    ushort attribute = 0;
+                    ATlvElement data = null;
+                    if (aTlvContainer2.TryGetTlvElement(1uL, out var element2))
+                    {
+                        var aTlvContainer3 = element2 as ATlvContainer;
+                        endpoint = aTlvContainer3.TryGetTlvElement(2uL, out var element3)
+                            ? TlvConverter.ConvertToUshort(element3)
+                            : (ushort)0;
+                        var clusterId = aTlvContainer3.TryGetTlvElement(3uL, out var element4)
+                            ? TlvConverter.ConvertToUshort(element4)
+                            : 0;
+                        cluster = (Cluster)clusterId;
+                        attribute = aTlvContainer3.TryGetTlvElement(4uL, out var element5)
+                            ? TlvConverter.ConvertToUshort(element5)
+                            : (ushort)0;
+                    }
+
+                    if (aTlvContainer2.TryGetTlvElement(2uL, out var element6))
+                    {
+                        data = element6;
+                    }
+
+                    var item = new AttributeDataIb(endpoint, cluster, attribute, data);
+                    result.Add(item);
+                }
+            }
+            catch (Exception ex)
+            {
+                _ = Logger.Error("ConnectedDevice", "ConnectedDevice",
+                    "Error extracting attribute data: " + ex.Message, Array.Empty<object>());
+            }
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    ///     Parses each attribute into its Cluster interface.
+    /// </summary>
+    private void DispatchAttributes(List<AttributeDataIb> attributes, bool isSubscriptionReport)
+    {
+        foreach (var attributeData in attributes)
+        {
+            try
+            {
+                if (!isSubscriptionReport && attributeData.Endpoint == 0 && attributeData.Cluster == (Cluster)29 &&
+                    attributeData.Attribute == 3)
+                {
+                    MatterHub.Current?.f(GetDevice().NodeId);
+                }
+
+                if (GetEndpoints().TryGetValue(attributeData.Endpoint, out var endpointInterface))
+                {
+                    endpointInterface.f(attributeData.Cluster, attributeData.Attribute, attributeData.Data);
+                    continue;
+                }
+
+                if (attributeData.Cluster == (Cluster)57)
+                {
+                    o.f(GetDevice().NodeId, attributeData.Endpoint, attributeData.Cluster, attributeData.Attribute,
+                        attributeData.Data);
+                }
+            }
+            catch (Exception ex)
+            {
+                _ = Logger.Error("ConnectedDevice", "ConnectedDevice",
+                    $"Error dispatching Attribute: {attributeData.Cluster}.{attributeData.Attribute} ep={attributeData.Endpoint}: {ex}",
+                    Array.Empty<object>());
+            }
+        }
+    }
+
+    /// <summary>
+    ///     Dispatches events to the correct endpoint and fires OnEvent.
+    /// </summary>
+    private void DispatchEvents(List<EventDataIb> events)
+    {
+        foreach (var eventData in events.OrderBy(e => e.EventNumber))
+        {
+            if (!_eventBaselineEstablished)
+            {
+                if (eventData.EventNumber > _lastEventNumber)
+                {
+                    _lastEventNumber = eventData.EventNumber;
+                }
+
+                continue;
+            }
+
+            if (eventData.EventNumber > _lastEventNumber)
+            {
+                _lastEventNumber = eventData.EventNumber;
+                if (GetEndpoints().TryGetValue(eventData.Path.Endpoint, out var endpointInterface))
+                {
+                    endpointInterface.f(eventData.Path.Cluster, eventData.Path.Event, eventData.Data);
+                }
+            }
+        }
+
+        _eventBaselineEstablished = true;
+    }
+
+    /// <summary>
+    ///     Records event numbers delivered by this live report frame.
+    /// </summary>
+    private void RecordEventNumbers(List<EventDataIb> list)
+    {
+        if (list == null || list.Count == 0)
+        {
+            return;
+        }
+
+        foreach (var eventData in list)
+        {
+            if (eventData.EventNumber > _lastEventNumber)
+            {
+                _lastEventNumber = eventData.EventNumber;
+            }
+        }
+
+        _eventBaselineEstablished = true;
+    }
+
+    /// <summary>
+    ///     Logs an exchange timeout reported by the exchange manager.
+    /// </summary>
+    private void OnExchangeTimeout()
+    {
+        _ = Logger.Warning("ConnectedDevice", "ConnectedDevice", "Exchange timed out.", Array.Empty<object>());
+    }
+
+    /// <summary>
+    ///     Invokes a Matter command on the device, reconnecting once if there is no response.
+    /// </summary>
+    internal async Task<MessageFrame> InvokeAsync(ushort endpoint, Cluster cluster, byte command,
+        TlvStructure fields, bool timed)
+    {
+        var messageFrame = await InvokeLockedAsync(endpoint, cluster, command, fields, timed);
+        if (messageFrame != null)
+        {
+            return messageFrame;
+        }
+
+        var hub = MatterHub.Current;
+        if (hub == null || !await hub.hg(this, true))
+        {
+            return null;
+        }
+
+        return await InvokeLockedAsync(endpoint, cluster, command, fields, timed);
+    }
+
+    /// <summary>
+    /// Invokes a Matter command and returns the decoded response result.
+    /// </summary>
+    internal async Task<MatterInvokeResult> InvokeCommandAsync(ushort endpoint, Cluster cluster, byte command,
+        TlvStructure fields, bool timed)
+    {
+        if (!IsLicenced)
+        {
+            return MatterInvokeResult.f(MatterInvokeStatus.Unlicenced,
+                "Matter device licence is not authorized.");
+        }
+
+        var messageFrame = await InvokeAsync(endpoint, cluster, command, fields, timed);
+        return ParseInvokeResponse(messageFrame, cluster, command);
+    }
+
+    /// <summary>
+    ///     Invokes a Matter command on the device without reconnecting and decodes the response.
+    /// </summary>
+    internal async Task<MatterInvokeResult> InvokeCommandDirectAsync(ushort endpoint, Cluster cluster,
+        byte command, TlvStructure fields, bool timed)
+    {
+        await _sendLock.WaitAsync();
+        MessageFrame messageFrame;
+        try
+        {
+            messageFrame = await L(endpoint, cluster, command, fields, timed);
+        }
+        finally
+        {
+            _sendLock.Release();
+        }
+
+        return ParseInvokeResponse(messageFrame, cluster, command);
+    }
+
+    private MatterInvokeResult ParseInvokeResponse(MessageFrame messageFrame, Cluster cluster, byte command)
+    {
+        if (messageFrame == null)
+        {
+            return MatterInvokeResult.f(MatterInvokeStatus.NoResponse,
+                GetDevice().FriendlyName + " did not respond.");
+        }
+
+        try
+        {
+            var invokeRequestResponse = new InvokeRequestResponse(messageFrame, EncryptionKeys.R2iKey, true, true,
+                this.GetDevice()
+                    .NodeId);
+            if (invokeRequestResponse.TryGetCommandFields(out ATlvContainer responseFields))
+            {
+                return MatterInvokeResult.f(StatusCode.Success, messageFrame, responseFields);
+            }
+
+            var result = MatterInvokeResult.f(
+                (StatusCode)(int)TlvConverter.ConvertToUshort(invokeRequestResponse.GetResponseValue()), messageFrame,
+                null);
+            if (invokeRequestResponse.TryGetClusterStatus(out byte clusterStatus))
+            {
+                result.ClusterStatus = clusterStatus;
+            }
+
+            return result;
+        }
+        catch (Exception ex)
+        {
+            _ = Logger.Error("ConnectedDevice", "ConnectedDevice",
+                $"Error parsing Invoke response for {command}/0x{cluster:X4}: {ex.Message}", Array.Empty<object>());
+            return MatterInvokeResult.f(MatterInvokeStatus.Failed, "Matter invoke response could not be parsed.");
+        }
+    }
+
+    private async Task<MessageFrame> InvokeLockedAsync(ushort endpoint, Cluster cluster, byte command,
+        TlvStructure fields, bool timed)
+    {
+        if (!IsLicenced)
+        {
+            _ = Logger.Error("ConnectedDevice", "ConnectedDevice", "Device not licenced, cannot invoke command.",
+                Array.Empty<object>());
+            return null;
+        }
+
+        await _sendLock.WaitAsync();
+        try
+        {
+            return await L(endpoint, cluster, command, fields, timed);
+        }
+        finally
+        {
+            _sendLock.Release();
+        }
+    }
+
+    /// <summary>
+    ///     Sends a timed request prefix on the given exchange and checks the response status.
+    /// </summary>
+    private async Task<uint?> SendTimedRequestAsync(Exchange exchange, Cluster cluster, ushort timeout)
+    {
+        var request = MessageBuilder.BuildTimedMessageRequest(this, exchange, cluster, timeout, this.GetDevice()
+            .NodeId);
+        var messageFrame = await exchange.SendRequestAsync(request);
+        if (messageFrame == null)
+        {
+            _ = Logger.Warning("ConnectedDevice", "ConnectedDevice", "No timed request response from " +
+                                                                     this.GetDevice()
+                                                                         .FriendlyName + ".", Array.Empty<object>());
+            return null;
+        }
+
+        if (IsStatusFailure(messageFrame, out var status))
+        {
+            _ = Logger.Warning("ConnectedDevice", "ConnectedDevice",
+                $"Timed request rejected by {this.GetDevice().FriendlyName}: status={status}", Array.Empty<object>());
+            return null;
+        }
+
+        return BitConverter.ToUInt32(messageFrame.MessageCounter, 0);
+    }
+
+    /// <summary>
+    ///     Checks if a response MessageFrame is a status response with non-success status.
+    /// </summary>
+    private bool IsStatusFailure(MessageFrame messageFrame, out ulong status)
+    {
+        status = 0uL;
+        try
+        {
+            new InvokeRequestResponse(messageFrame, EncryptionKeys.R2iKey, true, true, this.GetDevice()
+                .NodeId);
+            if (messageFrame.Payload.PayloadStructure?.GetTlvElement(0) is TlvUnsignedInteger tlvSafe &&
+                tlvSafe.Value != 0L)
+            {
+                status = tlvSafe.Value;
+                return true;
+            }
+        }
+        catch (Exception ex)
+        {
+            _ = Logger.Debug("ConnectedDevice", "ConnectedDevice",
+                "Failed to parse as status: " + FriendlyName + " - " + ex.Message, Array.Empty<object>());
+        }
+
+        return false;
+    }
+
+    /// <summary>
+    ///     Writes an attribute on the device.
+    /// </summary>
+    internal async Task<MatterWriteResult> WriteAttributeAsync(ushort endpoint, Cluster cluster, uint attribute,
+        ATlvElement value, bool timed)
+    {
+        if (!IsLicenced)
+        {
+            return MatterWriteResult.f(MatterInvokeStatus.Unlicenced, "Matter device licence is not authorized.");
+        }
+
+        var attributeWrite = new AttributeWrite(endpoint, (uint)(int)cluster, attribute, value, false);
+        var messageFrame = await f(attributeWrite, cluster, timed);
+        if (messageFrame == null)
+        {
+            var hub = MatterHub.Current;
+            if (hub != null && await hub.hg(this, true))
+            {
+                messageFrame = await f(attributeWrite, cluster, timed);
+            }
+        }
+
+        if (messageFrame == null)
+        {
+            return MatterWriteResult.f(MatterInvokeStatus.NoResponse,
+                GetDevice().FriendlyName + " did not respond.");
+        }
+
+        try
+        {
+            var writeResponse = new WriteResponseMessage(messageFrame, EncryptionKeys.R2iKey, this.GetDevice().NodeId);
+            var status = writeResponse.Statuses.FirstOrDefault(s => s.EndpointId == endpoint &&
+                                                                    s.ClusterId == (uint)(int)cluster &&
+                                                                    s.AttributeId == attribute);
+            if (status == null)
+            {
+                return MatterWriteResult.f(MatterInvokeStatus.Failed, "Matter write response malformed.");
+            }
+
+            return MatterWriteResult.f((StatusCode)(int)status.Status, status.ClusterStatus);
+        }
+        catch (Exception ex)
+        {
+            _ = Logger.Error("ConnectedDevice", "PASE",
+                $"Failed to parse status response (Attr {attribute} Cl 0x{cluster:X4}): {ex.Message}",
+                Array.Empty<object>());
+            return MatterWriteResult.f(MatterInvokeStatus.Failed, "Matter write response could not be parsed.");
+        }
+    }
+
+    /// <summary>
+    ///     Reads an unsigned integer attribute.
+    ///     Returns its value, or null on failure.
+    /// </summary>
+    internal async Task<ulong?> ReadUnsignedAttributeAsync(ushort endpoint, Cluster cluster, uint attribute)
+    {
+        var report = await ReadAttributeAsync(endpoint, cluster, attribute);
+        if (report is { IsStatus: false } &&
+            report.Value is TlvUnsignedInteger tlvSafe)
+        {
+            return tlvSafe.Value;
+        }
+
+        return null;
+    }
+
+    /// <summary>
+    ///     Reads the CurrentFabricIndex attribute from the Operational Credentials cluster (endpoint 0).
+    ///     Returns the value as byte, or <see langword="null"/> on failure.
+    /// </summary>
+    private async Task<byte?> ReadCurrentFabricIndexAsync()
+    {
+        var report = await ReadAttributeAsync(0, (Cluster)0x003E, 5);
+        if (report is { IsStatus: false } &&
+            report.Value is TlvUnsignedInteger tlvSafe)
+        {
+            return (byte)tlvSafe.Value;
+        }
+
+        return null;
+    }
+
+    /// <summary>
+    ///     Sends RemoveFabric for the current fabric index to the Operational Credentials cluster.
+    ///     Returns true only if the device reports success.
+    /// </summary>
+    internal async Task<bool> RemoveFabricAsync()
+    {
+        try
+        {
+            if (await ReadCurrentFabricIndexAsync() is not { } fabricIndex)
+            {
+                return false;
+            }
+
+            var tlvStructure = new TlvStructure(new TlvTag(TagControl.ContextSpecificTag, 1uL))
+            {
+                Children =
+                {
+                    new TlvUnsignedInteger(fabricIndex, new TlvTag(TagControl.ContextSpecificTag, 0uL))
+                }
+            };
+            var matterInvokeResult =
+                await InvokeCommandDirectAsync(0, (Cluster)0x003E, 10, tlvStructure, false);
+            return matterInvokeResult.ResponseFields?.GetTlvElement(0uL) is TlvUnsignedInteger tlvSafe &&
+                   tlvSafe.Value == 0L;
+        }
+        catch (Exception ex)
+        {
+            _ = Logger.Warning("ConnectedDevice", "ConnectedDevice",
+                "KeepActive failed for " + FriendlyName + ": " + ex.Message, Array.Empty<object>());
+            return false;
+        }
+    }
+
+    public bool IsLicenced => _licence != null && _licence.IsLicenced;
+
+    /// <summary>Detaches the exchange timeout handler and releases the licence.</summary>
+    public void Dispose()
+    {
+        if (_disposed)
+        {
+            return;
+        }
+
+        _disposed = true;
+        if (GetExchangeManager() != null)
+        {
+            GetExchangeManager().OnExchangeTimeout -= OnExchangeTimeout;
+        }
+
+        _licence?.Dispose();
+    }
+
+    private void OnConnectionDataReceived(object sender, DataReceivedEventArgs args)
+    {
+        OnDataReceived(args.Data);
+    }
+
+    /// <summary>
+    ///     Opens a commissioning window on the Administrator Commissioning cluster.
+    /// </summary>
+    internal Task<MatterInvokeResult> OpenCommissioningWindowAsync(ushort timeout, byte[] verifier,
+        ushort discriminator, uint iterations, byte[] salt)
+    {
+        var request = new TlvStructure(new TlvTag(TagControl.ContextSpecificTag, 1uL))
+        {
+            Children =
+            {
+                new TlvUnsignedInteger(timeout, new TlvTag(TagControl.ContextSpecificTag, 0uL)),
+                new TlvOctetString(verifier, new TlvTag(TagControl.ContextSpecificTag, 1uL)),
+                new TlvUnsignedInteger(discriminator, new TlvTag(TagControl.ContextSpecificTag, 2uL)),
+                new TlvUnsignedInteger(iterations, new TlvTag(TagControl.ContextSpecificTag, 3uL)),
+                new TlvOctetString(salt, new TlvTag(TagControl.ContextSpecificTag, 4uL))
+            }
+        };
+        return InvokeCommandDirectAsync(0, (Cluster)0x003C, 0, request, true);
+    }
+
+    /// <summary>
+    ///     Revokes an open commissioning window on the Administrator Commissioning cluster.
+    /// </summary>
+    internal Task<MatterInvokeResult> RevokeCommissioningAsync()
+    {
+        return InvokeCommandDirectAsync(0, (Cluster)0x003C, 2, null, true);
+    }
+}

@@ -1,0 +1,21 @@
+/*
+ * Administrator commissioning attribute and command ids, numbered implicitly from zero; member
+ * order fixes each wire value.
+ */
+using Zenvatix.Matter.Core.Connection;
+
+namespace Zenvatix.Matter.Core.Utilities.Clusters;
+
+public enum AdministratorCommissioningClusterAttribute : byte
+{
+    WindowStatus,
+    AdminFabricIndex,
+    AdminVendorId
+}
+
+public enum AdministratorCommissioningClusterCommand : byte
+{
+    OpenCommissioningWindow,
+    OpenBasicCommissioningWindow,
+    RevokeCommissioning
+}
