@@ -26,7 +26,6 @@ using Zenvatix.Matter.Core.Commissioning.Pase.Status;
 using Zenvatix.Matter.Core.Connection.Exchange;
 using Zenvatix.Matter.Core.Connection.Protocol;
 using Zenvatix.Matter.Core.Connection.Session;
-using Zenvatix.Matter.Core.Constants.ADMINISTRATOR_COMMISSIONING;
 using Zenvatix.Matter.Core.Pase.Connection.Management;
 using Zenvatix.Matter.Core.Pase.Connection.Transport;
 using Zenvatix.Matter.Core.Utilities;
@@ -878,7 +877,7 @@ namespace Zenvatix.Matter.Core.Commissioning
                 connection,
                 ROOT_ENDPOINT,
                 Cluster.GeneralDiagnostics,
-                (uint)GENERAL_DIAGNOSTICS_ATTRIBUTES.NETWORK_INTERFACES,
+                (uint)GeneralDiagnosticsClusterAttribute.NetworkInterfaces,
                 commissioned)
                 .ConfigureAwait(false);
 
@@ -1238,7 +1237,7 @@ namespace Zenvatix.Matter.Core.Commissioning
                         attestation,
                         _caseResult,
                         storedAddress,
-                        endpointClusters);
+                        endpointClusters) { Port = port };
                 }
             }
             catch (AttestationDeclinedException e)
@@ -1534,7 +1533,7 @@ namespace Zenvatix.Matter.Core.Commissioning
                 _caseResult,
                 exchange,
                 Cluster.GeneralCommissioning,
-                (ushort)COMMISSIONING_ATTRIBUTES.CommissioningComplete,
+                (byte)GeneralCommissioningClusterCommand.CommissioningComplete,
                 commandFields,
                 CoreNodeCertificate.CoreNodeId,
                 _caseResult.DestinationNodeId,
@@ -1725,7 +1724,7 @@ namespace Zenvatix.Matter.Core.Commissioning
                             connection,
                             endpoint,
                             Cluster.Descriptor,
-                            (uint)DESCRIPTOR_ATTRIBUTES.ServerList,
+                            (uint)DescriptorAttributes.ServerList,
                             true);
 
             // Logging the raw payload is the only way to tell whether the device sent an empty list
@@ -1759,7 +1758,7 @@ namespace Zenvatix.Matter.Core.Commissioning
                             connection,
                             endpoint,
                             Cluster.Descriptor,
-                            (uint)DESCRIPTOR_ATTRIBUTES.DeviceTypeList,
+                            (uint)DescriptorAttributes.DeviceTypeList,
                             true);
 
             // Each entry is a structure whose tag 0 holds the device type id.
@@ -1784,7 +1783,7 @@ namespace Zenvatix.Matter.Core.Commissioning
             IConnection connection)
         {
             // The attribute id is taken as a byte and widened again for the read call.
-            byte nodeLabelAttribute = (byte)BRIDGED_DEVICE_BASIC_INFORMATION_ATTRIBUTES.NodeLabel;
+            byte nodeLabelAttribute = (byte)BasicInformationClusterAttribute.NodeLabel;
             ReportDataMessage reportDataMessage = await MessageSender.SendStandardReadRequestAsync(
                             caseResult,
                             exchangeManager,

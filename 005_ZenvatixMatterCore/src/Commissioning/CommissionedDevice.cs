@@ -87,7 +87,7 @@ namespace Zenvatix.Matter.Core.Commissioning
         {
             AttestationStatus = attestation.Status;
             // A reason is kept only when the status is not Trusted; a trusted device stores null.
-            AttestationReason = attestation.Status == DeviceAttestationStatus.Trusted ? null : attestation.Message;
+            AttestationReason = attestation.Status == DeviceAttestationStatus.Verified ? null : attestation.Message;
 
             // Store the responses in fields
             CommunicationType = generalInformation.CommunicationType == DeviceInformation.CommunicationType.WiFi ? "WiFi" : "Thread";

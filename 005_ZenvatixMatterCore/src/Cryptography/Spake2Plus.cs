@@ -18,12 +18,11 @@ using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Asn1.X9;
 using Org.BouncyCastle.Math;
-using Org.BouncyCastle.Math.EC;
+using ECPoint = Org.BouncyCastle.Math.EC.ECPoint;
 using Org.BouncyCastle.Crypto.Digests;
 using Org.BouncyCastle.Asn1.X509;
 using System.Linq;
 using Zenvatix.Matter.Core.Commissioning.Pase.Messages;
-using Zenvatix.Matter.Shared.Tlv;
 using Org.BouncyCastle.Utilities;
 
 namespace Zenvatix.Matter.Core.Cryptography

@@ -1,7 +1,6 @@
 /*
  * Severity levels for logged events, from DEBUG up to CRITICAL.
  */
-using Zenvatix.Matter.Core.Connection;
 using Zenvatix.Matter.Core.Utilities.Clusters;
 
 namespace Zenvatix.Matter.Core.Utilities;

@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Zenvatix.Matter.Core.Commissioning;
-using Zenvatix.Matter.Core.Commissioning.CASE;
 using Zenvatix.Matter.Core.Commissioning.OperationalCredentials;
 using Zenvatix.Matter.Core.Connection.Exchange;
 using Zenvatix.Matter.Core.Connection.Protocol;
@@ -116,7 +115,7 @@ public static class MessageSender
                 response,
                 sourceNodeId,
                 destNodeId,
-                ExchangeFlags.Initiator | ExchangeFlags.Acknowledgement
+                ExchangeFlags.I | ExchangeFlags.A
             );
             // response is replaced here, so after the loop it holds the last chunk, which the
             // final ack and its resend registration refer to.

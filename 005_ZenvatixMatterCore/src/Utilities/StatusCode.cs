@@ -2,7 +2,6 @@
  * Status codes for cluster interactions. Success is 0x00 and Failure is 0x01; the rest sit between
  * 0x7D and 0xCE with gaps, so a received value may have no member here.
  */
-using Zenvatix.Matter.Core.Connection;
 using Zenvatix.Matter.Core.Utilities.Clusters;
 
 namespace Zenvatix.Matter.Core.Utilities;

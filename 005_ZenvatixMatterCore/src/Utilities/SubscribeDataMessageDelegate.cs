@@ -1,7 +1,6 @@
 /*
  * Callback that receives subscription data as a raw byte array.
  */
-using Zenvatix.Matter.Core.Connection;
 
 namespace Zenvatix.Matter.Core.Utilities;
 

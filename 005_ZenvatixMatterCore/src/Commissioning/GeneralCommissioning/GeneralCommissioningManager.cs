@@ -206,7 +206,7 @@ namespace Zenvatix.Matter.Core.Commissioning.GeneralCommissioning
             // Command id 4 is CommissioningComplete. Here expectResponse is set explicitly, and
             // the returned container is checked like the other commands.
             ATlvContainer response = await InvokeAsync(Cluster.GeneralCommissioning,
-                4, fields, "CommissioningComplete", ROOT_ENDPOINT, expectResponse: true).ConfigureAwait(false);
+                4, fields, "CommissioningComplete", ROOT_ENDPOINT).ConfigureAwait(false);
             // The success log runs only after a zero status; otherwise the caller receives the
             // device's error code inside the exception.
             ThrowOnFailure(response, "CommissioningComplete");

@@ -20,7 +20,6 @@ using Zenvatix.Matter.Core.Utilities;
 using Zenvatix.Matter.Core.Utilities.Clusters;
 using Zenvatix.Matter.Core.Utilities.MessageFrames;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
-using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv.Converter;
 using Zenvatix.Matter.Shared;
 
 namespace Zenvatix.Matter.Core.Commissioning.OperationalCredentials;
@@ -203,7 +202,7 @@ public class OperationalCredentialsManager {
         // The status is narrowed to a byte before the enum cast, so only its low 8 bits count.
         var status = (NodeOperationalCertStatus)(byte)TlvConverter.ConvertToUint( requestResponseStruct.GetTlvElement( 0 ) );
 
-        if (status != NodeOperationalCertStatus.SUCCESS) {
+        if (status != NodeOperationalCertStatus.Ok) {
             // The debug text at tag 2 is optional. When it is empty or absent, the message simply
             // ends after the status.
             var debugText = TlvSafeReader.TryReadString(requestResponseStruct,2); // may be absent

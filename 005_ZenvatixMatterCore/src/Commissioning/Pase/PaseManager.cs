@@ -14,7 +14,6 @@ using Zenvatix.Matter.Core.Pase.Connection.Transport;
 using Zenvatix.Matter.Core.Pase.Messages;
 using Zenvatix.Matter.Core.Utilities;
 using Zenvatix.Matter.Core.Utilities.Cryptography;
-using Zenvatix.Matter.Core.Utilities.General;
 using Zenvatix.Matter.Core.Utilities.MessageFrames;
 
 using Zenvatix.Matter.Core.Commissioning.Pase.Messages;

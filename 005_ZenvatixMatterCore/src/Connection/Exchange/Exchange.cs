@@ -142,7 +142,7 @@ namespace Zenvatix.Matter.Core.Connection.Exchange
 
                 // An Ack is the peer confirming receipt of one of our frames: it
                 // must not be acknowledged in turn and carries no further reply.
-                bool isAck = opCodes.Contains(OpCodes.Ack);
+                bool isAck = opCodes.Contains(OpCodes.AckNoData);
                 // Example: an initiator request with RetransmitRequests true gets four intervals.
                 // A responder exchange, or an Ack, gets an empty schedule and no retransmission.
                 TimeSpan[] schedule = ShouldRetransmit(isAck) ? _exchangeManager.RetransmitSchedule() : Array.Empty<TimeSpan>();
@@ -233,7 +233,7 @@ namespace Zenvatix.Matter.Core.Connection.Exchange
         {
             if (_completed) return false;
 
-            if (frame.Payload.ProtocolOpcode == (byte)OpCodes.Ack)
+            if (frame.Payload.ProtocolOpcode == (byte)OpCodes.AckNoData)
             {
                 return true;
             }

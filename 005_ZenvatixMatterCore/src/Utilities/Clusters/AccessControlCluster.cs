@@ -2,7 +2,6 @@
  * Access control attribute and command ids. Only ACL is set explicitly, so inserting a member
  * renumbers everything after it.
  */
-using Zenvatix.Matter.Core.Connection;
 
 namespace Zenvatix.Matter.Core.Utilities.Clusters;
 

@@ -2,7 +2,6 @@
  * Administrator commissioning attribute and command ids, numbered implicitly from zero; member
  * order fixes each wire value.
  */
-using Zenvatix.Matter.Core.Connection;
 
 namespace Zenvatix.Matter.Core.Utilities.Clusters;
 

@@ -2,7 +2,6 @@
  * Attribute ids for the basic information cluster, used to identify a device's vendor, product and
  * versions.
  */
-using Zenvatix.Matter.Core.Connection;
 
 namespace Zenvatix.Matter.Core.Utilities.Clusters;
 

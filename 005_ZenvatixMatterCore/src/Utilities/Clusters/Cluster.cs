@@ -2,7 +2,6 @@
  * Numeric cluster ids. The per-cluster attribute and command enums in this namespace give the ids
  * inside each cluster, and this enum says which cluster an id belongs to.
  */
-using Zenvatix.Matter.Core.Connection;
 
 namespace Zenvatix.Matter.Core.Utilities.Clusters;
 

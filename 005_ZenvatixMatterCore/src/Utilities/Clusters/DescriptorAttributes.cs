@@ -1,7 +1,6 @@
 /*
  * Attribute ids of the descriptor cluster, explicitly numbered 0x00 to 0x04.
  */
-using Zenvatix.Matter.Core.Connection;
 
 namespace Zenvatix.Matter.Core.Utilities.Clusters;
 

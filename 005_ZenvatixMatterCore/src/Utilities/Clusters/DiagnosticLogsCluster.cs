@@ -1,7 +1,6 @@
 /*
  * Command ids 0x00 and 0x01 for the logs request and its reply.
  */
-using Zenvatix.Matter.Core.Connection;
 
 namespace Zenvatix.Matter.Core.Utilities.Clusters;
 

@@ -1,7 +1,6 @@
 /*
  * Attribute, command, error and location values for the general commissioning cluster.
  */
-using Zenvatix.Matter.Core.Connection;
 
 namespace Zenvatix.Matter.Core.Utilities.Clusters;
 

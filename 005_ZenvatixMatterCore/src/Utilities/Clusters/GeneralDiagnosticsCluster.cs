@@ -1,7 +1,6 @@
 /*
  * Attribute and command ids for the general diagnostics cluster.
  */
-using Zenvatix.Matter.Core.Connection;
 
 namespace Zenvatix.Matter.Core.Utilities.Clusters;
 

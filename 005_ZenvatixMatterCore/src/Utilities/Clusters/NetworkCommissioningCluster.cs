@@ -2,7 +2,6 @@
  * Attribute, command, feature, status and response-field ids for the network commissioning
  * cluster.
  */
-using Zenvatix.Matter.Core.Connection;
 
 namespace Zenvatix.Matter.Core.Utilities.Clusters;
 

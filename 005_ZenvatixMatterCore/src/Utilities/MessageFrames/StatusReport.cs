@@ -7,7 +7,6 @@
  */
 using System;
 using System.Linq;
-using Zenvatix.Matter.Core.MessageFrame;
 using Zenvatix.Matter.Shared;
 
 namespace Zenvatix.Matter.Core.Utilities.MessageFrames

@@ -7,7 +7,6 @@
  * GetMessageBytes puts that plain packet header in front, so header and ciphertext are always
  * built from the same values.
  */
-using Zenvatix.Matter.Core.MessageFrame;
 using Zenvatix.Matter.Core.Utilities.Clusters;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
 using Zenvatix.Matter.Shared;
@@ -183,7 +182,7 @@ namespace Zenvatix.Matter.Core.Utilities.MessageFrames
             // Payload header and TLV are encrypted together with the i2r key and the header's
             // counter, session and node ids, with privacy enabled; the packet header itself stays
             // plain.
-            byte[] encPayloadBytes = Encryption.EncryptPayload(payloadBytes, _i2rKey, _messageCounter, _sessionId, _destinationNode, _sourceNode, SecurityFlags.PrivacyEnabled);
+            byte[] encPayloadBytes = Encryption.EncryptPayload(payloadBytes, _i2rKey, _messageCounter, _sessionId, _destinationNode, _sourceNode, SecurityFlags.P);
             return encPayloadBytes;
         }
 

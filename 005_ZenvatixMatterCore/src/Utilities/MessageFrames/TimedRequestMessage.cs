@@ -6,10 +6,8 @@
  * without encryption.
  */
 using Zenvatix.Matter.Core.Connection.Protocol;
-using Zenvatix.Matter.Core.MessageFrame;
 using Zenvatix.Matter.Core.Utilities.Cryptography;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
-using Zenvatix.Matter.Shared;
 using System.Linq;
 
 namespace Zenvatix.Matter.Core.Utilities.MessageFrames
@@ -70,7 +68,7 @@ namespace Zenvatix.Matter.Core.Utilities.MessageFrames
 
             byte[] payloadBytes = payloadHeaderBytes.Concat(GetTlvBytes()).ToArray();
 
-            byte[] encPayloadBytes = Encryption.EncryptPayload(payloadBytes, _i2rKey, _messageCounter, _sessionId, _destinationNode, _sourceNode, SecurityFlags.PrivacyEnabled);
+            byte[] encPayloadBytes = Encryption.EncryptPayload(payloadBytes, _i2rKey, _messageCounter, _sessionId, _destinationNode, _sourceNode, SecurityFlags.P);
             return encPayloadBytes;
         }
 

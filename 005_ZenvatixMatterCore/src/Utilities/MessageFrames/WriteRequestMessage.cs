@@ -5,7 +5,6 @@
  * packet header's counter, session and node ids. GetMessageBytes prepends the plain packet header.
  */
 using Zenvatix.Matter.Core.Connection.Protocol;
-using Zenvatix.Matter.Core.MessageFrame;
 using Zenvatix.Matter.Core.Utilities.Cryptography;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
 using System.Collections.Generic;
@@ -106,7 +105,7 @@ namespace Zenvatix.Matter.Core.Utilities.MessageFrames
                 _exchangeId, 1, _ackedMessageCounter, null);
             byte[] payloadBytes = payloadHeader.ToBytes().Concat(GetTlvBytes()).ToArray();
             return Encryption.EncryptPayload(payloadBytes, _i2rKey, _packetHeader.MessageCounter,
-                _packetHeader.SessionId, _packetHeader.DestNodeId, _packetHeader.SourceNodeId, SecurityFlags.PrivacyEnabled);
+                _packetHeader.SessionId, _packetHeader.DestNodeId, _packetHeader.SourceNodeId, SecurityFlags.P);
         }
 
         /// <summary>

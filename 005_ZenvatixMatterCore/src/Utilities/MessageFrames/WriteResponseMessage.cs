@@ -5,7 +5,6 @@
  */
 using System;
 using System.Collections.Generic;
-using Zenvatix.Matter.Core.MessageFrame;
 using Zenvatix.Matter.Core.Utilities.Cryptography;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
 
@@ -18,7 +17,7 @@ namespace Zenvatix.Matter.Core.Utilities.MessageFrames
     /// </summary>
     public class WriteResponseMessage
     {
-        public WriteResponseMessage(MessageFrame.MessageFrame response, byte[] r2iKey, ulong nodeId)
+        public WriteResponseMessage(MessageFrame response, byte[] r2iKey, ulong nodeId)
         {
             byte[] decryptedBytes = Decryption.DecryptPayload(response, r2iKey, true, BitConverter.GetBytes(nodeId));
             response.Payload.DecodePayload(decryptedBytes);

@@ -69,7 +69,7 @@ internal class Sigma3 : Certificate
             }
         };
 
-        return TlvSerialiser.Serialise(tlvStructure: tbsStructure);
+        return TlvSerialiser.Serialise(tbsStructure);
     }
 
 
@@ -118,7 +118,7 @@ internal class Sigma3 : Certificate
             }
         };
 
-        return TlvSerialiser.Serialise(tlvStructure: tbeStructure);
+        return TlvSerialiser.Serialise(tbeStructure);
     }
 
     private byte[] CreateSigma3Key(Sigma1 sigma1, Sigma2 sigma2)

@@ -16,7 +16,7 @@ namespace Zenvatix.Matter.Core.Commissioning.Pase.Status
         /// <summary>
         /// The same session ID goes to both the base class and ResponderSessionId.
         /// </summary>
-        public PaseResult(ushort sessionId, EncryptionKeys encryptionKeys) : base(sessionId, encryptionKeys)
+        public PaseResult(ushort sessionId, EncryptionKeys encryptionKeys) : base(sessionId, encryptionKeys, 0)
         {
             ResponderSessionId = sessionId;
             I2rKey = encryptionKeys.I2rKey;

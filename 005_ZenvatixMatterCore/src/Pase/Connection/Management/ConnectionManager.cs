@@ -17,7 +17,6 @@ using Zenvatix.Matter.Core.Discovery.Models;
 using Zenvatix.Matter.Core.Pase.Connection.Events;
 using Zenvatix.Matter.Core.Pase.Connection.Transport;
 using Zenvatix.Matter.Shared;
-using Zenvatix.Matter.Shared.Security;
 
 namespace Zenvatix.Matter.Core.Pase.Connection.Management
 {
@@ -85,7 +84,7 @@ namespace Zenvatix.Matter.Core.Pase.Connection.Management
 
                 // Open the connection
 
-                _ = connection.ConnectAsync();
+                connection.ConnectAsync();
 
                 var connectionKey = GetConnectionKey(targetAddress, port);
 

@@ -3,7 +3,6 @@
  * through the constructor, and the value is kept as an undecoded TLV element for the caller to
  * interpret.
  */
-using Zenvatix.Matter.Core.MessageFrame;
 using Zenvatix.Matter.Core.Utilities.Clusters;
 using System;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;

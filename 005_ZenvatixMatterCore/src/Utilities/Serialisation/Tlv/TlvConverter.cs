@@ -9,7 +9,7 @@ namespace Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
 
 public static class TlvConverter
 {
-    public static ushort ConvertToUshort(ATlvElement tlv)
+    public static ushort ConvertToUshort(this ATlvElement tlv)
     {
         TlvUnsignedInteger uint16 = tlv as TlvUnsignedInteger;
         // Under the default unchecked context, a stored 70000 comes back as 4464 (70000 − 65536)
@@ -48,7 +48,7 @@ public static class TlvConverter
         return int64.Value;
     }
 
-    public static byte[] ConvertToByteArray(ATlvElement tlv)
+    public static byte[] ConvertToByteArray(this ATlvElement tlv)
     {
         TlvOctetString octetString = tlv as TlvOctetString;
         return octetString.Value;

@@ -1,10 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv.Element;
-using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv.Element.Container;
-using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv.Enums;
-using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv.Factory;
 
 namespace Zenvatix.Matter.Core.Utilities.Serialisation.Tlv
 {
