@@ -24,6 +24,7 @@ using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
 using Zenvatix.Matter.Core.Utilities;
+using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
 
 namespace Zenvatix.Matter.Core.Commissioning.OperationalCredentials
 {
@@ -84,8 +85,7 @@ namespace Zenvatix.Matter.Core.Commissioning.OperationalCredentials
         }
 
         /// <summary>
-        /// Returns r followed by s, each in minimal unsigned big-endian form, so the result's
-        /// length is the sum of their minimal lengths.
+        /// Returns r followed by s, each as 32 unsigned big-endian bytes (the 64-byte TLV form).
         /// </summary>
         protected static byte[] GetSignature(X509Certificate cert)
         {
@@ -103,9 +103,38 @@ namespace Zenvatix.Matter.Core.Commissioning.OperationalCredentials
             // starts exactly at s.
             BigInteger s = AsnDecoder.ReadInteger(seqContent.AsSpan().Slice(readBytes), AsnEncodingRules.DER, out readBytes);
 
-            var concatenatedSignatureBytes = ToUnsignedBigEndian(r).Concat(ToUnsignedBigEndian(s));
+            var concatenatedSignatureBytes = new byte[32 - ToUnsignedBigEndian(r).Length].Concat(ToUnsignedBigEndian(r)).Concat(new byte[32 - ToUnsignedBigEndian(s).Length]).Concat(ToUnsignedBigEndian(s));
 
             return concatenatedSignatureBytes.ToArray();
+        }
+
+        /// <summary>
+        /// Re-encodes a signed certificate as Matter TLV, context tags 1 to 11. The issuer (3),
+        /// subject (6) and extensions (10) lists must carry the X.509's fields in its order, since a
+        /// device checks the signature over DER rebuilt from this TLV.
+        /// </summary>
+        protected static byte[] GetTlvBytes(X509Certificate cert, TlvList issuer, TlvList subject, TlvList extensions)
+        {
+            issuer.Tag = new TlvTag(TagControl.ContextSpecific, 3);
+            subject.Tag = new TlvTag(TagControl.ContextSpecific, 6);
+            extensions.Tag = new TlvTag(TagControl.ContextSpecific, 10);
+            return TlvSerialiser.Serialise(new TlvStructure
+            {
+                Children =
+                {
+                    new TlvOctetString(cert.SerialNumber.ToByteArray(), new TlvTag(TagControl.ContextSpecific, 1)),
+                    new TlvUnsignedInteger(1, new TlvTag(TagControl.ContextSpecific, 2)),                       // ECDSA_WITH_SHA256
+                    issuer,
+                    new TlvUnsignedInteger(ToEpochTime(new DateTimeOffset(cert.NotBefore)), new TlvTag(TagControl.ContextSpecific, 4)),
+                    new TlvUnsignedInteger(ToEpochTime(new DateTimeOffset(cert.NotAfter)), new TlvTag(TagControl.ContextSpecific, 5)),
+                    subject,
+                    new TlvUnsignedInteger(1, new TlvTag(TagControl.ContextSpecific, 7)),                       // EC
+                    new TlvUnsignedInteger(1, new TlvTag(TagControl.ContextSpecific, 8)),                       // prime256v1
+                    new TlvOctetString(((ECPublicKeyParameters)cert.GetPublicKey()).Q.GetEncoded(false), new TlvTag(TagControl.ContextSpecific, 9)),
+                    extensions,
+                    new TlvOctetString(GetSignature(cert), new TlvTag(TagControl.ContextSpecific, 11)),
+                },
+            });
         }
     }
 }

@@ -238,14 +238,13 @@ namespace Zenvatix.Matter.Core.Commissioning.OperationalCredentials
             tlvStructure.Children.Add(new TlvOctetString (serialNoBytes,       new TlvTag(TagControl.ContextSpecific, 1)));                   // Serial No
             tlvStructure.Children.Add(new TlvUnsignedInteger(1,                new TlvTag(TagControl.ContextSpecific, 2)));                   // Signature Algorithm - ECDSA_WITH_SHA256
 
-            // The issuer list holds one entry, tag 20, read from the first eight bytes of the root
-            // serial's unsigned big-endian form in host byte order. A root serial shorter than
-            // eight bytes makes BitConverter throw.
+            // The issuer list holds one entry, tag 20, the root's rcac-id, as in the signed X.509
+            // issuer.
             tlvStructure.Children.Add(new TlvList(new TlvTag(TagControl.ContextSpecific, 3))
             {
                 Children    = 
                     {
-                        new TlvUnsignedInteger(BitConverter.ToUInt64(RootCertificate.RootCertificateSerialNumber.ToByteArrayUnsigned(), 0), new TlvTag(TagControl.ContextSpecific, 20)),
+                        new TlvUnsignedInteger(RootCertificate.RootCertMatterId, new TlvTag(TagControl.ContextSpecific, 20)),
                     },
             });            // using root certificate as the issuer, this is the RDN fo the CA
                 
