@@ -44,6 +44,15 @@ namespace Zenvatix.Matter.Core.Commissioning.OperationalCredentials
         private static readonly long TIME_OFFSET = new DateTimeOffset(2000,1,1,0,0,0,TimeSpan.Zero).ToUnixTimeSeconds();
 
         /// <summary>
+        /// r or s of a P-256 signature: unsigned big-endian, left-padded with zeros to 32 bytes.
+        /// </summary>
+        protected static byte[] ToSignatureHalf(BigInteger value)
+        {
+            byte[] bytes = ToUnsignedBigEndian(value);
+            return new byte[32 - bytes.Length].Concat(bytes).ToArray();
+        }
+
+        /// <summary>
         /// Example: 128 gives little-endian {0x80, 0x00}, which is reversed to {0x00, 0x80} and
         /// trimmed to {0x80}. All leading zero bytes are removed, whatever their number.
         /// </summary>
@@ -103,7 +112,7 @@ namespace Zenvatix.Matter.Core.Commissioning.OperationalCredentials
             // starts exactly at s.
             BigInteger s = AsnDecoder.ReadInteger(seqContent.AsSpan().Slice(readBytes), AsnEncodingRules.DER, out readBytes);
 
-            var concatenatedSignatureBytes = new byte[32 - ToUnsignedBigEndian(r).Length].Concat(ToUnsignedBigEndian(r)).Concat(new byte[32 - ToUnsignedBigEndian(s).Length]).Concat(ToUnsignedBigEndian(s));
+            var concatenatedSignatureBytes = ToSignatureHalf(r).Concat(ToSignatureHalf(s));
 
             return concatenatedSignatureBytes.ToArray();
         }

@@ -94,8 +94,8 @@ internal class Sigma3 : Certificate
         var r = AsnDecoder.ReadInteger(rs, AsnEncodingRules.DER, out int offset2);
         var s = AsnDecoder.ReadInteger(rs.AsSpan().Slice(offset2), AsnEncodingRules.DER, out _);
 
-        IEnumerable<byte> verBytes = Certificate.ToUnsignedBigEndian(r);
-        verBytes = verBytes.Concat(Certificate.ToUnsignedBigEndian(s));
+        IEnumerable<byte> verBytes = Certificate.ToSignatureHalf(r);
+        verBytes = verBytes.Concat(Certificate.ToSignatureHalf(s));
 
         return verBytes.ToArray();
     }
