@@ -180,8 +180,7 @@ namespace Zenvatix.Matter.Core.Utilities.MessageFrames
             byte[] payloadBytes = payloadHeaderBytes.Concat(GetTlvBytes()).ToArray();
 
             // Payload header and TLV are encrypted together with the i2r key and the header's
-            // counter, session and node ids, with privacy enabled; the packet header itself stays
-            // plain.
+            // counter, session and node ids; the packet header itself stays plain.
             byte[] encPayloadBytes = Encryption.EncryptPayload(payloadBytes, _i2rKey, _messageCounter, _sessionId, _destinationNode, _sourceNode, SecurityFlags.P);
             return encPayloadBytes;
         }
