@@ -14,6 +14,8 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 #endregion
 
+namespace midaLio {
+
 internal sealed class MessageBatch {
 
 	#region Fields
@@ -294,4 +296,5 @@ internal sealed class LicenceResponse {
 		set => this.data = value;
 	}
 	#endregion
+}
 }

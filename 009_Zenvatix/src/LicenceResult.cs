@@ -21,4 +21,7 @@ internal enum LicenceResult {
 
 	/// <summary>Licence check cannot contact licensing server.</summary>
 	NoContact,
+
+	/// <summary>No licence held.</summary>
+	Unlicensed,
 }

@@ -331,7 +331,7 @@ namespace Zenvatix.SimplSharp
 
         protected override void SetUlong(string key, ulong value)
         {
-            CrestronDataStore.CDS_ERROR result = CrestronDataStoreStatic.SetGlobalLongValue(key, (long)value);
+            CrestronDataStore.CDS_ERROR result = CrestronDataStoreStatic.SetGlobalULongValue(key, value);
             if (result != CrestronDataStore.CDS_ERROR.CDS_SUCCESS)
             {
                 throw new Exception("Failed to set ulong value in global storage: " + result.ToString());
