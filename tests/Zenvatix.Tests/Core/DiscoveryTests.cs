@@ -1,0 +1,60 @@
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using Xunit;
+using Zenvatix.Matter.Core.Discovery;
+using Zenvatix.Matter.Core.Discovery.Clients;
+using Zenvatix.Protocol.Mdns;
+
+namespace Zenvatix.Tests.Core
+{
+    /// <summary>
+    /// mDNS: run inside the network namespace (.ci/netns-run) only. The tests share MdnsManager,
+    /// which is static, so they run one after another (one class).
+    /// </summary>
+    public class DiscoveryTests
+    {
+        [Fact]
+        public async Task OneShotDiscoveryFindsTheCommissionableStandIn()
+        {
+            using var device = new DeviceStandIn();
+            using var discovery = new DiscoveryManager(new MdnsClient());
+
+            var found = (await discovery.DiscoverDevicesAsync(3)).Single(d => !d.IsCommissioned);
+
+            Assert.Equal(DeviceStandIn.Discriminator, found.Discriminator);
+            Assert.Equal((ushort)0xFFF1, found.VendorId);
+            Assert.Equal((ushort)0x8000, found.ProductId);
+            // The stand-in answers with A 127.0.0.1 and AAAA ::1; the client prefers IPv6.
+            Assert.Equal(IPAddress.IPv6Loopback, found.IpAddress);
+            Assert.Equal(device.ListenPort, found.Port);
+        }
+
+        [Fact]
+        public async Task ServiceLeavesOnItsGoodbye()
+        {
+            try
+            {
+                using (new DeviceStandIn())
+                {
+                    MdnsManager.Initialise(new[] { "_matterc._udp.local" }, 10000);
+                    Assert.True(await Until(() => MdnsManager.Services.Any(s => s.Address.Equals(IPAddress.Loopback))));
+                }
+                Assert.True(await Until(() => !MdnsManager.Services.Any()));
+            }
+            finally
+            {
+                MdnsManager.CloseServers();
+            }
+        }
+
+        private static async Task<bool> Until(System.Func<bool> condition)
+        {
+            for (int i = 0; i < 50 && !condition(); i++)
+            {
+                await Task.Delay(100);
+            }
+            return condition();
+        }
+    }
+}
