@@ -42,7 +42,7 @@ public static class MessageSender
         AResult result,
         ExchangeManager exchangeManager,
         IConnection connection,
-        int endpoint,
+        int? endpoint,
         Cluster cluster,
         uint attribute,
         bool commissioned = false
@@ -62,7 +62,7 @@ public static class MessageSender
             exchange,
             cluster,
             attribute,
-            (ushort)endpoint,
+            (ushort?)endpoint,
             sourceNodeId,
             destNodeId
         );
