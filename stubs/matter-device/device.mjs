@@ -8,7 +8,7 @@ import { tmpdir } from "node:os";
 import { join } from "node:path";
 import { createInterface } from "node:readline";
 for (const k of ["log", "info", "debug"]) console[k] = console.error;
-const { Environment, Logger, ServerNode, VendorId } = await import("@matter/main");
+const { Bytes, Environment, Logger, ServerNode, VendorId } = await import("@matter/main");
 const D = await import("@matter/main/devices");
 const B = await import("@matter/main/behaviors");
 const { PowerSourceEndpoint } = await import("@matter/main/endpoints");
@@ -27,6 +27,19 @@ const area = (areaId, name) => ({ areaId, mapId: 1, areaInfo: { locationInfo: { 
 class AlarmServer extends B.BooleanStateConfigurationServer.with("Visual", "Audible", "AlarmSuppress", "SensitivityLevel") {
     suppressAlarm({ alarmsToSuppress }) { this.state.alarmsSuppressed = alarmsToSuppress; }
     enableDisableAlarm({ alarmsToEnableDisable }) { this.state.alarmsEnabled = alarmsToEnableDisable; }
+}
+
+// Wi-Fi network commissioning on the root: one stand-in network; joining it reports loopback as the Wi-Fi interface.
+const wifi = { networkingStatus: 0 }, ssid = Bytes.fromString("StandInWiFi");
+class WiFiServer extends B.NetworkCommissioningServer.with("WiFiNetworkInterface") {
+    scanNetworks(r) { return { ...wifi, wiFiScanResults: r.ssid && !Bytes.areEqual(r.ssid, ssid) ? [] : [{ security: { wpa2Personal: true }, ssid, bssid: new Uint8Array(6), channel: 6, wiFiBand: 0, rssi: -40 }] }; }
+    addOrUpdateWiFiNetwork(r) { this.state.networks = [{ networkId: r.ssid, connected: false }]; return { ...wifi, networkIndex: 0 }; }
+    connectNetwork(r) {
+        Object.assign(this.state, { networks: this.state.networks.map(n => ({ ...n, connected: true })), lastNetworkingStatus: 0, lastNetworkId: r.networkId, lastConnectErrorValue: null });
+        this.agent.get(B.GeneralDiagnosticsServer).state.networkInterfaces = [{ name: "wlan0", isOperational: true, offPremiseServicesReachableIPv4: null, offPremiseServicesReachableIPv6: null,
+            hardwareAddress: new Uint8Array(6), iPv4Addresses: [Uint8Array.of(127, 0, 0, 1)], iPv6Addresses: [], type: 1 }];
+        return { ...wifi, errorValue: null };
+    }
 }
 
 const opState = id => function () { this.state.operationalState = id; return { commandResponseState: { errorStateId: 0 } }; };
@@ -72,8 +85,9 @@ const endpoints = [
             batReplaceability: 1, batPresent: true, batChargeState: 3, batFunctionalWhileCharging: true, endpointList: [] } }],
 ];
 
-const node = await ServerNode.create({
+const node = await ServerNode.create(ServerNode.RootEndpoint.with(WiFiServer), {
     id: "device",
+    networkCommissioning: { maxNetworks: 1, networks: [], supportedWiFiBands: [0] },
     network: { port },
     commissioning: { passcode: +arg("passcode", 20202021), discriminator: +arg("discriminator", 3840) },
     productDescription: { name: "Stand-in device", deviceType: 0x0100 },

@@ -203,10 +203,10 @@ namespace Zenvatix.Matter.Core.Commissioning.GeneralCommissioning
         {
             // An empty structure with context tag 1 represents a command that carries no fields.
             TlvStructure fields = new(new TlvTag(TagControl.ContextSpecific, 1UL));
-            // Command id 4 is CommissioningComplete. Here expectResponse is set explicitly, and
-            // the returned container is checked like the other commands.
+            // Command id 4 is CommissioningComplete. It runs over CASE, so commissioned is set
+            // explicitly, and the returned container is checked like the other commands.
             ATlvContainer response = await InvokeAsync(Cluster.GeneralCommissioning,
-                4, fields, "CommissioningComplete", ROOT_ENDPOINT).ConfigureAwait(false);
+                4, fields, "CommissioningComplete", ROOT_ENDPOINT, commissioned: true).ConfigureAwait(false);
             // The success log runs only after a zero status; otherwise the caller receives the
             // device's error code inside the exception.
             ThrowOnFailure(response, "CommissioningComplete");
