@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
@@ -8,10 +9,14 @@ using Zenvatix.Protocol.Mdns;
 
 namespace Zenvatix.Tests.Core
 {
+    [CollectionDefinition(nameof(DiscoveryTests), DisableParallelization = true)]
+    public class DiscoveryCollection { }
+
     /// <summary>
-    /// mDNS: run inside the network namespace (.ci/netns-run) only. The tests share MdnsManager,
-    /// which is static, so they run one after another (one class).
+    /// mDNS: run inside the network namespace (.ci/netns-run) only, with no other stand-in
+    /// advertising meanwhile (all matter.js stand-ins on lo share one host name).
     /// </summary>
+    [Collection(nameof(DiscoveryTests))]
     public class DiscoveryTests
     {
         [Fact]
@@ -33,14 +38,22 @@ namespace Zenvatix.Tests.Core
         [Fact]
         public async Task ServiceLeavesOnItsGoodbye()
         {
-            try
+            await Browse("_matterc._udp.local", async () =>
             {
                 using (new DeviceStandIn())
                 {
-                    MdnsManager.Initialise(new[] { "_matterc._udp.local" }, 10000);
                     Assert.True(await Until(() => MdnsManager.Services.Any(s => s.Address.Equals(IPAddress.Loopback))));
                 }
                 Assert.True(await Until(() => !MdnsManager.Services.Any()));
+            });
+        }
+
+        private static async Task Browse(string type, Func<Task> body)
+        {
+            try
+            {
+                MdnsManager.Initialise(new[] { type }, 10000);
+                await body();
             }
             finally
             {
@@ -48,7 +61,7 @@ namespace Zenvatix.Tests.Core
             }
         }
 
-        private static async Task<bool> Until(System.Func<bool> condition)
+        private static async Task<bool> Until(Func<bool> condition)
         {
             for (int i = 0; i < 50 && !condition(); i++)
             {
