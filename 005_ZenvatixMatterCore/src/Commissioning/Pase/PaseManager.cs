@@ -325,6 +325,9 @@ namespace Zenvatix.Matter.Core.Commissioning.Pase
         {
             var pake3 = CreatePake3();
 
+            // A failed proof sends a failure status report, which the device does not answer.
+            if (!_cbVerified) { await _exchange.SendRequestAsync(pake3, OpCodes.AckNoData); throw new Exception("PASE Failed"); }
+
             return await _exchange.SendRequestAsync(pake3, OpCodes.StatusResponse);
         }
 
