@@ -223,8 +223,8 @@ namespace Zenvatix.Matter.Core.Commissioning.Case
         private ushort GenerateRandomUshort()
         {
             var rand = new Random();
-            // Next(65500) returns a value from 0 to 65499.
-            return (ushort)rand.Next(MAX_VALUE);
+            // A value from 1 to 65499; session id 0 is the unsecured session.
+            return (ushort)rand.Next(1, MAX_VALUE);
         }
 
         private byte[] CreateSigma1(out Sigma1 sigma1)

@@ -120,7 +120,7 @@ internal class Sigma2
 
 
         BigInteger sharedSecret = ecdh.CalculateAgreement(bouncyPublic);
-        byte[] sharedSecretBytes = sharedSecret.ToByteArrayUnsigned();
+        byte[] sharedSecretBytes = Org.BouncyCastle.Utilities.BigIntegers.AsUnsignedByteArray(32, sharedSecret);
         SharedSecret = sharedSecretBytes;
     }
 
