@@ -1,10 +1,14 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using Xunit;
+using Zenvatix.Matter.Core.Commissioning;
+using Zenvatix.Matter.Core.Commissioning.Identity;
 using Zenvatix.Matter.Core.Discovery;
 using Zenvatix.Matter.Core.Discovery.Clients;
+using Zenvatix.Matter.Core.Fabric;
 using Zenvatix.Protocol.Mdns;
 
 namespace Zenvatix.Tests.Core
@@ -33,6 +37,23 @@ namespace Zenvatix.Tests.Core
             // The stand-in answers with A 127.0.0.1 and AAAA ::1; the client prefers IPv6.
             Assert.Equal(IPAddress.IPv6Loopback, found.IpAddress);
             Assert.Equal(device.ListenPort, found.Port);
+        }
+
+        [Fact]
+        public async Task CommissionedStandInIsFoundUnderItsOperationalInstanceName()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "zenvatix-fabric-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            FabricManager.SetDataDirectory(dir);
+            FabricManager.SetDevicesFilePath(Path.Combine(dir, "CommissionedDevices.json"));
+            FabricManager.GetCoreCertificates();
+            using var device = new DeviceStandIn(5543);
+            using var manager = new CommissionManager();
+            var commissioned = await manager.CommissionDeviceAsync(IPAddress.Loopback, 5543, DeviceStandIn.Passcode.ToString());
+            string name = OperationalIdentity.ExpectedInstanceName(commissioned.NodeId) + "._matter._tcp.local";
+
+            await Browse("_matter._tcp.local", async () =>
+                Assert.True(await Until(() => MdnsManager.Services.Any(s => s.FullName == name && s.Port == 5543))));
         }
 
         [Fact]
