@@ -1,15 +1,13 @@
 using System;
 using System.Threading.Tasks;
 using Zenvatix.Matter.Control.Common.Interfaces.DeviceToControl;
-using Zenvatix.Matter.Control.Common.Interfaces.Generic;
-using Zenvatix.Matter.Control.User_Classes;
 using Zenvatix.Matter.Core;
-using Zenvatix.Matter.Core.Security.Licence;
 using Zenvatix.Matter.Core.Utilities;
 using Zenvatix.Matter.Core.Utilities.Clusters;
 using Zenvatix.Matter.Core.Utilities.MessageFrames;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
 using Zenvatix.Matter.Shared;
+using midaLio;
 
 namespace Zenvatix.Matter.Control
 {
@@ -32,7 +30,7 @@ namespace Zenvatix.Matter.Control
 
         #region Private Fields
 
-        private ControllableDevice _cd;
+        private ConnectedDevice _cd;
         private ushort _deviceId;
         private ushort _endpoint;
         private Cluster _cluster;
@@ -62,9 +60,9 @@ namespace Zenvatix.Matter.Control
 
         #region Internal Properties
 
-        internal ControllableDevice GetMatterDevice() => _cd;
+        internal ConnectedDevice GetMatterDevice() => _cd;
 
-        internal void SetMatterDevice(ControllableDevice device) => _cd = device;
+        internal void SetMatterDevice(ConnectedDevice device) => _cd = device;
 
         #endregion Internal Properties
 
@@ -76,7 +74,7 @@ namespace Zenvatix.Matter.Control
             SetDeviceId(deviceId);
 
             // Register with MatterHub the cluster
-            MatterHub.RegisterAClusterObject(this);
+            MatterHub.RegisterCluster(this);
         }
 
         #endregion Public Event Handlers
@@ -162,7 +160,7 @@ namespace Zenvatix.Matter.Control
 
             try
             {
-                InvokeRequestResponse response = new InvokeRequestResponse(responseFrame, GetMatterDevice().EncryptionKeys.R2iKey, true, true, GetMatterDevice().GetActiveNode().NodeId);
+                InvokeRequestResponse response = new InvokeRequestResponse(responseFrame, GetMatterDevice().EncryptionKeys.R2iKey, true, true, GetMatterDevice().GetDevice().NodeId);
 
                 retVal = (StatusCode)TlvConverter.ConvertToUshort(response.GetResponseValue());
             }
@@ -189,7 +187,7 @@ namespace Zenvatix.Matter.Control
 
             if (RequisiteConditions("SingleParameterCommandRequest()"))
             {
-                commandRequestResp = await GetMatterDevice().SendCommandDataRequestForActiveNodeId(Endpoint, Cluster, commandID, commandData, interaction);
+                commandRequestResp = await GetMatterDevice().InvokeAsync(Endpoint, Cluster, commandID, commandData, interaction);
 
                 if (commandRequestResp == null)
                 {

@@ -14,6 +14,8 @@ namespace Zenvatix.Matter.Control
 			Zenvatix.Matter.Core.Fabric.FabricManager.GetCoreCertificates();
 
 			await _hub.ResumeAndSubscribeAllDevicesAsync();
+
+			_hub.StartReaper();
 		}
 	}
 }

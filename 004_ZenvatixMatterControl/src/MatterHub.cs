@@ -18,6 +18,7 @@ using Zenvatix.Matter.Core.Utilities.MessageFrames;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
 using Zenvatix.Matter.Core.Fabric;
 using Zenvatix.Matter.Shared;
+using midaLio;
 
 namespace Zenvatix.Matter.Control
 {
@@ -195,7 +196,7 @@ namespace Zenvatix.Matter.Control
             lock (m_devices)
             {
                 ConnectedDevice discovered = m_devices.Values.FirstOrDefault(x =>
-                    x.Device.DeviceId == deviceId);
+                    x.GetDevice().DeviceId == deviceId);
                 device = discovered;
                 return discovered != null;
             }
@@ -240,9 +241,9 @@ namespace Zenvatix.Matter.Control
 
             CancelPeriodicReconnect(nodeId);
 
-            if (detached.Client != null)
+            if (detached.GetConnection() != null)
             {
-                detached.Client.DataReceived -= detached.OnDataReceived;
+                detached.GetConnection().DataReceived -= detached.GetDataReceivedHandler();
             }
 
             detached.Dispose();
@@ -394,12 +395,12 @@ namespace Zenvatix.Matter.Control
             await m_lock.WaitAsync();
             try
             {
-                await device.InitialiseAsync();
+                await device.DiscoverTopologyAsync();
                 changed = await UpdateTopologyAsync(device);
                 if (changed)
                 {
-                    device.RefreshClusters();
-                    SaveDevice(device.Device);
+                    device.CreateClusterInterfaces();
+                    SaveDevice(device.GetDevice());
                     await SubscribeAsync(nodeId);
                 }
             }
@@ -421,10 +422,10 @@ namespace Zenvatix.Matter.Control
         /// </summary>
         private async Task<bool> UpdateTopologyAsync(ConnectedDevice device)
         {
-            ulong nodeId = device.Device.NodeId;
+            ulong nodeId = device.GetDevice().NodeId;
             try
             {
-                List<EndpointInfo> endpoints = await device.ReadEndpointsAsync();
+                List<EndpointInfo> endpoints = await device.ReadEndpointTopologyAsync();
                 TopologyChange change;
                 lock (m_devices)
                 {
@@ -437,7 +438,7 @@ namespace Zenvatix.Matter.Control
                     }
 
                     change = EndpointTopology.Merge(
-                        device.Device.EndpointClusters,
+                        device.GetDevice().EndpointClusters,
                         endpoints,
                         pending,
                         DateTime.UtcNow,
@@ -456,8 +457,8 @@ namespace Zenvatix.Matter.Control
                     return false;
                 }
 
-                device.Device.EndpointClusters = change.Endpoints;
-                device.MarkEndpointsRemoved(change.Removed);
+                device.GetDevice().EndpointClusters = change.Endpoints;
+                device.RemoveEndpoints(change.Removed);
                 Logger.Info(
                     nameof(UpdateTopologyAsync),
                     LogSource,
@@ -546,7 +547,7 @@ namespace Zenvatix.Matter.Control
             ConnectedDevice device = GetSubscribedDevice(nodeId);
             if (device == null)
             {
-                return SharingResult.Failure(
+                return SharingResult.Fail(
                     SharingStatus.NotReachable,
                     "The device is not reachable.");
             }
@@ -565,7 +566,7 @@ namespace Zenvatix.Matter.Control
                     && supportedFabrics.HasValue
                     && commissionedFabrics.Value >= supportedFabrics.Value)
                 {
-                    return SharingResult.Failure(
+                    return SharingResult.Fail(
                         SharingStatus.NoRoomForAnotherApp,
                         string.Format(
                             "{0} already has the maximum of {1} fabrics.",
@@ -579,7 +580,7 @@ namespace Zenvatix.Matter.Control
                     0u);
                 if (windowStatus.HasValue && windowStatus.Value != 0)
                 {
-                    return SharingResult.Failure(
+                    return SharingResult.Fail(
                         SharingStatus.AlreadyOpen,
                         device.FriendlyName
                             + " already has a commissioning window open.");
@@ -598,14 +599,14 @@ namespace Zenvatix.Matter.Control
                     setupCode.Salt);
                 if (result.Status != MatterInvokeStatus.Success)
                 {
-                    return SharingResult.Failure(
+                    return SharingResult.Fail(
                         SharingStatus.NotReachable,
                         result.Message);
                 }
 
                 if (result.MatterStatus != StatusCode.Success)
                 {
-                    return SharingResult.Failure(
+                    return SharingResult.Fail(
                         result.ClusterStatus == 2
                             ? SharingStatus.Busy
                             : SharingStatus.Rejected,
@@ -616,8 +617,8 @@ namespace Zenvatix.Matter.Control
                     setupCode.Passcode,
                     setupCode.Discriminator);
                 string qrCode = QrCodePayload.Encode(
-                    device.Device.VendorId,
-                    device.Device.ProductId,
+                    device.GetDevice().VendorId,
+                    device.GetDevice().ProductId,
                     SetupFlow.Standard,
                     DiscoveryCapability.OnNetwork,
                     setupCode.Discriminator,
@@ -629,7 +630,7 @@ namespace Zenvatix.Matter.Control
                         "Commissioning window opened on {0} for {1} minutes.",
                         device.FriendlyName,
                         SharingWindow.TotalMinutes));
-                return SharingResult.Success(
+                return SharingResult.Opened(
                     manualCode,
                     qrCode,
                     DateTime.UtcNow + SharingWindow);
@@ -641,7 +642,7 @@ namespace Zenvatix.Matter.Control
                     LogSource,
                     "Opening a commissioning window on " + device.FriendlyName
                         + " failed: " + ex.Message);
-                return SharingResult.Failure(
+                return SharingResult.Fail(
                     SharingStatus.Failed,
                     "The commissioning window could not be opened.");
             }
@@ -684,7 +685,7 @@ namespace Zenvatix.Matter.Control
             if (device == null
                 || !device.IsConnected
                 || !device.IsSubscribed
-                || device.GetReportOverdue().HasValue)
+                || device.GetLivenessOverdue().HasValue)
             {
                 return null;
             }
@@ -700,7 +701,7 @@ namespace Zenvatix.Matter.Control
         {
             if (request == null)
             {
-                return MatterInvokeResult.Failure(
+                return MatterInvokeResult.Fail(
                     MatterInvokeStatus.Failed,
                     "No request was supplied.");
             }
@@ -709,26 +710,26 @@ namespace Zenvatix.Matter.Control
             lock (m_devices)
             {
                 device = m_devices.Values.FirstOrDefault(x =>
-                    x.Device.DeviceId == request.DeviceId);
+                    x.GetDevice().DeviceId == request.DeviceId);
             }
 
             if (device == null)
             {
-                return MatterInvokeResult.Failure(
+                return MatterInvokeResult.Fail(
                     MatterInvokeStatus.DeviceNotFound,
                     string.Format("Device {0} was not found.", request.DeviceId));
             }
 
             if (!device.IsConnected)
             {
-                return MatterInvokeResult.Failure(
+                return MatterInvokeResult.Fail(
                     MatterInvokeStatus.DeviceNotConnected,
                     device.FriendlyName + " is not connected.");
             }
 
             if (!device.HasEndpoint(request.EndpointId))
             {
-                return MatterInvokeResult.Failure(
+                return MatterInvokeResult.Fail(
                     MatterInvokeStatus.EndpointNotFound,
                     string.Format(
                         "{0} has no endpoint {1}.",
@@ -737,9 +738,9 @@ namespace Zenvatix.Matter.Control
             }
 
             Cluster cluster = (Cluster)request.ClusterId;
-            if (!device.SupportsCluster(request.EndpointId, cluster))
+            if (!device.HasCluster(request.EndpointId, cluster))
             {
-                return MatterInvokeResult.Failure(
+                return MatterInvokeResult.Fail(
                     MatterInvokeStatus.ClusterNotSupported,
                     string.Format(
                         "Endpoint {0} of {1} does not support cluster {2} ({3}).",
@@ -765,7 +766,7 @@ namespace Zenvatix.Matter.Control
         {
             if (request == null || request.Value == null)
             {
-                return MatterWriteResult.Failure(
+                return MatterWriteResult.Fail(
                     MatterInvokeStatus.Failed,
                     "No value was supplied.");
             }
@@ -773,21 +774,21 @@ namespace Zenvatix.Matter.Control
             ConnectedDevice device = FindDevice(request.DeviceId);
             if (device == null)
             {
-                return MatterWriteResult.Failure(
+                return MatterWriteResult.Fail(
                     MatterInvokeStatus.DeviceNotFound,
                     string.Format("Device {0} was not found.", request.DeviceId));
             }
 
             if (!device.IsConnected)
             {
-                return MatterWriteResult.Failure(
+                return MatterWriteResult.Fail(
                     MatterInvokeStatus.DeviceNotConnected,
                     device.FriendlyName + " is not connected.");
             }
 
             if (!device.HasEndpoint(request.EndpointId))
             {
-                return MatterWriteResult.Failure(
+                return MatterWriteResult.Fail(
                     MatterInvokeStatus.EndpointNotFound,
                     string.Format(
                         "{0} has no endpoint {1}.",
@@ -796,9 +797,9 @@ namespace Zenvatix.Matter.Control
             }
 
             Cluster cluster = (Cluster)request.ClusterId;
-            if (!device.SupportsCluster(request.EndpointId, cluster))
+            if (!device.HasCluster(request.EndpointId, cluster))
             {
-                return MatterWriteResult.Failure(
+                return MatterWriteResult.Fail(
                     MatterInvokeStatus.ClusterNotSupported,
                     string.Format(
                         "Endpoint {0} of {1} does not support cluster {2} ({3}).",
@@ -874,7 +875,7 @@ namespace Zenvatix.Matter.Control
             lock (m_devices)
             {
                 return m_devices.Values.FirstOrDefault(x =>
-                    x.Device.DeviceId == deviceId);
+                    x.GetDevice().DeviceId == deviceId);
             }
         }
 
@@ -1004,7 +1005,7 @@ namespace Zenvatix.Matter.Control
         /// </summary>
         private async Task<bool> ConnectAsync(CommissionedDevice commissionedDevice)
         {
-            DeviceConnector connector = new DeviceConnector();
+            CaseClient connector = new CaseClient();
             ConnectedDevice device = null;
             try
             {
@@ -1016,15 +1017,15 @@ namespace Zenvatix.Matter.Control
                         nameof(ConnectAsync),
                         LogSource,
                         string.Format("No session could be made with node {0}.", nodeId));
-                    connector.Abort();
+                    connector.Close();
                     return false;
                 }
 
-                await device.InitialiseAsync();
+                await device.DiscoverTopologyAsync();
                 bool changed = await UpdateTopologyAsync(device);
-                SaveDevice(device.Device);
+                SaveDevice(device.GetDevice());
                 device.AttachClusters(s_nodeSupervisors.ToList());
-                device.RefreshClusters();
+                device.CreateClusterInterfaces();
 
                 ConnectedDevice previous;
                 lock (m_devices)
@@ -1057,7 +1058,7 @@ namespace Zenvatix.Matter.Control
                     device.Dispose();
                 }
 
-                connector.Abort();
+                connector.Close();
                 return false;
             }
         }
@@ -1074,25 +1075,25 @@ namespace Zenvatix.Matter.Control
             {
                 try
                 {
-                    ulong nodeId = device.Device.NodeId;
-                    RefreshAddress(device.Device);
-                    DeviceConnector connector = new DeviceConnector();
+                    ulong nodeId = device.GetDevice().NodeId;
+                    RefreshAddress(device.GetDevice());
+                    CaseClient connector = new CaseClient();
                     CaseResult session =
-                        await connector.EstablishSessionAsync(device.Device);
+                        await connector.ResumeAsync(device.GetDevice());
                     if (session == null)
                     {
-                        connector.Abort();
+                        connector.Close();
                         return false;
                     }
 
-                    device.AttachSession(
+                    device.UpdateSession(
                         session,
-                        connector.GetTransport(),
-                        connector.GetMessenger());
+                        connector.Connection(),
+                        connector.Exchange());
                     await SubscribeAsync(nodeId);
                     if (device.IsSubscribed)
                     {
-                        SaveDevice(device.Device);
+                        SaveDevice(device.GetDevice());
                     }
 
                     reconnected = true;
@@ -1102,7 +1103,7 @@ namespace Zenvatix.Matter.Control
                     Logger.Error(
                         nameof(ReconnectAsync),
                         LogSource,
-                        "Reconnecting to " + device.Device.FriendlyName
+                        "Reconnecting to " + device.GetDevice().FriendlyName
                             + " failed: " + ex.Message);
                 }
             }
@@ -1174,17 +1175,17 @@ namespace Zenvatix.Matter.Control
                     Logger.Info(
                         nameof(ReconnectInBackground),
                         LogSource,
-                        "Reconnected to " + device.Device.FriendlyName + ".");
+                        "Reconnected to " + device.GetDevice().FriendlyName + ".");
                 }
                 else
                 {
                     Logger.Warning(
                         nameof(ReconnectInBackground),
                         LogSource,
-                        "Could not reconnect to " + device.Device.FriendlyName + ".");
+                        "Could not reconnect to " + device.GetDevice().FriendlyName + ".");
                 }
 
-                SaveDevice(device.Device);
+                SaveDevice(device.GetDevice());
             }
             catch (Exception ex)
             {
@@ -1278,7 +1279,7 @@ namespace Zenvatix.Matter.Control
         {
             lock (m_devices)
             {
-                ulong nodeId = device.Device.NodeId;
+                ulong nodeId = device.GetDevice().NodeId;
                 if (success)
                 {
                     m_connectFailures.Remove(nodeId);
@@ -1304,7 +1305,7 @@ namespace Zenvatix.Matter.Control
                 lock (m_devices)
                 {
                     if (!m_lastConnectAttempt.TryGetValue(
-                        device.Device.NodeId,
+                        device.GetDevice().NodeId,
                         out lastAttempt))
                     {
                         Logger.Error(
@@ -1317,7 +1318,7 @@ namespace Zenvatix.Matter.Control
 
                 TimeSpan throttle = immediate
                     ? ImmediateReconnectThrottle
-                    : GetConnectBackoff(device.Device.NodeId);
+                    : GetConnectBackoff(device.GetDevice().NodeId);
                 TimeSpan elapsed = DateTime.Now - lastAttempt;
                 if (elapsed < throttle)
                 {
@@ -1328,14 +1329,14 @@ namespace Zenvatix.Matter.Control
                         LogSource,
                         string.Format(
                             "Reconnect to {0} deferred for {1} s.",
-                            device.Device.FriendlyName,
+                            device.GetDevice().FriendlyName,
                             remainingSeconds));
                     return false;
                 }
 
                 lock (m_devices)
                 {
-                    m_lastConnectAttempt[device.Device.NodeId] = DateTime.Now;
+                    m_lastConnectAttempt[device.GetDevice().NodeId] = DateTime.Now;
                 }
             }
             finally
@@ -1346,7 +1347,7 @@ namespace Zenvatix.Matter.Control
             Logger.Warning(
                 nameof(TryReconnectAsync),
                 LogSource,
-                "Reconnecting to " + device.Device.FriendlyName + ".");
+                "Reconnecting to " + device.GetDevice().FriendlyName + ".");
             bool connected = await ReconnectAsync(device);
             RecordConnectResult(device, connected && device.IsSubscribed);
             return connected;
@@ -1392,7 +1393,7 @@ namespace Zenvatix.Matter.Control
                     {
                         if (device.IsSubscribed)
                         {
-                            if (!device.GetReportOverdue().HasValue)
+                            if (!device.GetLivenessOverdue().HasValue)
                             {
                                 continue;
                             }
@@ -1404,7 +1405,7 @@ namespace Zenvatix.Matter.Control
                                     LogSource,
                                     string.Format(
                                         "{0} has sent no report for {1} s.",
-                                        device.Device.FriendlyName,
+                                        device.GetDevice().FriendlyName,
                                         device.GetTimeSinceLastReport().TotalSeconds));
                             }
                         }

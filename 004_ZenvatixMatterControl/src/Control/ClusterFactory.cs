@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+#if CLUSTERS_OF_ISSUES_8_9 // cluster classes that issues 8 and 9 bring into the build
 using Zenvatix.Matter.Control.Clusters.BooleanState;
 using Zenvatix.Matter.Control.Clusters.BooleanStateConfiguration;
 using Zenvatix.Matter.Control.Clusters.ColourControl;
@@ -9,7 +10,9 @@ using Zenvatix.Matter.Control.Clusters.Identify;
 using Zenvatix.Matter.Control.Clusters.IlluminanceMeasurement;
 using Zenvatix.Matter.Control.Clusters.LevelControl;
 using Zenvatix.Matter.Control.Clusters.OccupancySensing;
+#endif
 using Zenvatix.Matter.Control.Clusters.OnOff;
+#if CLUSTERS_OF_ISSUES_8_9
 using Zenvatix.Matter.Control.Clusters.PowerSource;
 using Zenvatix.Matter.Control.Clusters.RelativeHumidityMeasurement;
 using Zenvatix.Matter.Control.Clusters.RvcCleanMode;
@@ -20,6 +23,7 @@ using Zenvatix.Matter.Control.Clusters.Switch;
 using Zenvatix.Matter.Control.Clusters.TemperatureMeasurement;
 using Zenvatix.Matter.Control.Clusters.Temperature;
 using Zenvatix.Matter.Control.Clusters.WindowCovering;
+#endif
 using Zenvatix.Matter.Core.Utilities.Clusters;
 
 namespace Zenvatix.Matter.Control.Control
@@ -28,6 +32,7 @@ namespace Zenvatix.Matter.Control.Control
 	{
 		private static readonly Dictionary<Cluster, Func<AMatterCluster>> _factories = new Dictionary<Cluster, Func<AMatterCluster>>
 		{
+#if CLUSTERS_OF_ISSUES_8_9
 			{ Cluster.BooleanState, () => new BooleanStateCluster() },
 			{ Cluster.BooleanStateConfiguration, () => new BooleanStateConfigurationCluster() },
 			{ Cluster.ColourControl, () => new ColourControlCluster() },
@@ -37,7 +42,9 @@ namespace Zenvatix.Matter.Control.Control
 			{ Cluster.IlluminanceMeasurement, () => new IlluminanceMeasurementCluster() },
 			{ Cluster.LevelControl, () => new LevelControlCluster() },
 			{ Cluster.OccupancySensing, () => new OccupancySensingCluster() },
+#endif
 			{ Cluster.OnOff, () => new OnOffCluster() },
+#if CLUSTERS_OF_ISSUES_8_9
 			{ Cluster.PowerSource, () => new PowerSourceCluster() },
 			{ Cluster.RelativeHumidityMeasurement, () => new HumidityCluster() },
 			{ Cluster.RvcCleanMode, () => new RvcCleanModeCluster() },
@@ -48,6 +55,7 @@ namespace Zenvatix.Matter.Control.Control
 			{ Cluster.TemperatureMeasurement, () => new TemperatureCluster() },
 			{ Cluster.Thermostat, () => new ThermostatCluster() },
 			{ Cluster.WindowCovering, () => new WindowCoveringCluster() },
+#endif
 		};
 
 		public static IEnumerable<Cluster> Supported => _factories.Keys;

@@ -32,7 +32,7 @@ namespace midaLio
             return exchange;
         }
 
-        internal async Task<U> ConnectAsync(CommissionedDevice device)
+        internal async Task<ConnectedDevice> ConnectAsync(CommissionedDevice device)
         {
             try
             {
@@ -49,8 +49,8 @@ namespace midaLio
                     return null;
                 }
                 device.SharedSecret = caseResult.SharedSecret;
-                U result = new U(((Zenvatix.Matter.Core.Utilities.AResult)caseResult).EncryptionKeys, device, ((Zenvatix.Matter.Core.Utilities.AResult)caseResult).SessionId, exchange, connection, caseResult.ResumptionId);
-                connection.DataReceived += result.hm();
+                ConnectedDevice result = new ConnectedDevice(((Zenvatix.Matter.Core.Utilities.AResult)caseResult).EncryptionKeys, device, ((Zenvatix.Matter.Core.Utilities.AResult)caseResult).SessionId, exchange, connection, caseResult.ResumptionId);
+                connection.DataReceived += result.GetDataReceivedHandler();
                 return result;
             }
             catch (Exception ex)

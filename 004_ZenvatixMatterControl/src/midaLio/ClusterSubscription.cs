@@ -8,22 +8,22 @@ namespace midaLio
 {
     internal sealed class ClusterSubscription
     {
-        private U session;
+        private ConnectedDevice session;
         private ushort endpointId;
         private Dictionary<Cluster, Zenvatix.Matter.Control.AMatterCluster> clusters;
-        public ClusterSubscription(ushort endpointId, U session)
+        public ClusterSubscription(ushort endpointId, ConnectedDevice session)
         {
             this.SetSession(session);
             this.SetEndpointId(endpointId);
             this.SetClusters(new Dictionary<Cluster, Zenvatix.Matter.Control.AMatterCluster>());
         }
 
-        internal U Session()
+        internal ConnectedDevice Session()
         {
             return session;
         }
 
-        internal void SetSession(U value)
+        internal void SetSession(ConnectedDevice value)
         {
             session = value;
         }
@@ -52,7 +52,7 @@ namespace midaLio
         {
             if (!Clusters().ContainsKey(matterCluster.Cluster))
             {
-                matterCluster.f(this.Session());
+                matterCluster.SetMatterDevice(this.Session());
                 Clusters().Add(matterCluster.Cluster, matterCluster);
             }
         }
@@ -77,7 +77,7 @@ namespace midaLio
 
         private void ForwardAttribute(Cluster cluster, ushort attributeId, ATlvElement value)
         {
-            PublishAttribute(this.Session().f().NodeId, EndpointId(), cluster, attributeId, value);
+            PublishAttribute(this.Session().GetDevice().NodeId, EndpointId(), cluster, attributeId, value);
         }
 
         internal static void PublishAttribute(ulong nodeId, ushort endpointId, Cluster cluster, ushort attributeId, ATlvElement value)
@@ -100,7 +100,7 @@ namespace midaLio
             if (observer == null) return;
             try
             {
-                observer.OnEvent(this.Session().f().NodeId, EndpointId(), (ushort)cluster, eventId, data);
+                observer.OnEvent(this.Session().GetDevice().NodeId, EndpointId(), (ushort)cluster, eventId, data);
             }
             catch (Exception ex)
             {

@@ -36,7 +36,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     private ExchangeManager _exchangeManager;
     private IConnection _connection;
     private byte[] _resumptionId;
-    private Dictionary<ushort, o> _endpoints;
+    private Dictionary<ushort, ClusterSubscription> _endpoints;
     private Dictionary<ushort, Cluster[]> _topology;
     private byte[] _statusResponsePayload;
     private ulong _lastEventNumber;
@@ -65,9 +65,9 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
         this.SetResumptionId(resumptionId);
         this.GetDevice()
             .ResumptionId = resumptionId;
-        this.SetEndpoints(new Dictionary<ushort, o>());
+        this.SetEndpoints(new Dictionary<ushort, ClusterSubscription>());
         this.SetTopology(new Dictionary<ushort, Cluster[]>());
-        this._licence = MatterPlatform.f();
+        this._licence = MatterPlatform.CreateDeviceLicence();
     }
 
     /// <summary>Gets the underlying commissioned device descriptor.</summary>
@@ -119,13 +119,13 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     }
 
     /// <summary>Gets the endpoint-to-cluster-interface mapping.</summary>
-    private Dictionary<ushort, o> GetEndpoints()
+    private Dictionary<ushort, ClusterSubscription> GetEndpoints()
     {
         return _endpoints;
     }
 
     /// <summary>Sets the endpoint-to-cluster-interface mapping.</summary>
-    private void SetEndpoints(Dictionary<ushort, o> endpoints)
+    private void SetEndpoints(Dictionary<ushort, ClusterSubscription> endpoints)
     {
         _endpoints = endpoints;
     }
@@ -223,7 +223,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     /// <summary>Whether the endpoint has an interface instance for the cluster.</summary>
     internal bool HasClusterInterface(ushort endpoint, Cluster cluster)
     {
-        return GetEndpoints().TryGetValue(endpoint, out var endpointInterface) && endpointInterface.ir()
+        return GetEndpoints().TryGetValue(endpoint, out var endpointInterface) && endpointInterface.Clusters()
             .ContainsKey(cluster);
     }
 
@@ -279,7 +279,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
 
     internal void RemoveEndpoints(IEnumerable<ushort> endpointIds)
     {
-        var endpoints = new Dictionary<ushort, o>(GetEndpoints());
+        var endpoints = new Dictionary<ushort, ClusterSubscription>(GetEndpoints());
         foreach (var endpointId in endpointIds)
         {
             endpoints.Remove(endpointId);
@@ -294,7 +294,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
         foreach (var endpointInterface in GetEndpoints()
                      .Values)
         {
-            result.Add(endpointInterface.iq(), endpointInterface.ir()
+            result.Add(endpointInterface.EndpointId(), endpointInterface.Clusters()
                 .Keys.ToArray());
         }
 
@@ -398,12 +398,12 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     /// </summary>
     internal void CreateClusterInterfaces()
     {
-        var endpoints = new Dictionary<ushort, o>(GetEndpoints());
+        var endpoints = new Dictionary<ushort, ClusterSubscription>(GetEndpoints());
         foreach (var entry in GetTopology())
         {
             foreach (var cluster in entry.Value)
             {
-                if (endpoints.TryGetValue(entry.Key, out var existing) && existing.ir()
+                if (endpoints.TryGetValue(entry.Key, out var existing) && existing.Clusters()
                         .ContainsKey(cluster))
                 {
                     continue;
@@ -414,21 +414,21 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
                     continue;
                 }
 
-                matterCluster.f(GetDevice()
+                matterCluster.SetDeviceIdAndEndpoint(GetDevice()
                     .DeviceId, entry.Key);
                 if (!endpoints.TryGetValue(entry.Key, out var endpointInterface))
                 {
-                    endpointInterface = new o(entry.Key, this);
+                    endpointInterface = new ClusterSubscription(entry.Key, this);
                     endpoints.Add(entry.Key, endpointInterface);
                 }
 
-                endpointInterface.f(matterCluster);
+                endpointInterface.AddCluster(matterCluster);
             }
         }
 
         SetEndpoints(endpoints);
         _ = Logger.Info("Device", "Device",
-            $"{GetDevice().FriendlyName}: Discovered {GetEndpoints().Values.Sum(e => e.ir().Count)} clusters across {GetEndpoints().Count} endpoints",
+            $"{GetDevice().FriendlyName}: Discovered {GetEndpoints().Values.Sum(e => e.Clusters().Count)} clusters across {GetEndpoints().Count} endpoints",
             Array.Empty<object>());
     }
 
@@ -462,14 +462,14 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
                 continue;
             }
 
-            o endpointInterface = null;
+            ClusterSubscription endpointInterface = null;
             if (!GetEndpoints().TryGetValue(matterCluster.Endpoint, out endpointInterface))
             {
-                endpointInterface = new o(matterCluster.Endpoint, this);
+                endpointInterface = new ClusterSubscription(matterCluster.Endpoint, this);
                 GetEndpoints().Add(matterCluster.Endpoint, endpointInterface);
             }
 
-            endpointInterface.f(matterCluster);
+            endpointInterface.AddCluster(matterCluster);
         }
     }
 
@@ -607,7 +607,12 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
         if (_lastFrame != null && _lastFrame.MessageCounter != null && messageFrame.MessageCounter != null &&
             _lastFrame.MessageCounter.SequenceEqual(messageFrame.MessageCounter))
         {
-            this.ResendStatusResponse();
+            if (GetStatusResponsePayload() != null)
+            {
+                this.ResendStatusResponse();
+            }
+
+            return;
         }
 
         _lastFrame = messageFrame;
@@ -740,7 +745,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
             events.AddRange(ParseEventReports(tlvContainer));
         }
 
-        RecordEventNumbers(events);
+        DispatchEvents(events);
         DispatchAttributes(attributes, true);
     }
 
@@ -888,13 +893,13 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
 
                 if (GetEndpoints().TryGetValue(attributeData.Endpoint, out var endpointInterface))
                 {
-                    endpointInterface.f(attributeData.Cluster, attributeData.Attribute, attributeData.Data);
+                    endpointInterface.ProcessData(attributeData.Cluster, attributeData.Attribute, attributeData.Data);
                     continue;
                 }
 
                 if (attributeData.Cluster == (Cluster)57)
                 {
-                    o.f(GetDevice().NodeId, attributeData.Endpoint, attributeData.Cluster, attributeData.Attribute,
+                    ClusterSubscription.PublishAttribute(GetDevice().NodeId, attributeData.Endpoint, attributeData.Cluster, attributeData.Attribute,
                         attributeData.Data);
                 }
             }
@@ -929,7 +934,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
                 _lastEventNumber = eventData.EventNumber;
                 if (GetEndpoints().TryGetValue(eventData.Path.Endpoint, out var endpointInterface))
                 {
-                    endpointInterface.f(eventData.Path.Cluster, eventData.Path.Event, eventData.Data);
+                    endpointInterface.ProcessEvent(eventData.Path.Cluster, eventData.Path.Event, eventData.Data);
                 }
             }
         }
@@ -979,7 +984,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
         }
 
         var hub = MatterHub.Current;
-        if (hub == null || !await hub.hg(this, true))
+        if (hub == null || !await hub.TryReconnectAsync(this, true))
         {
             return null;
         }
@@ -995,7 +1000,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     {
         if (!IsLicenced)
         {
-            return MatterInvokeResult.f(MatterInvokeStatus.Unlicenced,
+            return MatterInvokeResult.Fail(MatterInvokeStatus.Unlicenced,
                 "Matter device licence is not authorized.");
         }
 
@@ -1027,7 +1032,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     {
         if (messageFrame == null)
         {
-            return MatterInvokeResult.f(MatterInvokeStatus.NoResponse,
+            return MatterInvokeResult.Fail(MatterInvokeStatus.NoResponse,
                 GetDevice().FriendlyName + " did not respond.");
         }
 
@@ -1038,10 +1043,10 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
                     .NodeId);
             if (invokeRequestResponse.TryGetCommandFields(out ATlvContainer responseFields))
             {
-                return MatterInvokeResult.f(StatusCode.Success, messageFrame, responseFields);
+                return MatterInvokeResult.Ok(StatusCode.Success, messageFrame, responseFields);
             }
 
-            var result = MatterInvokeResult.f(
+            var result = MatterInvokeResult.Ok(
                 (StatusCode)(int)TlvConverter.ConvertToUshort(invokeRequestResponse.GetResponseValue()), messageFrame,
                 null);
             if (invokeRequestResponse.TryGetClusterStatus(out byte clusterStatus))
@@ -1055,7 +1060,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
         {
             _ = Logger.Error("ConnectedDevice", "ConnectedDevice",
                 $"Error parsing Invoke response for {command}/0x{cluster:X4}: {ex.Message}", Array.Empty<object>());
-            return MatterInvokeResult.f(MatterInvokeStatus.Failed, "Matter invoke response could not be parsed.");
+            return MatterInvokeResult.Fail(MatterInvokeStatus.Failed, "Matter invoke response could not be parsed.");
         }
     }
 
@@ -1140,7 +1145,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     {
         if (!IsLicenced)
         {
-            return MatterWriteResult.f(MatterInvokeStatus.Unlicenced, "Matter device licence is not authorized.");
+            return MatterWriteResult.Fail(MatterInvokeStatus.Unlicenced, "Matter device licence is not authorized.");
         }
 
         var attributeWrite = new AttributeWrite(endpoint, (uint)(int)cluster, attribute, value, false);
@@ -1148,7 +1153,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
         if (messageFrame == null)
         {
             var hub = MatterHub.Current;
-            if (hub != null && await hub.hg(this, true))
+            if (hub != null && await hub.TryReconnectAsync(this, true))
             {
                 messageFrame = await f(attributeWrite, cluster, timed);
             }
@@ -1156,7 +1161,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
 
         if (messageFrame == null)
         {
-            return MatterWriteResult.f(MatterInvokeStatus.NoResponse,
+            return MatterWriteResult.Fail(MatterInvokeStatus.NoResponse,
                 GetDevice().FriendlyName + " did not respond.");
         }
 
@@ -1168,17 +1173,17 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
                                                                     s.AttributeId == attribute);
             if (status == null)
             {
-                return MatterWriteResult.f(MatterInvokeStatus.Failed, "Matter write response malformed.");
+                return MatterWriteResult.Fail(MatterInvokeStatus.Failed, "Matter write response malformed.");
             }
 
-            return MatterWriteResult.f((StatusCode)(int)status.Status, status.ClusterStatus);
+            return MatterWriteResult.Ok((StatusCode)(int)status.Status, status.ClusterStatus);
         }
         catch (Exception ex)
         {
             _ = Logger.Error("ConnectedDevice", "PASE",
                 $"Failed to parse status response (Attr {attribute} Cl 0x{cluster:X4}): {ex.Message}",
                 Array.Empty<object>());
-            return MatterWriteResult.f(MatterInvokeStatus.Failed, "Matter write response could not be parsed.");
+            return MatterWriteResult.Fail(MatterInvokeStatus.Failed, "Matter write response could not be parsed.");
         }
     }
 
@@ -1227,11 +1232,11 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
                 return false;
             }
 
-            var tlvStructure = new TlvStructure(new TlvTag(TagControl.ContextSpecificTag, 1uL))
+            var tlvStructure = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1uL))
             {
                 Children =
                 {
-                    new TlvUnsignedInteger(fabricIndex, new TlvTag(TagControl.ContextSpecificTag, 0uL))
+                    new TlvUnsignedInteger(fabricIndex, new TlvTag(TagControl.ContextSpecific, 0uL))
                 }
             };
             var matterInvokeResult =
@@ -1277,15 +1282,15 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     internal Task<MatterInvokeResult> OpenCommissioningWindowAsync(ushort timeout, byte[] verifier,
         ushort discriminator, uint iterations, byte[] salt)
     {
-        var request = new TlvStructure(new TlvTag(TagControl.ContextSpecificTag, 1uL))
+        var request = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1uL))
         {
             Children =
             {
-                new TlvUnsignedInteger(timeout, new TlvTag(TagControl.ContextSpecificTag, 0uL)),
-                new TlvOctetString(verifier, new TlvTag(TagControl.ContextSpecificTag, 1uL)),
-                new TlvUnsignedInteger(discriminator, new TlvTag(TagControl.ContextSpecificTag, 2uL)),
-                new TlvUnsignedInteger(iterations, new TlvTag(TagControl.ContextSpecificTag, 3uL)),
-                new TlvOctetString(salt, new TlvTag(TagControl.ContextSpecificTag, 4uL))
+                new TlvUnsignedInteger(timeout, new TlvTag(TagControl.ContextSpecific, 0uL)),
+                new TlvOctetString(verifier, new TlvTag(TagControl.ContextSpecific, 1uL)),
+                new TlvUnsignedInteger(discriminator, new TlvTag(TagControl.ContextSpecific, 2uL)),
+                new TlvUnsignedInteger(iterations, new TlvTag(TagControl.ContextSpecific, 3uL)),
+                new TlvOctetString(salt, new TlvTag(TagControl.ContextSpecific, 4uL))
             }
         };
         return InvokeCommandDirectAsync(0, (Cluster)0x003C, 0, request, true);

@@ -6,7 +6,7 @@ using Zenvatix.Matter.Core.Utilities.Clusters;
 
 namespace Zenvatix.Matter.Control.Clusters.OnOff
 {
-    public class OnOffCluster : AMatterCluster
+    public class OnOffCluster : AMatterCluster, IClusterDataProcessor
     {
         private bool _onOff;
         private bool _globalSceneControl;
@@ -66,23 +66,23 @@ namespace Zenvatix.Matter.Control.Clusters.OnOff
             {
                 case OnOffAttribute.OnOff:
                     _onOff = TlvConverter.ConvertToBool(data);
-                    CheckAndCallDelegate(_onOffCallback, _onOff);
+                    BasicStatusReceiver(_onOffCallback, _onOff);
                     break;
                 case OnOffAttribute.GlobalScenesControl:
                     _globalSceneControl = TlvConverter.ConvertToBool(data);
-                    CheckAndCallDelegate(_globalSceneControlCallback, _globalSceneControl);
+                    BasicStatusReceiver(_globalSceneControlCallback, _globalSceneControl);
                     break;
                 case OnOffAttribute.OnTime:
                     _onTime = TlvConverter.ConvertToUshort(data);
-                    CheckAndCallDelegate(_onTimeCallback, _onTime);
+                    BasicStatusReceiver(_onTimeCallback, _onTime);
                     break;
                 case OnOffAttribute.OffWaitTime:
                     _offWaitTime = TlvConverter.ConvertToUshort(data);
-                    CheckAndCallDelegate(_offWaitTimeCallback, _offWaitTime);
+                    BasicStatusReceiver(_offWaitTimeCallback, _offWaitTime);
                     break;
                 case OnOffAttribute.StartUpOnOff:
                     _startUpSetting = (StartUpOnOff)TlvConverter.ConvertToUshort(data);
-                    CheckAndCallDelegate(_startUpOnOffCallback, (ushort)_startUpSetting);
+                    BasicStatusReceiver(_startUpOnOffCallback, (ushort)_startUpSetting);
                     break;
             }
         }
@@ -93,25 +93,25 @@ namespace Zenvatix.Matter.Control.Clusters.OnOff
 
         public async void OnCommandAsync()
         {
-            var status = await GetMessageFrame((byte)OnOffCommand.On);
+            var status = await SingleParameterCommandRequest((byte)OnOffCommand.On, null, "On", false);
 
-            if (DecodeStatusCodeFromInvokeResponse(status) == StatusCode.Success)
+            if (CheckStatusResponse("On", status) == StatusCode.Success)
             {
                 _onOff = true;
 
-                CheckAndCallDelegate(_onOffCallback, _onOff);
+                BasicStatusReceiver(_onOffCallback, _onOff);
             }
         }
 
         public async void OffCommandAsync()
         {
-            var status = await GetMessageFrame((byte)OnOffCommand.Off);
+            var status = await SingleParameterCommandRequest((byte)OnOffCommand.Off, null, "Off", false);
 
-            if (DecodeStatusCodeFromInvokeResponse(status) == StatusCode.Success)
+            if (CheckStatusResponse("Off", status) == StatusCode.Success)
             {
                 _onOff = false;
 
-                CheckAndCallDelegate(_onOffCallback, _onOff);
+                BasicStatusReceiver(_onOffCallback, _onOff);
             }
         }
 
@@ -122,13 +122,13 @@ namespace Zenvatix.Matter.Control.Clusters.OnOff
             tlv.Children.Add(new TlvUnsignedInteger((byte)effectIdentifier, new TlvTag(TagControl.ContextSpecific, 0)));
             tlv.Children.Add(new TlvUnsignedInteger(effectVariant, new TlvTag(TagControl.ContextSpecific, 1)));
 
-            var status = await GetMessageFrame((byte)OnOffCommand.OffWithEffect, tlv);
+            var status = await SingleParameterCommandRequest((byte)OnOffCommand.OffWithEffect, tlv, "OffWithEffect", false);
 
-            if (DecodeStatusCodeFromInvokeResponse(status) == StatusCode.Success)
+            if (CheckStatusResponse("OffWithEffect", status) == StatusCode.Success)
             {
                 _onOff = false;
 
-                CheckAndCallDelegate(_onOffCallback, _onOff);
+                BasicStatusReceiver(_onOffCallback, _onOff);
             }
         }
 
@@ -136,25 +136,25 @@ namespace Zenvatix.Matter.Control.Clusters.OnOff
         {
             // After successfully receiving a response with the StatusSuccess status code, a client should update its view of the 
             // state of the OnOff attribute it holds to correctly ret ect the actual OnOff state on the server.
-            var status = await GetMessageFrame((byte)OnOffCommand.Toggle);
+            var status = await SingleParameterCommandRequest((byte)OnOffCommand.Toggle, null, "Toggle", false);
 
-            if (DecodeStatusCodeFromInvokeResponse(status) == StatusCode.Success)
+            if (CheckStatusResponse("Toggle", status) == StatusCode.Success)
             {
                 _onOff = !_onOff;
 
-                CheckAndCallDelegate(_onOffCallback, _onOff);
+                BasicStatusReceiver(_onOffCallback, _onOff);
             }
         }
 
         public async void OnWithRecallGlobalSceneCommandAsync()
         {
-            var status = await GetMessageFrame((byte)OnOffCommand.OnWithRecallGlobalScene);
+            var status = await SingleParameterCommandRequest((byte)OnOffCommand.OnWithRecallGlobalScene, null, "OnWithRecallGlobalScene", false);
 
-            if (DecodeStatusCodeFromInvokeResponse(status) == StatusCode.Success)
+            if (CheckStatusResponse("OnWithRecallGlobalScene", status) == StatusCode.Success)
             {
                 _onOff = true;
 
-                CheckAndCallDelegate(_onOffCallback, _onOff);
+                BasicStatusReceiver(_onOffCallback, _onOff);
             }
         }
 
@@ -166,13 +166,13 @@ namespace Zenvatix.Matter.Control.Clusters.OnOff
             tlv.Children.Add(new TlvUnsignedInteger(onTime, new TlvTag(TagControl.ContextSpecific, 1)));
             tlv.Children.Add(new TlvUnsignedInteger(offWaitTime, new TlvTag(TagControl.ContextSpecific, 2)));
 
-            var status = await GetMessageFrame((byte)OnOffCommand.OnWithTimedOff, tlv);
+            var status = await SingleParameterCommandRequest((byte)OnOffCommand.OnWithTimedOff, tlv, "OnWithTimedOff", false);
 
-            if (DecodeStatusCodeFromInvokeResponse(status) == StatusCode.Success)
+            if (CheckStatusResponse("OnWithTimedOff", status) == StatusCode.Success)
             {
                 _onOff = true;
 
-                CheckAndCallDelegate(_onOffCallback, _onOff);
+                BasicStatusReceiver(_onOffCallback, _onOff);
             }
         }
         #endregion

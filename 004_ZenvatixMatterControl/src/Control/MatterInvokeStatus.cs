@@ -1,0 +1,14 @@
+namespace Zenvatix.Matter.Control.Control
+{
+	public enum MatterInvokeStatus
+	{
+		Success,
+		Failed,
+		DeviceNotFound,
+		DeviceNotConnected,
+		EndpointNotFound,
+		ClusterNotSupported,
+		Unlicenced,
+		NoResponse
+	}
+}

@@ -1,0 +1,16 @@
+using System.IO;
+using Zenvatix.Matter.Core.Fabric;
+
+namespace midaLio
+{
+    internal static class f
+    {
+        /// <summary>
+        /// Path of a file in the fabric's data folder; a blank name gives the devices file.
+        /// </summary>
+        internal static string gf(string name)
+        {
+            return string.IsNullOrEmpty(name) ? FabricManager.DevicesFilePath : Path.Combine(FabricManager.DataDirectory, name);
+        }
+    }
+}
