@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Xunit;
+using Zenvatix.Matter.Core.Commissioning;
+using Zenvatix.Matter.Core.Fabric;
+
+namespace Zenvatix.Tests.Core
+{
+    /// <summary>
+    /// FabricManager's folders and import flag are process-wide: these run alone and put them back.
+    /// </summary>
+    [CollectionDefinition(nameof(FabricFileTests), DisableParallelization = true)]
+    [Collection(nameof(FabricFileTests))]
+    public class FabricFileTests
+    {
+        [Fact]
+        public void AnExportImportedIntoAnEmptyFolderGivesBackTheSameFabric()
+        {
+            string dir = FabricManager.DataDirectory;
+            string from = Path.Combine(Path.GetTempPath(), "fabric-" + Guid.NewGuid().ToString("N")), to = from + "-import";
+            try
+            {
+                FabricManager.SetDataDirectory(from);
+                FabricManager.SetDevicesFilePath(null);
+                FabricManager.GetCoreCertificates();
+                FabricManager.SaveCommissionedDevice(new CommissionedDevice { NodeId = 41, FriendlyName = "a" });
+                Assert.Equal(DeviceFileResult.Updated, FabricManager.RenameCommissionedDevice(41, "Hall"));
+                FabricBackup backup = FabricManager.ExportFabric();
+
+                FabricManager.SetDataDirectory(to);
+                Assert.Equal(FabricImportResult.Imported, FabricManager.ImportFabric(backup, out _));
+                FabricBackup imported = FabricManager.ExportFabric();
+                Assert.Equal(backup.RootCertificate, imported.RootCertificate);
+                Assert.Equal(backup.CoreNodeCertificate, imported.CoreNodeCertificate);
+                Assert.Equal("Hall", Assert.Single(FabricManager.LoadCommissionedDevices(), d => d.NodeId == 41).FriendlyName);
+                Assert.Equal(FabricImportResult.AlreadyPending, FabricManager.ImportFabric(backup, out _));
+            }
+            finally
+            {
+                // Cleared by a restart in the module; here the next tests need writes again.
+                typeof(FabricManager).GetField("_importAwaitingRestart", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+                FabricManager.SetDataDirectory(dir);
+                Directory.Delete(from, true);
+                Directory.Delete(to, true);
+            }
+        }
+    }
+}
