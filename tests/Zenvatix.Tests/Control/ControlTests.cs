@@ -1,0 +1,153 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading.Tasks;
+using Xunit;
+using Zenvatix.Matter.Control;
+using Zenvatix.Matter.Control.Clusters.OnOff;
+using Zenvatix.Matter.Control.Control;
+using Zenvatix.Matter.Core.Commissioning;
+using Zenvatix.Matter.Core.Fabric;
+using Zenvatix.Matter.Core.Utilities;
+using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
+
+namespace Zenvatix.Tests.Control
+{
+    /// <summary>
+    /// The stand-in, commissioned and saved into a temporary data folder, then started through
+    /// MatterController.Init with the tests' own licence. Inside the network namespace only.
+    /// </summary>
+    public sealed class ControlFixture : IDisposable
+    {
+        public const ushort DeviceId = 7;
+        public readonly DeviceStandIn Device = new DeviceStandIn(5551);
+        public readonly OnOffCluster Light = new OnOffCluster();
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "control-" + Guid.NewGuid().ToString("N"));
+
+        public ControlFixture()
+        {
+            FabricManager.SetDataDirectory(Folder);
+            FabricManager.GetCoreCertificates();
+            CommissionedDevice device = new CommissionManager()
+                .CommissionDeviceAsync(IPAddress.Loopback, (ushort)Device.ListenPort, DeviceStandIn.Passcode.ToString()).Result;
+            device.DeviceId = device.CrestronDeviceId = DeviceId;
+            FabricManager.SaveCommissionedDevice(device);
+            MatterPlatform.Licence = new Licence();
+            Light.Initialise(DeviceId, 1);
+            new MatterController().Init();
+            Until(() => Connected()?.IsSubscribed == true).Wait();
+        }
+
+        public MatterHub Hub => MatterHub.Current;
+
+        public IConnectedDevice Connected() => Hub.TryGetDevice(DeviceId, out IConnectedDevice d) ? d : null;
+
+        public static async Task<bool> Until(Func<bool> condition)
+        {
+            for (int i = 0; i < 300 && !condition(); i++)
+            {
+                await Task.Delay(100);
+            }
+            return condition();
+        }
+
+        public void Dispose()
+        {
+            Device.Dispose();
+            try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+
+        public sealed class Licence : ILicenceProvider, IDeviceLicence
+        {
+            public bool IsLicenced => true;
+            public IDeviceLicence CreateDeviceLicence() => this;
+            public void Dispose() { }
+        }
+    }
+
+    [CollectionDefinition("Control", DisableParallelization = true)]
+    public class ControlCollection : ICollectionFixture<ControlFixture> { }
+
+    [Collection("Control")]
+    public class ControlTests
+    {
+        private readonly ControlFixture _f;
+
+        public ControlTests(ControlFixture fixture) => _f = fixture;
+
+        private Task<MatterInvokeResult> InvokeOn(ushort deviceId) =>
+            _f.Hub.InvokeAsync(new MatterInvokeRequest { DeviceId = deviceId, EndpointId = 1, ClusterId = 6, CommandId = 1 });
+
+        [Fact]
+        public void InitResumesAndSubscribes()
+        {
+            Assert.True(_f.Connected().IsConnected);
+            Assert.True(_f.Connected().IsSubscribed);
+        }
+
+        [Fact]
+        public async Task ALightChangeOnTheDeviceReachesTheOnOffCallback()
+        {
+            bool on = _f.Device.Get(1, "onOff", "onOff") != "true";
+            ushort? seen = null;
+            Observer observer = new Observer();
+            _f.Light.OnOffCallback = v => seen = v;
+            MatterPlatform.AttributeObserver = observer;
+            _f.Device.Set(1, "onOff", "onOff", on);
+            Assert.True(await ControlFixture.Until(() => seen == (on ? 1 : 0) && observer.Seen));
+            MatterPlatform.AttributeObserver = null;
+        }
+
+        private sealed class Observer : IMatterAttributeObserver
+        {
+            public bool Seen;
+            public void OnAttribute(ulong nodeId, ushort endpointId, ushort clusterId, ushort attributeId, ATlvElement value) => Seen |= endpointId == 1 && clusterId == 6 && attributeId == 0;
+            public void OnEvent(ulong nodeId, ushort endpointId, ushort clusterId, uint eventId, ATlvContainer data) { }
+        }
+
+        [Fact]
+        public async Task InvokeOnSwitchesTheLightOn()
+        {
+            _f.Device.Set(1, "onOff", "onOff", false);
+            MatterInvokeResult result = await InvokeOn(ControlFixture.DeviceId);
+            Assert.Equal(MatterInvokeStatus.Success, result.Status);
+            Assert.Equal(StatusCode.Success, result.MatterStatus);
+            Assert.Equal("true", _f.Device.Get(1, "onOff", "onOff"));
+        }
+
+        [Fact]
+        public async Task WriteThenReadRoundTripsTheNodeLabel()
+        {
+            MatterWriteResult write = await _f.Hub.WriteAsync(new MatterWriteRequest
+            {
+                DeviceId = ControlFixture.DeviceId, EndpointId = 0, ClusterId = 0x28, AttributeId = 5, Value = new TlvUtf8String("Hall")
+            });
+            Assert.Equal(MatterInvokeStatus.Success, write.Status);
+            Assert.Equal(StatusCode.Success, write.MatterStatus);
+            ATlvElement read = await _f.Hub.ReadAttributeAsync(ControlFixture.DeviceId, 0, 0x28, 5);
+            Assert.Equal("Hall", TlvConverter.ConvertToString(read));
+        }
+
+        [Fact]
+        public async Task AnUnknownDeviceIsNotFound()
+        {
+            Assert.Equal(MatterInvokeStatus.DeviceNotFound, (await InvokeOn(99)).Status);
+        }
+
+        [Fact]
+        public async Task WithoutALicenceProviderAnInvokeIsUnlicenced()
+        {
+            try
+            {
+                MatterPlatform.Licence = null;
+                Assert.True(await _f.Hub.ResumeAsync(FabricManager.LoadCommissionedDevices()[0]));
+                Assert.Equal(MatterInvokeStatus.Unlicenced, (await InvokeOn(ControlFixture.DeviceId)).Status);
+            }
+            finally
+            {
+                MatterPlatform.Licence = new ControlFixture.Licence();
+                await _f.Hub.ResumeAsync(FabricManager.LoadCommissionedDevices()[0]);
+            }
+        }
+    }
+}
