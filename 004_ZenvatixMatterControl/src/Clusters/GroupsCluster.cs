@@ -2,25 +2,19 @@
  * Sends Groups cluster commands built from a group number and, for the two add commands, a name.
  * Each public method is an async void wrapper that casts the ushort id to byte and awaits a
  * private Task method. That method builds a TLV structure with the id at context tag 0 and any
- * name at tag 1, sends it through SendInteractionMessage and checks the reply with
- * IsResponseCommandWithStatusAndLog. Only the two remove commands act on that check, writing a
+ * name at tag 1, sends it through SingleParameterCommandRequest and checks the reply with
+ * CheckStatusResponse. Only the two remove commands act on that check, writing a
  * trace line on success. Attribute reports are accepted through ProcessData but discarded.
  */
-using Zenvatix.Matter.Core.Communication;
-using Zenvatix.Matter.Core.Communication.Holders.Payload;
 using Zenvatix.Matter.Core.Connection;
 using Zenvatix.Matter.Core.Utilities;
 using Zenvatix.Matter.Core.Utilities.Clusters;
-using Zenvatix.Matter.Core.Utilities.MessageFrames.Headers.ProtocolHeader;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
-using Zenvatix.Matter.Core.Utilities.Securing;
-using Zenvatix.Matter.Shared.ExtensionMethods;
 
 using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using Zenvatix.Matter.Control.Logging;
-using Zenvatix.Matter.Commands.Interaction.Invoke;
 
 namespace Zenvatix.Matter.Control.Clusters
 {
@@ -31,6 +25,7 @@ namespace Zenvatix.Matter.Control.Clusters
         #region ctor
         public GroupsCluster()
         {
+            Cluster = Cluster.Groups;
         }
         #endregion ctor
         #region Process Data
@@ -55,16 +50,14 @@ namespace Zenvatix.Matter.Control.Clusters
         private async Task AddGroupAsync(byte groupId, string groupName)
         {
 
-            // Unlike the fan Step command, this structure is tagged with StructureStart rather
-            // than with a context-specific tag.
-            TlvStructure fields = new TlvStructure(new TlvTag(TagControl.StructureStart, 1));
-            fields.Children.Add(new TlvUnsignedInteger(groupId, new TlvTag(TagControl.ContextSpecificTag, 0)));
-            fields.Children.Add(new TlvString(groupName, new TlvTag(TagControl.ContextSpecificTag, 1)));
+            TlvStructure fields = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1));
+            fields.Children.Add(new TlvUnsignedInteger(groupId, new TlvTag(TagControl.ContextSpecific, 0)));
+            fields.Children.Add(new TlvUtf8String(groupName, new TlvTag(TagControl.ContextSpecific, 1)));
 
-            var response = await SendInteractionMessage(0, fields, Commands.Groups.AddGroup, false);
+            var response = await SingleParameterCommandRequest((byte)GroupsCommand.AddGroup, fields, "AddGroup", false);
             
             // The success flag is not used here, so no trace line follows an add.
-            IsResponseCommandWithStatusAndLog(Commands.Groups.AddGroup, response);
+            CheckStatusResponse("AddGroup", response);
         }
 
         public async void ViewGroup(ushort groupId)
@@ -74,14 +67,14 @@ namespace Zenvatix.Matter.Control.Clusters
 
         private async Task ViewGroupAsync(byte groupId)
         {
-            TlvStructure fields = new TlvStructure(new TlvTag(TagControl.StructureStart, 1));
-            fields.Children.Add(new TlvUnsignedInteger(groupId, new TlvTag(TagControl.ContextSpecificTag, 0)));
+            TlvStructure fields = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1));
+            fields.Children.Add(new TlvUnsignedInteger(groupId, new TlvTag(TagControl.ContextSpecific, 0)));
 
             // Only the status is checked afterwards; no group name or other field is read from the
             // reply.
-            var response = await SendInteractionMessage(0, fields, Commands.Groups.ViewGroup, false);
+            var response = await SingleParameterCommandRequest((byte)GroupsCommand.ViewGroup, fields, "ViewGroup", false);
             
-            IsResponseCommandWithStatusAndLog(Commands.Groups.ViewGroup, response);
+            CheckStatusResponse("ViewGroup", response);
         }
 
         public async void GetGroupMembership(ushort groupId)
@@ -91,14 +84,14 @@ namespace Zenvatix.Matter.Control.Clusters
 
         private async Task GetGroupMembershipAsync(byte groupId)
         {
-            TlvStructure fields = new TlvStructure(new TlvTag(TagControl.StructureStart, 1));
-            fields.Children.Add(new TlvUnsignedInteger(groupId, new TlvTag(TagControl.ContextSpecificTag, 0)));
+            TlvStructure fields = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1));
+            fields.Children.Add(new TlvUnsignedInteger(groupId, new TlvTag(TagControl.ContextSpecific, 0)));
             
             // The request body is the single id at tag 0, the same shape as ViewGroup and
             // RemoveGroup.
-            var response = await SendInteractionMessage(0, fields, Commands.Groups.GetGroupMembership, false);
+            var response = await SingleParameterCommandRequest((byte)GroupsCommand.GetGroupMembership, fields, "GetGroupMembership", false);
             
-            IsResponseCommandWithStatusAndLog(Commands.Groups.GetGroupMembership, response);
+            CheckStatusResponse("GetGroupMembership", response);
         }
 
 
@@ -110,14 +103,14 @@ namespace Zenvatix.Matter.Control.Clusters
         private async Task RemoveGroupAsync(byte groupId)
         {
 
-            TlvStructure fields = new TlvStructure(new TlvTag(TagControl.StructureStart, 1));
-            fields.Children.Add(new TlvUnsignedInteger(groupId, new TlvTag(TagControl.ContextSpecificTag, 0)));
+            TlvStructure fields = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1));
+            fields.Children.Add(new TlvUnsignedInteger(groupId, new TlvTag(TagControl.ContextSpecific, 0)));
 
-            var response = await SendInteractionMessage(0, fields, Commands.Groups.RemoveGroup, false);
+            var response = await SingleParameterCommandRequest((byte)GroupsCommand.RemoveGroup, fields, "RemoveGroup", false);
             
             // The trace line is written only when the check returns true, and it shows the id
             // after the byte cast.
-            if (IsResponseCommandWithStatusAndLog(Commands.Groups.RemoveGroup, response))
+            if (CheckStatusResponse("RemoveGroup", response) == StatusCode.Success)
             {
                 Tracer.EarlyTrace("  Removed Group = " + groupId);
             }
@@ -131,13 +124,13 @@ namespace Zenvatix.Matter.Control.Clusters
         private async Task RemoveAllGroupsAsync()
         {
             // The structure stays empty because the command carries no fields.
-            TlvStructure fields = new TlvStructure(new TlvTag(TagControl.StructureStart, 1));
+            TlvStructure fields = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1));
 
             // This is the only call in the class that passes true as the last argument; every
             // other command passes false.
-            var response = await SendInteractionMessage(0, fields, Commands.Groups.RemoveAllGroups, true);
+            var response = await SingleParameterCommandRequest((byte)GroupsCommand.RemoveAllGroups, fields, "RemoveAllGroups", true);
 
-            if (IsResponseCommandWithStatusAndLog(Commands.Groups.RemoveAllGroups, response))
+            if (CheckStatusResponse("RemoveAllGroups", response) == StatusCode.Success)
             {
                 Tracer.EarlyTrace("  Removed All Groups");
             }
@@ -154,13 +147,13 @@ namespace Zenvatix.Matter.Control.Clusters
         private async Task AddGroupIfIdentifyingAsync(byte groupId, string groupName)
         {
 
-            TlvStructure fields = new TlvStructure(new TlvTag(TagControl.StructureStart, 1));
-            fields.Children.Add(new TlvUnsignedInteger(groupId, new TlvTag(TagControl.ContextSpecificTag, 0)));
-            fields.Children.Add(new TlvString(groupName, new TlvTag(TagControl.ContextSpecificTag, 1)));
+            TlvStructure fields = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1));
+            fields.Children.Add(new TlvUnsignedInteger(groupId, new TlvTag(TagControl.ContextSpecific, 0)));
+            fields.Children.Add(new TlvUtf8String(groupName, new TlvTag(TagControl.ContextSpecific, 1)));
 
-            var response = await SendInteractionMessage(0, fields, Commands.Groups.AddGroupIfIdentifying, false);
+            var response = await SingleParameterCommandRequest((byte)GroupsCommand.AddGroupIfIdentifying, fields, "AddGroupIfIdentifying", false);
             
-            IsResponseCommandWithStatusAndLog(Commands.Groups.AddGroupIfIdentifying, response);
+            CheckStatusResponse("AddGroupIfIdentifying", response);
         }
         #endregion Commands in
     }

@@ -1,5 +1,4 @@
 using Zenvatix.Matter.Control.Common.Interfaces.DeviceToControl;
-using Zenvatix.Matter.Control.Common.Interfaces.Generic;
 using Zenvatix.Matter.Core.Utilities.Clusters;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
 
@@ -63,4 +62,8 @@ namespace Zenvatix.Matter.Control.Clusters.BooleanState
             }
         }
     }
+
+    public enum BooleanAttribute : ushort { StateValue = 0x00 }
+
+    public enum BooleanEvent : uint { StateChanged = 0x00 }
 }

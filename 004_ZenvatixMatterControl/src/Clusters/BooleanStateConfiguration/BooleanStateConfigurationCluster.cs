@@ -1,5 +1,4 @@
 using Zenvatix.Matter.Control.Common.Interfaces.DeviceToControl;
-using Zenvatix.Matter.Control.Common.Interfaces.Generic;
 using Zenvatix.Matter.Core.Utilities.Clusters;
 using Zenvatix.Matter.Core.Utilities.MessageFrames;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
@@ -143,7 +142,7 @@ namespace Zenvatix.Matter.Control.Clusters.BooleanStateConfiguration
                 }
             };
 
-            MessageFrame commandRequestResp = await SingleParameterCommandRequest((byte)BooleanConfigCommand.SuppressAlarmCommand, myCommandData, "SuppressAlarmCommandAsync()", false);
+            MessageFrame commandRequestResp = await SingleParameterCommandRequest((byte)BooleanConfigCommand.SuppressAlarm, myCommandData, "SuppressAlarmCommandAsync()", false);
 
             CheckStatusResponse("SuppressAlarmCommandAsync()", commandRequestResp);
         }
@@ -158,7 +157,7 @@ namespace Zenvatix.Matter.Control.Clusters.BooleanStateConfiguration
                 }
             };
 
-            MessageFrame commandRequestResp = await SingleParameterCommandRequest((byte)BooleanConfigCommand.EnableDisableAlarmCommand, myCommandData, "EnableDisableAlarmCommandAsync()", false);
+            MessageFrame commandRequestResp = await SingleParameterCommandRequest((byte)BooleanConfigCommand.EnableDisableAlarm, myCommandData, "EnableDisableAlarmCommandAsync()", false);
             CheckStatusResponse("EnableDisableAlarmCommandAsync()", commandRequestResp);
         }
 

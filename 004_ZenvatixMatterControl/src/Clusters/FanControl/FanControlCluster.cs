@@ -1,23 +1,17 @@
 /*
  * Keeps the last reported fan-control attribute values and forwards each one, as an int, to its
- * display callback through UIThreadComms. It also sends the Step command. Attribute reports arrive
+ * display callback through BasicStatusReceiver. It also sends the Step command. Attribute reports arrive
  * through ProcessData, which decodes the TLV element to a ushort, stores it in the matching field
  * and then calls only that attribute's callback. The callbacks are plain properties with no
  * default value, so a caller sets the ones it wants before reports arrive. StepCommandAsync packs
- * its three arguments into a TLV structure, sends it through SendInteractionMessage and passes the
- * response to IsResponseCommandWithStatusAndLog.
+ * its three arguments into a TLV structure, sends it through SingleParameterCommandRequest and passes
+ * the response to CheckStatusResponse.
  */
 using System;
-using Zenvatix.Matter.Commands.Interaction.Invoke;
-using Zenvatix.Matter.Core.Communication;
-using Zenvatix.Matter.Core.Communication.Holders.Payload;
 using Zenvatix.Matter.Core.Connection;
 using Zenvatix.Matter.Core.Utilities;
 using Zenvatix.Matter.Core.Utilities.Clusters;
-using Zenvatix.Matter.Core.Utilities.MessageFrames.Headers.ProtocolHeader;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
-using Zenvatix.Matter.Core.Utilities.Securing;
-using Zenvatix.Matter.Shared.ExtensionMethods;
 using Zenvatix.Matter.Control.Logging;
 
 namespace Zenvatix.Matter.Control.Clusters.FanControl
@@ -56,7 +50,7 @@ namespace Zenvatix.Matter.Control.Clusters.FanControl
 
         /// <summary>
         /// Each callback receives the new value of one attribute; a callback left unset is still
-        /// passed to UIThreadComms, as null.
+        /// passed to BasicStatusReceiver, as null.
         /// </summary>
         private IntDisplayDelegate _fanModeCallback;
         public IntDisplayDelegate FanModeCallback
@@ -133,14 +127,14 @@ namespace Zenvatix.Matter.Control.Clusters.FanControl
                             // This enum cast has no range check either: a value of 9 with no
                             // FanMode member is stored and sent to the callback as 9.
                             _fanMode = (FanMode)TlvConverter.ConvertToUshort(data);
-                            UIThreadComms(FanModeCallback, (int)_fanMode);
+                            BasicStatusReceiver(FanModeCallback, (int)_fanMode);
                         }
                         return;
 
                     case FanControlAttribute.FanModeSequence:
                         {
                             _fanModeSequence = (FanModeSequence)TlvConverter.ConvertToUshort(data);
-                            UIThreadComms(FanModeSequenceCallback, (int)_fanModeSequence);
+                            BasicStatusReceiver(FanModeSequenceCallback, (int)_fanModeSequence);
                         }
                         return;
 
@@ -150,14 +144,14 @@ namespace Zenvatix.Matter.Control.Clusters.FanControl
                             // because a ushort is never negative, so a reported 150 becomes 100
                             // and 40 stays 40.
                             _percentSetting = Math.Min(Math.Max((ushort)0, TlvConverter.ConvertToUshort(data)), (ushort)100);
-                            UIThreadComms(PercentSettingCallback, _percentSetting);
+                            BasicStatusReceiver(PercentSettingCallback, _percentSetting);
                         }
                         return;
 
                     case FanControlAttribute.PercentCurrent:
                         {
                             _percentCurrent = Math.Min(Math.Max((ushort)0, TlvConverter.ConvertToUshort(data)), (ushort)100);
-                            UIThreadComms(PercentCurrentCallback, _percentCurrent);
+                            BasicStatusReceiver(PercentCurrentCallback, _percentCurrent);
                         }
                         return;
 
@@ -166,28 +160,28 @@ namespace Zenvatix.Matter.Control.Clusters.FanControl
                             // Speeds are stored as reported, with no cap against _speedMax, so a
                             // SpeedSetting above SpeedMax is kept as it is.
                             _speedMax = TlvConverter.ConvertToUshort(data);
-                            UIThreadComms(SpeedMaxCallback, _speedMax);
+                            BasicStatusReceiver(SpeedMaxCallback, _speedMax);
                         }
                         return;
 
                     case FanControlAttribute.SpeedSetting:
                         {
                             _speedSetting = TlvConverter.ConvertToUshort(data);
-                            UIThreadComms(SpeedSettingCallback, _speedSetting);
+                            BasicStatusReceiver(SpeedSettingCallback, _speedSetting);
                         }
                         return;
 
                     case FanControlAttribute.SpeedCurrent:
                         {
                             _speedCurrent = TlvConverter.ConvertToUshort(data);
-                            UIThreadComms(SpeedCurrentCallback, _speedCurrent);
+                            BasicStatusReceiver(SpeedCurrentCallback, _speedCurrent);
                         }
                         return;
 
                     case FanControlAttribute.AirflowDirection:
                         {
                             _airflowDirection = (AirFlowDirection)TlvConverter.ConvertToUshort(data);
-                            UIThreadComms(AirflowDirectionCallback, (int)_airflowDirection);
+                            BasicStatusReceiver(AirflowDirectionCallback, (int)_airflowDirection);
                         }
                         return;
                 }
@@ -205,11 +199,11 @@ namespace Zenvatix.Matter.Control.Clusters.FanControl
             bool lowestOff = lowestOffValue == 1;
             // The fields are tagged 0 for direction, 1 for wrap and 2 for lowest-off, inside a
             // structure that carries context-specific tag 1.
-            TlvStructure fields = new TlvStructure(new TlvTag(TagControl.ContextSpecificTag, 1)) { Children = { new TlvUnsignedInteger((ulong)direction, new TlvTag(TagControl.ContextSpecificTag, 0)), new TlvBoolean(wrap, new TlvTag(TagControl.ContextSpecificTag, 1)), new TlvBoolean(lowestOff, new TlvTag(TagControl.ContextSpecificTag, 2)) } };
+            TlvStructure fields = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1)) { Children = { new TlvUnsignedInteger((ulong)direction, new TlvTag(TagControl.ContextSpecific, 0)), new TlvBoolean(wrap, new TlvTag(TagControl.ContextSpecific, 1)), new TlvBoolean(lowestOff, new TlvTag(TagControl.ContextSpecific, 2)) } };
 
-            var response = await SendInteractionMessage(0, fields, Commands.FanControl.Step, false);
-            // The boolean result is discarded, so a failing status changes nothing in this class.
-            IsResponseCommandWithStatusAndLog(Commands.FanControl.Step, response);
+            var response = await SingleParameterCommandRequest((byte)FanControlCommand.Step, fields, "StepCommandAsync", false);
+            // The status result is discarded, so a failing status changes nothing in this class.
+            CheckStatusResponse("StepCommandAsync", response);
         }
     }
 }

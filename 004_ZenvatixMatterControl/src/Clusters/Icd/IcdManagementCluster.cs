@@ -1,6 +1,4 @@
-using Zenvatix.Matter.Core.Connection.Messages.InteractionModel.InvokeMessage;
 using Zenvatix.Matter.Core.Utilities.Clusters;
-using Zenvatix.Matter.Core.Utilities.Clusters.IcdManagement;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
 using Zenvatix.Matter.Shared;
 

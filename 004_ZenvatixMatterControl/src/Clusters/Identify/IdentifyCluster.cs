@@ -48,46 +48,46 @@ public class IdentifyCluster : AMatterCluster, IClusterDataProcessor
         {
             case IdentifyAttribute.IdentifyTime:
                 _time = TlvConverter.ConvertToUshort(data);
-                CustomConvert.TryAction(IdentifyTimeCallback, _time);
+                BasicStatusReceiver(IdentifyTimeCallback, _time);
                 break;
             case IdentifyAttribute.IdentifyType:
                 _type = (IdentifyType)TlvConverter.ConvertToUshort(data);
-                CustomConvert.TryAction(IdentifyTypeCallback, (byte)_type);
+                BasicStatusReceiver(IdentifyTypeCallback, (byte)_type);
                 break;
         }
     }
 
     public async void IdentifyCommandAsync(ushort identifyTime)
     {
-        var tlv = new TlvStructure(new TlvTag(0x1, 1))
+        var tlv = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1))
                   {
                       Children =
                       {
                           new TlvUnsignedInteger(identifyTime,
-                                                 new TlvTag(0x1, 0))
+                                                 new TlvTag(TagControl.ContextSpecific, 0))
                       }
                   };
 
-        var message = await SendRequestAsync(0x00, tlv, CommandHelper.GetNodeId()).ConfigureAwait(false);
+        var message = await SingleParameterCommandRequest(0x00, tlv, "IdentifyCommandAsync", false).ConfigureAwait(false);
 
-        ReadTransaction(CommandHelper.GetNodeId(), message);
+        CheckStatusResponse("IdentifyCommandAsync", message);
     }
     
     public async void TriggerEffectCommandAsync(ushort effectId)
     {
-        var tlv = new TlvStructure(new TlvTag(0x1, 1))
+        var tlv = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1))
                   {
                       Children =
                       {
                           new TlvUnsignedInteger((byte)effectId,
-                                                 new TlvTag(0x1, 0)),
+                                                 new TlvTag(TagControl.ContextSpecific, 0)),
                           new TlvUnsignedInteger(0,
-                                                 new TlvTag(0x1, 1))
+                                                 new TlvTag(TagControl.ContextSpecific, 1))
                       }
                   };
 
-        var message = await SendRequestAsync(0x40, tlv, CommandHelper.GetNodeId()).ConfigureAwait(false);
+        var message = await SingleParameterCommandRequest(0x40, tlv, "TriggerEffectCommandAsync", false).ConfigureAwait(false);
 
-        ReadTransaction(CommandHelper.GetNodeId(), message);
+        CheckStatusResponse("TriggerEffectCommandAsync", message);
     }
 }

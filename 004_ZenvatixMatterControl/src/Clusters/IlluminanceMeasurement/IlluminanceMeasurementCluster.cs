@@ -74,27 +74,27 @@ public class IlluminanceMeasurementCluster : AMatterCluster, IClusterDataProcess
         {
             case IlluminanceAttribute.MeasuredValue:
                 _measuredValue = TlvConverter.ConvertToUshort(data);
-                CustomConvert.TryAction(MeasuredValueCallback, _measuredValue);
+                BasicStatusReceiver(MeasuredValueCallback, _measuredValue);
 
                 break;
             case IlluminanceAttribute.MinMeasuredValue:
                 _minMeasuredValue = TlvConverter.ConvertToUshort(data);
-                CustomConvert.TryAction(MinMeasuredValueCallback, _minMeasuredValue);
+                BasicStatusReceiver(MinMeasuredValueCallback, _minMeasuredValue);
 
                 break;
             case IlluminanceAttribute.MaxMeasuredValue:
                 _maxMeasuredValue = TlvConverter.ConvertToUshort(data);
-                CustomConvert.TryAction(MaxMeasuredValueCallback, _maxMeasuredValue);
+                BasicStatusReceiver(MaxMeasuredValueCallback, _maxMeasuredValue);
 
                 break;
             case IlluminanceAttribute.Tolerance:
                 _tolerance = TlvConverter.ConvertToUshort(data);
-                CustomConvert.TryAction(ToleranceCallback, _tolerance);
+                BasicStatusReceiver(ToleranceCallback, _tolerance);
 
                 break;
             case IlluminanceAttribute.LightSensorType:
                 _lightSensorType = TlvConverter.ConvertToUshort(data);
-                CustomConvert.TryAction(LightSensorTypeCallback, _lightSensorType);
+                BasicStatusReceiver(LightSensorTypeCallback, _lightSensorType);
 
                 break;
         }

@@ -69,22 +69,22 @@ public class LevelControlCluster : AMatterCluster, IClusterDataProcessor
                 _current = (byte)TlvConverter.ConvertToUshort(data);
 
                 var current = SafeDataConversions.ScaleValue(_current, _maxValue != 0 ? _maxValue : (ushort)254, 65535);
-                CustomConvert.TryAction(CurrentLevelCallback, current);
+                BasicStatusReceiver(CurrentLevelCallback, current);
 
                 break;
             case LevelControlAttribute.RemainingTime:
                 _remainingTime = TlvConverter.ConvertToUshort(data);
-                CustomConvert.TryAction(RemainingTimeCallback, _remainingTime);
+                BasicStatusReceiver(RemainingTimeCallback, _remainingTime);
 
                 break;
             case LevelControlAttribute.MinLevel:
                 _minValue = (byte)TlvConverter.ConvertToUshort(data);
-                CustomConvert.TryAction(MinLevelCallback, _minValue);
+                BasicStatusReceiver(MinLevelCallback, _minValue);
 
                 break;
             case LevelControlAttribute.MaxLevel:
                 _maxValue = (byte)TlvConverter.ConvertToUshort(data);
-                CustomConvert.TryAction(MaxLevelCallback, _maxValue);
+                BasicStatusReceiver(MaxLevelCallback, _maxValue);
 
                 break;
         }
@@ -92,22 +92,25 @@ public class LevelControlCluster : AMatterCluster, IClusterDataProcessor
 
     public async void MoveToLevelCommandAsync(ushort level, ushort transitionTime, ushort withOnOff)
     {
-        await CommandHelper.DelayCommand().ConfigureAwait(false);
+        if (await CommandHelper.DelayCommand().ConfigureAwait(false))
+        {
+            return;
+        }
 
         var value = SafeDataConversions.ScaleValue(level, 65535, _maxValue != 0 ? _maxValue : (ushort)254);
 
-        var tlv = new TlvStructure(new TlvTag(0x1, 1))
+        var tlv = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1))
                   {
                       Children =
                       {
                           new TlvUnsignedInteger(value,
-                                                 new TlvTag(0x1, 0)),
+                                                 new TlvTag(TagControl.ContextSpecific, 0)),
                           new TlvUnsignedInteger(transitionTime,
-                                                 new TlvTag(0x1, 1)),
+                                                 new TlvTag(TagControl.ContextSpecific, 1)),
                           new TlvUnsignedInteger(0,
-                                                 new TlvTag(0x1, 2)),
+                                                 new TlvTag(TagControl.ContextSpecific, 2)),
                           new TlvUnsignedInteger(0,
-                                                 new TlvTag(0x1, 3))
+                                                 new TlvTag(TagControl.ContextSpecific, 3))
                       }
                   };
 
@@ -116,14 +119,14 @@ public class LevelControlCluster : AMatterCluster, IClusterDataProcessor
                                                 LevelControlCommand.MoveToLevelWithOnOff
                                                 : LevelControlCommand.MoveToLevel);
 
-        var message = await SendRequestAsync((byte)command, tlv, CommandHelper.GetNodeId()).ConfigureAwait(false);
+        var message = await SingleParameterCommandRequest((byte)command, tlv, "MoveToLevelCommandAsync", false).ConfigureAwait(false);
 
-        var result = ReadTransaction(CommandHelper.GetNodeId(), message);
+        var result = CheckStatusResponse("MoveToLevelCommandAsync", message);
 
-        if (result == StatusCode.Ok)
+        if (result == StatusCode.Success)
         {
             _current = (byte)SafeDataConversions.ScaleValue(level, 65535, _maxValue != 0 ? _maxValue : (ushort)254);
-            CustomConvert.TryAction(CurrentLevelCallback, level);
+            BasicStatusReceiver(CurrentLevelCallback, level);
         }
     }
 }

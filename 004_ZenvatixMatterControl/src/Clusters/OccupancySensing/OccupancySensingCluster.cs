@@ -54,17 +54,17 @@ public class OccupancySensingCluster : AMatterCluster, IClusterDataProcessor
         {
             case OccupancyAttribute.Occupancy:
                 _occupied = TlvConverter.ConvertToUshort(data) == 1;
-                CustomConvert.TryAction(OccupiedCallback, _occupied);
+                BasicStatusReceiver(OccupiedCallback, _occupied);
 
                 break;
             case OccupancyAttribute.OccupancySensorType:
                 _type = (OccupancySensorType)TlvConverter.ConvertToUshort(data);
-                CustomConvert.TryAction(TypeCallback, (int)_type);
+                BasicStatusReceiver(TypeCallback, (int)_type);
 
                 break;
             case OccupancyAttribute.HoldTime:
                 _holdTime = TlvConverter.ConvertToUshort(data);
-                CustomConvert.TryAction(HoldTimeCallback, _holdTime);
+                BasicStatusReceiver(HoldTimeCallback, _holdTime);
 
                 break;
         }

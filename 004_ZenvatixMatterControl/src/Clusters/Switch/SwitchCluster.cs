@@ -58,17 +58,17 @@ namespace Zenvatix.Matter.Control.Clusters.Switch
             {
                 case SwitchAttribute.NumberOfPositions:
                     mNumPositions = TlvConverter.ConvertToUshort(data);
-                    DisplayInt(NumPositionCallback, mNumPositions);
+                    BasicStatusReceiver(NumPositionCallback, mNumPositions);
                     break;
 
                 case SwitchAttribute.CurrentPosition:
                     mCurrentPosition = TlvConverter.ConvertToUshort(data);
-                    DisplayInt(CurrentPositionCallback, mCurrentPosition);
+                    BasicStatusReceiver(CurrentPositionCallback, mCurrentPosition);
                     break;
 
                 case SwitchAttribute.MultiPressMax:
                     mMultiPressMax = TlvConverter.ConvertToUshort(data);
-                    DisplayInt(MultiPressMaxCallback, mMultiPressMax);
+                    BasicStatusReceiver(MultiPressMaxCallback, mMultiPressMax);
                     break;
             }
         }

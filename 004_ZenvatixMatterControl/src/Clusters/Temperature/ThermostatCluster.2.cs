@@ -19,3 +19,10 @@ namespace Zenvatix.Matter.Control.Clusters.Temperature
         SetpointRaiseLower = 0x00,
     }
 }
+
+namespace Zenvatix.Matter.Control.Clusters.Thermostat
+{
+    public enum ControlSequenceOfOperation : uint { }
+
+    public enum SystemMode : uint { }
+}

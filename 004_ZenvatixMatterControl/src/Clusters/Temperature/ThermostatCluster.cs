@@ -7,13 +7,8 @@
  * the base cluster's command call, without touching the cached fields.
  */
 using System;
-using Zenvatix.Matter.Control.Devices;
 using Zenvatix.Matter.Core.Utilities.Clusters;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
-using Zenvatix.Matter.Shared.Cluster;
-using Zenvatix.Matter.Shared.Commissioning;
-using Zenvatix.Matter.Shared.Utilities;
-using Zenvatix.Matter.Shared.Utilities.Discovery;
 using Zenvatix.Matter.Control.Clusters.Thermostat;
 
 namespace Zenvatix.Matter.Control.Clusters.Temperature
@@ -88,35 +83,35 @@ namespace Zenvatix.Matter.Control.Clusters.Temperature
                         // Store first, then notify, so the field and the callback agree; every
                         // case below follows the same order.
                         _localTemp = TlvConverter.ConvertToInt(data);
-                        FireIntValueChanged(LocalTempCallback, _localTemp);
+                        BasicStatusReceiver(LocalTempCallback, _localTemp);
                         break;
                     case ThermostatAttribute.OutdoorTemperature:
                         _outsideTemp = TlvConverter.ConvertToInt(data);
-                        FireIntValueChanged(OutdoorTempCallback, _outsideTemp);
+                        BasicStatusReceiver(OutdoorTempCallback, _outsideTemp);
                         break;
                     case ThermostatAttribute.AbsMinHeatSetpointLimit:
                         _absMinHeat = TlvConverter.ConvertToInt(data);
-                        FireIntValueChanged(AbsMinHeatCallback, _absMinHeat);
+                        BasicStatusReceiver(AbsMinHeatCallback, _absMinHeat);
                         break;
                     case ThermostatAttribute.AbsMaxHeatSetpointLimit:
                         _absMaxHeat = TlvConverter.ConvertToInt(data);
-                        FireIntValueChanged(AbsMaxHeatCallback, _absMaxHeat);
+                        BasicStatusReceiver(AbsMaxHeatCallback, _absMaxHeat);
                         break;
                     case ThermostatAttribute.AbsMinCoolSetpointLimit:
                         _absMinCool = TlvConverter.ConvertToInt(data);
-                        FireIntValueChanged(AbsMinCoolCallback, _absMinCool);
+                        BasicStatusReceiver(AbsMinCoolCallback, _absMinCool);
                         break;
                     case ThermostatAttribute.AbsMaxCoolSetpointLimit:
                         _absMaxCool = TlvConverter.ConvertToInt(data);
-                        FireIntValueChanged(AbsMaxCoolCallback, _absMaxCool);
+                        BasicStatusReceiver(AbsMaxCoolCallback, _absMaxCool);
                         break;
                     case ThermostatAttribute.OccupiedCoolSettingPoint:
                         _occupiedCool = TlvConverter.ConvertToInt(data);
-                        FireIntValueChanged(OccupiedCoolSettingPointCallback, _occupiedCool);
+                        BasicStatusReceiver(OccupiedCoolSettingPointCallback, _occupiedCool);
                         break;
                     case ThermostatAttribute.OccupiedHeatSettingPoint:
                         _occupiedHeat = TlvConverter.ConvertToInt(data);
-                        FireIntValueChanged(OccupiedHeatSettingPointCallback, _occupiedHeat);
+                        BasicStatusReceiver(OccupiedHeatSettingPointCallback, _occupiedHeat);
                         break;
                     case ThermostatAttribute.ControlSequenceOfOperation:
                         // These two attributes are read as unsigned values and cast to their
@@ -124,11 +119,11 @@ namespace Zenvatix.Matter.Control.Clusters.Temperature
                         // a reported 4 is stored as (SystemMode)4 and passed to SystemModeCallback
                         // as 4.
                         _ctrlSeqOfOperation = (ControlSequenceOfOperation)TlvConverter.ConvertToUint(data);
-                        FireIntValueChanged(ControlSequenceOfOperationCallback, (int)_ctrlSeqOfOperation);
+                        BasicStatusReceiver(ControlSequenceOfOperationCallback, (int)_ctrlSeqOfOperation);
                         break;
                     case ThermostatAttribute.SystemMode:
                         _sysMode = (SystemMode)TlvConverter.ConvertToUint(data);
-                        FireIntValueChanged(SystemModeCallback, (int)_sysMode);
+                        BasicStatusReceiver(SystemModeCallback, (int)_sysMode);
                         break;
                 }
             }
@@ -143,24 +138,22 @@ namespace Zenvatix.Matter.Control.Clusters.Temperature
         {
             // The command arguments form a TLV structure tagged with context tag 1, holding mode
             // under context tag 0 and amount under context tag 1.
-            TlvStructure cmdData = new TlvStructure(new TlvTag(TagControl.ContextSpecific1Byte, 1));
+            TlvStructure cmdData = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1));
 
             // mode is written as an unsigned integer, widened from ushort without any change in
             // value.
             cmdData.Children.Add(new TlvUnsignedInteger((ulong)mode,
-                new TlvTag(TagControl.ContextSpecific1Byte, 0)));
+                new TlvTag(TagControl.ContextSpecific, 0)));
 
-            // amount is widened from ushort to long before it is written as a signed integer, so
-            // the value sent always lies between 0 and 65535.
-            cmdData.Children.Add(new TlvSignedInteger((long)amount,
-                new TlvTag(TagControl.ContextSpecific1Byte, 1)));
+            // amount is read as a signed 16-bit value, so 65535 lowers the setpoint by one step.
+            cmdData.Children.Add(new TlvSignedInteger((long)(short)amount,
+                new TlvTag(TagControl.ContextSpecific, 1)));
 
             // Sends command id 0 on this cluster with the built structure, passing the method name
             // along with the call.
-            var setPointResponse = await InvokeCommandAsync((byte)0, cmdData, nameof(SetpointRaiseLowerAsync), false);
-            // Runs only after the awaited response arrives, and throws if that response reports an
-            // error.
-            ThrowIfError(nameof(SetpointRaiseLowerAsync), setPointResponse);
+            var setPointResponse = await SingleParameterCommandRequest((byte)0, cmdData, nameof(SetpointRaiseLowerAsync), false);
+            // Runs only after the awaited response arrives, and reports its status.
+            CheckStatusResponse(nameof(SetpointRaiseLowerAsync), setPointResponse);
         }
     }
 }

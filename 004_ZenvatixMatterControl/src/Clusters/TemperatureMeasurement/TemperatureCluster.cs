@@ -6,10 +6,6 @@
  */
 using Zenvatix.Matter.Core.Utilities.Clusters;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
-using Zenvatix.Matter.Shared.Cluster;
-using Zenvatix.Matter.Shared.Commissioning;
-using Zenvatix.Matter.Shared.Utilities;
-using Zenvatix.Matter.Shared.Utilities.Discovery;
 
 namespace Zenvatix.Matter.Control.Clusters.TemperatureMeasurement
 {
@@ -51,21 +47,23 @@ namespace Zenvatix.Matter.Control.Clusters.TemperatureMeasurement
                         // stored before its callback fires, so the field already holds the value
                         // the callback is given.
                         _measured = TlvConverter.ConvertToInt(data);
-                        this.FireIntValueChanged(MeasuredCallback, _measured);
+                        this.BasicStatusReceiver(MeasuredCallback, _measured);
                         break;
                     case TemperatureAttribute.MinMeasuredValue:
                         _min = TlvConverter.ConvertToInt(data);
-                        this.FireIntValueChanged(MinMeasuredCallback, _min);
+                        this.BasicStatusReceiver(MinMeasuredCallback, _min);
                         break;
                     case TemperatureAttribute.MaxMeasuredValue:
                         _max = TlvConverter.ConvertToInt(data);
-                        this.FireIntValueChanged(MaxMeasuredCallback, _max);
+                        this.BasicStatusReceiver(MaxMeasuredCallback, _max);
                         break;
                     case TemperatureAttribute.Tolerance:
                         _tolerance = TlvConverter.ConvertToInt(data);
-                        this.FireIntValueChanged(ToleranceCallback, _tolerance);
+                        this.BasicStatusReceiver(ToleranceCallback, _tolerance);
                         break;
                 }
         }
     }
+
+    public enum TemperatureAttribute : ushort { MeasuredValue = 0x0000, MinMeasuredValue = 0x0001, MaxMeasuredValue = 0x0002, Tolerance = 0x0003 }
 }

@@ -468,47 +468,47 @@ namespace Zenvatix.Matter.Control.Clusters.WindowCovering
             {
                 case WindowCoveringAttribute.Type:
                     this.typeFeature = (WindowCoveringType)TlvConverter.ConvertToUshort(data);
-                    this.DisplayValueUnquoted(this.TypeCallback, (ushort)this.typeFeature);
+                    this.BasicStatusReceiver(this.TypeCallback, (ushort)this.typeFeature);
                     break;
                 case WindowCoveringAttribute.CurrentPositionLift:
                     this.currentPositionLiftFeature = TlvConverter.ConvertToUshort(data);
-                    this.DisplayValueUnquoted(this.CurrentPositionLiftCallback, this.currentPositionLiftFeature);
+                    this.BasicStatusReceiver(this.CurrentPositionLiftCallback, this.currentPositionLiftFeature);
                     break;
                 case WindowCoveringAttribute.CurrentPositionTilt:
                     this.currentPositionTiltFeature = TlvConverter.ConvertToUshort(data);
-                    this.DisplayValueUnquoted(this.CurrentPositionTiltCallback, this.currentPositionTiltFeature);
+                    this.BasicStatusReceiver(this.CurrentPositionTiltCallback, this.currentPositionTiltFeature);
                     break;
                 case WindowCoveringAttribute.CurrentPositionLiftPercentage:
                     this.currentPositionLiftPercentageFeature = TlvConverter.ConvertToUshort(data);
-                    this.DisplayValueUnquoted(this.CurrentPositionLiftPercentageCallback, this.currentPositionLiftPercentageFeature);
+                    this.BasicStatusReceiver(this.CurrentPositionLiftPercentageCallback, this.currentPositionLiftPercentageFeature);
                     break;
                 case WindowCoveringAttribute.CurrentPositionTiltPercentage:
                     this.currentPositionTiltPercentageFeature = TlvConverter.ConvertToUshort(data);
-                    this.DisplayValueUnquoted(this.CurrentPositionTiltPercentageCallback, this.currentPositionTiltPercentageFeature);
+                    this.BasicStatusReceiver(this.CurrentPositionTiltPercentageCallback, this.currentPositionTiltPercentageFeature);
                     break;
                 case WindowCoveringAttribute.OperationalStatus:
                     this.operationalStatusFeature = TlvConverter.ConvertToUshort(data);
-                    this.DisplayValueUnquoted(this.OperationalStatusCallback, this.operationalStatusFeature);
+                    this.BasicStatusReceiver(this.OperationalStatusCallback, this.operationalStatusFeature);
                     break;
                 case WindowCoveringAttribute.TargetPositionLiftPercent100ths:
                     this.targetPositionLiftPercent100thsFeature = TlvConverter.ConvertToUshort(data);
-                    this.DisplayValueUnquoted(this.TargetPositionLiftPercent100thsCallback, this.targetPositionLiftPercent100thsFeature);
+                    this.BasicStatusReceiver(this.TargetPositionLiftPercent100thsCallback, this.targetPositionLiftPercent100thsFeature);
                     break;
                 case WindowCoveringAttribute.TargetPositionTiltPercent100ths:
                     this.targetPositionTiltPercent100thsFeature = TlvConverter.ConvertToUshort(data);
-                    this.DisplayValueUnquoted(this.TargetPositionTiltPercent100thsCallback, this.targetPositionTiltPercent100thsFeature);
+                    this.BasicStatusReceiver(this.TargetPositionTiltPercent100thsCallback, this.targetPositionTiltPercent100thsFeature);
                     break;
                 case WindowCoveringAttribute.EndProductType:
                     this.endProductTypeFeature = (EndProductType)TlvConverter.ConvertToUshort(data);
-                    this.DisplayValueUnquoted(this.EndProductTypeCallback, (ushort)this.endProductTypeFeature);
+                    this.BasicStatusReceiver(this.EndProductTypeCallback, (ushort)this.endProductTypeFeature);
                     break;
                 case WindowCoveringAttribute.CurrentPositionLiftPercent100ths:
                     this.currentPositionLiftPercent100thsFeature = TlvConverter.ConvertToUshort(data);
-                    this.DisplayValueUnquoted(this.CurrentPositionLiftPercent100thsCallback, this.currentPositionLiftPercent100thsFeature);
+                    this.BasicStatusReceiver(this.CurrentPositionLiftPercent100thsCallback, this.currentPositionLiftPercent100thsFeature);
                     break;
                 case WindowCoveringAttribute.CurrentPositionTiltPercent100ths:
                     this.currentPositionTiltPercent100thsFeature = TlvConverter.ConvertToUshort(data);
-                    this.DisplayValueUnquoted(this.CurrentPositionTiltPercent100thsCallback, this.currentPositionTiltPercent100thsFeature);
+                    this.BasicStatusReceiver(this.CurrentPositionTiltPercent100thsCallback, this.currentPositionTiltPercent100thsFeature);
                     break;
                 case WindowCoveringAttribute.Mode:
                     this.modeFeature = TlvConverter.ConvertToUshort(data);
@@ -528,19 +528,19 @@ namespace Zenvatix.Matter.Control.Clusters.WindowCovering
         /// <param name="value">Value.</param>
         private void DisplaySafetyStatusValues(ushort value)
         {
-            this.DisplayValueUnquoted(this.SafetyStatusCallback, value);
-            this.DisplayValueUnquoted(this.SafetyStatusRemoteLockoutCallback, (ushort)(value & 0x01));
-            this.DisplayValueUnquoted(this.SafetyStatusTamperDetectionCallback, (ushort)((value >> 1) & 0x01));
-            this.DisplayValueUnquoted(this.SafetyStatusFailedCommunicationCallback, (ushort)((value >> 2) & 0x01));
-            this.DisplayValueUnquoted(this.SafetyStatusPositionFailureCallback, (ushort)((value >> 3) & 0x01));
-            this.DisplayValueUnquoted(this.SafetyStatusThermalProtectionCallback, (ushort)((value >> 4) & 0x01));
-            this.DisplayValueUnquoted(this.SafetyStatusObstacleDetectedCallback, (ushort)((value >> 5) & 0x01));
-            this.DisplayValueUnquoted(this.SafetyStatusPowerCallback, (ushort)((value >> 6) & 0x01));
-            this.DisplayValueUnquoted(this.SafetyStatusStopInputCallback, (ushort)((value >> 7) & 0x01));
-            this.DisplayValueUnquoted(this.SafetyStatusMotorJammedCallback, (ushort)((value >> 8) & 0x01));
-            this.DisplayValueUnquoted(this.SafetyStatusHardwareFailureCallback, (ushort)((value >> 9) & 0x01));
-            this.DisplayValueUnquoted(this.SafetyStatusManualOperationCallback, (ushort)((value >> 10) & 0x01));
-            this.DisplayValueUnquoted(this.SafetyStatusProtectionCallback, (ushort)((value >> 11) & 0x01));
+            this.BasicStatusReceiver(this.SafetyStatusCallback, value);
+            this.BasicStatusReceiver(this.SafetyStatusRemoteLockoutCallback, (ushort)(value & 0x01));
+            this.BasicStatusReceiver(this.SafetyStatusTamperDetectionCallback, (ushort)((value >> 1) & 0x01));
+            this.BasicStatusReceiver(this.SafetyStatusFailedCommunicationCallback, (ushort)((value >> 2) & 0x01));
+            this.BasicStatusReceiver(this.SafetyStatusPositionFailureCallback, (ushort)((value >> 3) & 0x01));
+            this.BasicStatusReceiver(this.SafetyStatusThermalProtectionCallback, (ushort)((value >> 4) & 0x01));
+            this.BasicStatusReceiver(this.SafetyStatusObstacleDetectedCallback, (ushort)((value >> 5) & 0x01));
+            this.BasicStatusReceiver(this.SafetyStatusPowerCallback, (ushort)((value >> 6) & 0x01));
+            this.BasicStatusReceiver(this.SafetyStatusStopInputCallback, (ushort)((value >> 7) & 0x01));
+            this.BasicStatusReceiver(this.SafetyStatusMotorJammedCallback, (ushort)((value >> 8) & 0x01));
+            this.BasicStatusReceiver(this.SafetyStatusHardwareFailureCallback, (ushort)((value >> 9) & 0x01));
+            this.BasicStatusReceiver(this.SafetyStatusManualOperationCallback, (ushort)((value >> 10) & 0x01));
+            this.BasicStatusReceiver(this.SafetyStatusProtectionCallback, (ushort)((value >> 11) & 0x01));
         }
 
         /// <summary>
@@ -549,10 +549,11 @@ namespace Zenvatix.Matter.Control.Clusters.WindowCovering
         /// <param name="value">Value.</param>
         private void DisplayModeValues(ushort value)
         {
-            this.DisplayValueUnquoted(this.ModeMotorDirectionReversedCallback, (ushort)((value) & 0x01));
-            this.DisplayValueUnquoted(this.ModeCalibrationModeCallback, (ushort)((value >> 1) & 0x01));
-            this.DisplayValueUnquoted(this.ModeMaintenanceModeCallback, (ushort)((value >> 2) & 0x01));
-            this.DisplayValueUnquoted(this.ModeLedFeedbackCallback, (ushort)((value >> 3) & 0x01));
+            this.BasicStatusReceiver(this.ModeCallback, value);
+            this.BasicStatusReceiver(this.ModeMotorDirectionReversedCallback, (ushort)((value) & 0x01));
+            this.BasicStatusReceiver(this.ModeCalibrationModeCallback, (ushort)((value >> 1) & 0x01));
+            this.BasicStatusReceiver(this.ModeMaintenanceModeCallback, (ushort)((value >> 2) & 0x01));
+            this.BasicStatusReceiver(this.ModeLedFeedbackCallback, (ushort)((value >> 3) & 0x01));
 
             return;
         }
@@ -563,8 +564,8 @@ namespace Zenvatix.Matter.Control.Clusters.WindowCovering
         public async void OpenCommandAsync()
         {
             // Send the Open command
-            var resp = await this.Send((byte)WindowCoveringCommand.WindowCovering_Open, this.ControllerAddress, this.GenericSettings.SessionType, false);
-            this.ProcessStatus(this.GenericSettings.ExchangeId, resp);
+            var resp = await this.SingleParameterCommandRequest((byte)WindowCoveringCommand.WindowCovering_Open, null, "OpenCommandAsync", false);
+            this.CheckStatusResponse("OpenCommandAsync", resp);
         }
 
         /// <summary>
@@ -573,8 +574,8 @@ namespace Zenvatix.Matter.Control.Clusters.WindowCovering
         public async void CloseCommandAsync()
         {
             // Send the Close command
-            var resp = await this.Send((byte)WindowCoveringCommand.WindowCovering_Close, this.ControllerAddress, this.GenericSettings.SessionType, false);
-            this.ProcessStatus(this.GenericSettings.ExchangeId, resp);
+            var resp = await this.SingleParameterCommandRequest((byte)WindowCoveringCommand.WindowCovering_Close, null, "CloseCommandAsync", false);
+            this.CheckStatusResponse("CloseCommandAsync", resp);
         }
 
         /// <summary>
@@ -583,8 +584,8 @@ namespace Zenvatix.Matter.Control.Clusters.WindowCovering
         public async void StopCommandAsync()
         {
             // Send the Stop command
-            var resp = await this.Send((byte)WindowCoveringCommand.WindowCovering_Stop, this.ControllerAddress, this.GenericSettings.SessionType, false);
-            this.ProcessStatus(this.GenericSettings.ExchangeId, resp);
+            var resp = await this.SingleParameterCommandRequest((byte)WindowCoveringCommand.WindowCovering_Stop, null, "StopCommandAsync", false);
+            this.CheckStatusResponse("StopCommandAsync", resp);
         }
 
         /// <summary>
@@ -594,20 +595,20 @@ namespace Zenvatix.Matter.Control.Clusters.WindowCovering
         public async void GoToLiftCommandAsync(ushort liftValue)
         {
             // Build the structure
-            var data = new TlvStructure(new TlvTag(TagControl.FullyQualified,1))
+            var data = new TlvStructure(new TlvTag(TagControl.ContextSpecific,1))
             {
                 Children = {
-                    new TlvUnsignedInteger(liftValue, new TlvTag(TagControl.FullyQualified, 0))
+                    new TlvUnsignedInteger(liftValue, new TlvTag(TagControl.ContextSpecific, 0))
                 }
             };
 
             // Send the GoToLiftValue command
-            var resp = await this.Send((byte)WindowCoveringCommand.WindowCovering_GoToLiftValue, data, this.GenericSettings.SessionType, false);
-            if (this.ProcessStatus(this.GenericSettings.ExchangeId, resp) == StatusCode.Success)
+            var resp = await this.SingleParameterCommandRequest((byte)WindowCoveringCommand.WindowCovering_GoToLiftValue, data, "GoToLiftValue", false);
+            if (this.CheckStatusResponse("GoToLiftValue", resp) == StatusCode.Success)
             {
                 this.currentPositionLiftFeature = liftValue;
                 // Update the attribute value if we need to
-                this.DisplayValueUnquoted(this.CurrentPositionLiftCallback, this.currentPositionLiftFeature);
+                this.BasicStatusReceiver(this.CurrentPositionLiftCallback, this.currentPositionLiftFeature);
             }
         }
 
@@ -618,20 +619,20 @@ namespace Zenvatix.Matter.Control.Clusters.WindowCovering
         public async void GoToLiftPercentageCommandAsync(ushort liftPercentValue)
         {
             // Build the structure
-            var data = new TlvStructure(new TlvTag(TagControl.FullyQualified, 1))
+            var data = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1))
             {
                 Children = {
-                    new TlvUnsignedInteger(liftPercentValue, new TlvTag(TagControl.FullyQualified, 0))
+                    new TlvUnsignedInteger(liftPercentValue, new TlvTag(TagControl.ContextSpecific, 0))
                 }
             };
 
             // Send the GoToLiftPercentage command
-            var resp = await this.Send((byte)WindowCoveringCommand.WindowCovering_GoToLiftPercentage, data, this.GenericSettings.SessionType, false);
-            if (this.ProcessStatus(this.GenericSettings.ExchangeId, resp) == StatusCode.Success)
+            var resp = await this.SingleParameterCommandRequest((byte)WindowCoveringCommand.WindowCovering_GoToLiftPercentage, data, "GoToLiftPercentage", false);
+            if (this.CheckStatusResponse("GoToLiftPercentage", resp) == StatusCode.Success)
             {
                 this.targetPositionLiftPercent100thsFeature = liftPercentValue;
                 // Update the attribute value if we need to
-                this.DisplayValueUnquoted(this.TargetPositionLiftPercent100thsCallback, this.targetPositionLiftPercent100thsFeature);
+                this.BasicStatusReceiver(this.TargetPositionLiftPercent100thsCallback, this.targetPositionLiftPercent100thsFeature);
             }
         }
 
@@ -642,20 +643,20 @@ namespace Zenvatix.Matter.Control.Clusters.WindowCovering
         public async void GoToTiltCommandAsync(ushort tiltValue)
         {
             // Build the structure
-            var data = new TlvStructure(new TlvTag(TagControl.FullyQualified, 1))
+            var data = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1))
             {
                 Children = {
-                    new TlvUnsignedInteger(tiltValue, new TlvTag(TagControl.FullyQualified, 0))
+                    new TlvUnsignedInteger(tiltValue, new TlvTag(TagControl.ContextSpecific, 0))
                 }
             };
 
             // Send the GoToTiltValue command
-            var resp = await this.Send((byte)WindowCoveringCommand.WindowCovering_GoToTiltValue, data, this.GenericSettings.SessionType, false);
-            if (this.ProcessStatus(this.GenericSettings.ExchangeId, resp) == StatusCode.Success)
+            var resp = await this.SingleParameterCommandRequest((byte)WindowCoveringCommand.WindowCovering_GoToTiltValue, data, "GoToTiltValue", false);
+            if (this.CheckStatusResponse("GoToTiltValue", resp) == StatusCode.Success)
             {
                 this.currentPositionTiltFeature = tiltValue;
                 // Update the attribute value if we need to
-                this.DisplayValueUnquoted(this.CurrentPositionTiltCallback, this.currentPositionTiltFeature);
+                this.BasicStatusReceiver(this.CurrentPositionTiltCallback, this.currentPositionTiltFeature);
             }
         }
 
@@ -666,20 +667,20 @@ namespace Zenvatix.Matter.Control.Clusters.WindowCovering
         public async void GoToTiltPercentageCommandAsync(ushort tiltPercentValue)
         {
             // Build the structure
-            var data = new TlvStructure(new TlvTag(TagControl.FullyQualified, 1))
+            var data = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1))
             {
                 Children = {
-                    new TlvUnsignedInteger(tiltPercentValue, new TlvTag(TagControl.FullyQualified, 0))
+                    new TlvUnsignedInteger(tiltPercentValue, new TlvTag(TagControl.ContextSpecific, 0))
                 }
             };
 
             // Send the GoToTiltPercentage command
-            var resp = await this.Send((byte)WindowCoveringCommand.WindowCovering_GoToTiltPercentage, data, this.GenericSettings.SessionType, false);
-            if (this.ProcessStatus(this.GenericSettings.ExchangeId, resp) == StatusCode.Success)
+            var resp = await this.SingleParameterCommandRequest((byte)WindowCoveringCommand.WindowCovering_GoToTiltPercentage, data, "GoToTiltPercentage", false);
+            if (this.CheckStatusResponse("GoToTiltPercentage", resp) == StatusCode.Success)
             {
                 this.targetPositionTiltPercent100thsFeature = tiltPercentValue;
                 // Update the attribute value if we need to
-                this.DisplayValueUnquoted(this.TargetPositionTiltPercent100thsCallback, this.targetPositionTiltPercent100thsFeature);
+                this.BasicStatusReceiver(this.TargetPositionTiltPercent100thsCallback, this.targetPositionTiltPercent100thsFeature);
             }
         }
     }
