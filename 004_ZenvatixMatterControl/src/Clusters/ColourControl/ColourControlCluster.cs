@@ -1,6 +1,4 @@
-using Zenvatix.Matter.Core.Connection.Messages.InteractionModel.InvokeMessage;
 using Zenvatix.Matter.Core.Utilities.Clusters;
-using Zenvatix.Matter.Core.Utilities.Clusters.ColourControl;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
 using Zenvatix.Matter.Shared;
 
@@ -106,5 +104,120 @@ namespace Zenvatix.Matter.Control.Clusters.ColourControl
         Stop = 0x00,
         Up = 0x01,
         Down = 0x03,
+    }
+
+    /// <summary>
+    /// Colour Control cluster (0x0300): hue, saturation and colour temperature commands and their attributes.
+    /// </summary>
+    public class ColourControlCluster : AMatterCluster, IClusterDataProcessor
+    {
+        public IntDisplayDelegate ColourModeCallback { get; set; }
+        public IntDisplayDelegate ColourTemperatureMiredsCallback { get; set; }
+        public IntDisplayDelegate CurrentHueCallback { get; set; }
+        public IntDisplayDelegate CurrentSaturationCallback { get; set; }
+        public IntDisplayDelegate MaxColourTemperatureMiredsCallback { get; set; }
+        public IntDisplayDelegate MinColourTemperatureMiredsCallback { get; set; }
+        public IntDisplayDelegate RemainingTimeCallback { get; set; }
+        public IntDisplayDelegate SupportsColourLoopCallback { get; set; }
+        public IntDisplayDelegate SupportsColourTemperatureCallback { get; set; }
+        public IntDisplayDelegate SupportsEnhancedHueCallback { get; set; }
+        public IntDisplayDelegate SupportsHueSaturationCallback { get; set; }
+
+        public ColourControlCluster()
+        {
+            Cluster = Cluster.ColourControl;
+        }
+
+        public void ProcessData(ushort attribute, ATlvElement data)
+        {
+            if (data == null)
+            {
+                return;
+            }
+
+            switch ((ColourControlAttribute)attribute)
+            {
+                case ColourControlAttribute.CurrentHue:
+                    BasicStatusReceiver(CurrentHueCallback, TlvConverter.ConvertToUshort(data));
+                    break;
+                case ColourControlAttribute.CurrentSaturation:
+                    BasicStatusReceiver(CurrentSaturationCallback, TlvConverter.ConvertToUshort(data));
+                    break;
+                case ColourControlAttribute.RemainingTime:
+                    BasicStatusReceiver(RemainingTimeCallback, TlvConverter.ConvertToUshort(data));
+                    break;
+                case ColourControlAttribute.ColourTemperatureMireds:
+                    BasicStatusReceiver(ColourTemperatureMiredsCallback, TlvConverter.ConvertToUshort(data));
+                    break;
+                case ColourControlAttribute.ColourMode:
+                    BasicStatusReceiver(ColourModeCallback, TlvConverter.ConvertToUshort(data));
+                    break;
+                case ColourControlAttribute.ColourTempPhysicalMinMireds:
+                    BasicStatusReceiver(MinColourTemperatureMiredsCallback, TlvConverter.ConvertToUshort(data));
+                    break;
+                case ColourControlAttribute.ColourTempPhysicalMaxMireds:
+                    BasicStatusReceiver(MaxColourTemperatureMiredsCallback, TlvConverter.ConvertToUshort(data));
+                    break;
+                case ColourControlAttribute.ColourCapabilities:
+                    ushort capabilities = TlvConverter.ConvertToUshort(data);
+                    BasicStatusReceiver(SupportsHueSaturationCallback, (capabilities & 0x01) != 0);
+                    BasicStatusReceiver(SupportsEnhancedHueCallback, (capabilities & 0x02) != 0);
+                    BasicStatusReceiver(SupportsColourLoopCallback, (capabilities & 0x04) != 0);
+                    BasicStatusReceiver(SupportsColourTemperatureCallback, (capabilities & 0x10) != 0);
+                    break;
+            }
+        }
+
+        public void MoveToHueAsync(ushort hue, ushort direction, ushort transitionTime) => SendAsync(ColourControlCommand.MoveToHue, hue, direction, transitionTime);
+
+        public void CycleHueUpAsync(ushort rate) => SendAsync(ColourControlCommand.MoveHue, (ushort)MoveMode.Up, rate);
+
+        public void CycleHueDownAsync(ushort rate) => SendAsync(ColourControlCommand.MoveHue, (ushort)MoveMode.Down, rate);
+
+        public void StopHueAsync(ushort rate) => SendAsync(ColourControlCommand.MoveHue, (ushort)MoveMode.Stop, rate);
+
+        public void IncrementHueAsync(ushort stepSize, ushort transitionTime) => SendAsync(ColourControlCommand.StepHue, (ushort)MoveMode.Up, stepSize, transitionTime);
+
+        public void DecrementHueAsync(ushort stepSize, ushort transitionTime) => SendAsync(ColourControlCommand.StepHue, (ushort)MoveMode.Down, stepSize, transitionTime);
+
+        public void MoveToSaturationAsync(ushort saturation, ushort transitionTime) => SendAsync(ColourControlCommand.MoveToSaturation, saturation, transitionTime);
+
+        public void MoveSaturationUpAsync(ushort rate) => SendAsync(ColourControlCommand.MoveSaturation, (ushort)MoveMode.Up, rate);
+
+        public void MoveSaturationDownAsync(ushort rate) => SendAsync(ColourControlCommand.MoveSaturation, (ushort)MoveMode.Down, rate);
+
+        public void StopSaturationAsync(ushort rate) => SendAsync(ColourControlCommand.MoveSaturation, (ushort)MoveMode.Stop, rate);
+
+        public void IncrementSaturationAsync(ushort stepSize, ushort transitionTime) => SendAsync(ColourControlCommand.StepSaturation, (ushort)MoveMode.Up, stepSize, transitionTime);
+
+        public void DecrementSaturationAsync(ushort stepSize, ushort transitionTime) => SendAsync(ColourControlCommand.StepSaturation, (ushort)MoveMode.Down, stepSize, transitionTime);
+
+        public void MoveToHueAndSaturationAsync(ushort hue, ushort saturation, ushort transitionTime) => SendAsync(ColourControlCommand.MoveToHueAndSaturation, hue, saturation, transitionTime);
+
+        public void MoveToColourTemperatureAsync(ushort mireds, ushort transitionTime) => SendAsync(ColourControlCommand.MoveToColourTemperature, mireds, transitionTime);
+
+        public void MoveColourTemperatureUpAsync(ushort rate, ushort min, ushort max) => SendAsync(ColourControlCommand.MoveColourTemperature, (ushort)MoveMode.Up, rate, min, max);
+
+        public void MoveColourTemperatureDownAsync(ushort rate, ushort min, ushort max) => SendAsync(ColourControlCommand.MoveColourTemperature, (ushort)MoveMode.Down, rate, min, max);
+
+        public void StopColourTemperatureAsync(ushort rate, ushort min, ushort max) => SendAsync(ColourControlCommand.MoveColourTemperature, (ushort)MoveMode.Stop, rate, min, max);
+
+        public void IncrementColourTemperatureAsync(ushort stepSize, ushort transitionTime, ushort min, ushort max) => SendAsync(ColourControlCommand.StepColourTemperature, (ushort)MoveMode.Up, stepSize, transitionTime, min, max);
+
+        public void DecrementColourTemperatureAsync(ushort stepSize, ushort transitionTime, ushort min, ushort max) => SendAsync(ColourControlCommand.StepColourTemperature, (ushort)MoveMode.Down, stepSize, transitionTime, min, max);
+
+        /// <summary>
+        /// Sends the fields in tag order 0.., then OptionsMask and OptionsOverride (0).
+        /// </summary>
+        private async void SendAsync(ColourControlCommand command, params ushort[] fields)
+        {
+            var tlv = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1));
+            for (int i = 0; i < fields.Length + 2; i++)
+            {
+                tlv.Children.Add(new TlvUnsignedInteger(i < fields.Length ? fields[i] : 0u, new TlvTag(TagControl.ContextSpecific, (ulong)i)));
+            }
+
+            CheckStatusResponse(command.ToString(), await SingleParameterCommandRequest((byte)command, tlv, command.ToString(), false));
+        }
     }
 }

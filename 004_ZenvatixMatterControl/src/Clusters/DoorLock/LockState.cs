@@ -1,5 +1,3 @@
-using Zenvatix.Matter.Core.Connection.Messages.InteractionModel.InvokeMessage;
-using Zenvatix.Matter.Core.Utilities.Clusters.DoorLock;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
 using Zenvatix.Matter.Shared;
 

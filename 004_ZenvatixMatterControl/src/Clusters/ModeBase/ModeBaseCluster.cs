@@ -72,23 +72,23 @@ public class ModeBaseCluster : AMatterCluster
     {
         newMode--;
 
-        var tlv = new TlvStructure(new TlvTag(0x1, 1))
+        var tlv = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1))
                   {
                       Children =
                       {
                           new TlvUnsignedInteger((byte)newMode,
-                                                 new TlvTag(0x1, 0))
+                                                 new TlvTag(TagControl.ContextSpecific, 0))
                       }
                   };
 
-        var message = await SendRequestAsync(0x00, tlv, CommandHelper.GetNodeId()).ConfigureAwait(false);
+        var message = await SingleParameterCommandRequest(0x00, tlv, "ChangeToMode", false).ConfigureAwait(false);
 
-        var result = ReadTransaction(CommandHelper.GetNodeId(), message);
+        var result = CheckStatusResponse("ChangeToMode", message);
 
-        if (result == StatusCode.Ok)
+        if (result == StatusCode.Success)
         {
-            CurrentMode = (byte)newMode;
-            CustomConvert.TryAction(CurrentModeCallback, CurrentMode);
+            CurrentMode = (byte)(newMode + OFFSET);
+            BasicStatusReceiver(CurrentModeCallback, CurrentMode);
         }
     }
 

@@ -6,9 +6,7 @@ using Zenvatix.Matter.Core;
 using Zenvatix.Matter.Core.Utilities;
 using Zenvatix.Matter.Core.Utilities.Clusters;
 using Zenvatix.Matter.Core.Utilities.MessageFrames;
-using Zenvatix.Matter.Core.Utilities.Security;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
-using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv.TlvTypes;
 using Zenvatix.Matter.Shared;
 
 namespace Zenvatix.Matter.Control.Clusters.RvcOperationalState
@@ -20,7 +18,7 @@ namespace Zenvatix.Matter.Control.Clusters.RvcOperationalState
         /// </summary>
         public RvcOperationalStateCluster()
         {
-            Cluster = Zenvatix.Matter.Core.Utilities.Clusters.Cluster.RvcOperationalState;
+            Cluster = Zenvatix.Matter.Core.Utilities.Clusters.Cluster.RobotVacuumOperationalState;
         }
 
         private static string ReturnText = "";
@@ -30,7 +28,7 @@ namespace Zenvatix.Matter.Control.Clusters.RvcOperationalState
         /// </summary>
         public async void GoHomeAsync()
         {
-            var response = await this.SendCommandAsync(0x80, MessageId, ReturnText, false);
+            var response = await SingleParameterCommandRequest(0x80, null, ReturnText, false);
             this.GoHomeResponse(response, ReturnText);
         }
 
@@ -55,16 +53,16 @@ namespace Zenvatix.Matter.Control.Clusters.RvcOperationalState
                     {
                         base.CurrentOperationalPhase = OperationalPhaseList[currentPhase];
                     }
-                    this.CallBack(this.CurrentPhaseCallback, this.CurrentOperationalPhase);
+                    this.BasicStatusReceiver(this.CurrentPhaseCallback, this.CurrentOperationalPhase);
                     break;
                 case OperationalState.OperationalStateAttribute.CountdownTime:
-                    base.CountdownTime = (ushort)TlvConverter.ConvertToUlong(data);
-                    this.CallBack(this.CountdownTimeCallback, this.CountdownTime);
+                    base.CountdownTime = TlvConverter.ConvertToUint(data);
+                    this.BasicStatusReceiver(this.CountdownTimeCallback, (int)this.CountdownTime);
                     break;
                 case OperationalState.OperationalStateAttribute.OperationalState:
 
                     this.CurrentOperationalState = (OperationalState.CurrentOperationalState)TlvConverter.ConvertToUshort(data);
-                    this.CallBack(this.OperationalStateCallback, (ushort)this.CurrentOperationalState);
+                    this.BasicStatusReceiver(this.OperationalStateCallback, (ushort)this.CurrentOperationalState);
                     break;
                 case OperationalState.OperationalStateAttribute.OperationalError:
                     this.ProcessOperationalErrorTlv(data);
@@ -82,7 +80,7 @@ namespace Zenvatix.Matter.Control.Clusters.RvcOperationalState
                 var errorState = ((element as ATlvContainer).GetTlvElement(0ul));
                 var errorStateId = (byte)TlvConverter.ConvertToUshort(errorState);
 
-                this.CallBack(this.OperationalErrorCallback, (ushort)errorStateId);
+                this.BasicStatusReceiver(this.OperationalErrorCallback, (ushort)errorStateId);
             }
             catch (Exception ex)
             {
@@ -102,13 +100,13 @@ namespace Zenvatix.Matter.Control.Clusters.RvcOperationalState
             if (messageFrame == null)
             {
                 builder.Append(StatusCode.Failure);
-                this.WriteLog(builder.ToString());
-                this.CallBack(this.CommandEnumCallback, (ushort)MtrControlReturn.UnableToCompleteOperation);
+                this.TriggerCommandResult(builder.ToString());
+                this.BasicStatusReceiver(this.CommandEnumCallback, (ushort)MtrControlReturn.UnableToCompleteOperation);
                 return;
             }
             try
             {
-                var invokeResponse = new Core.Utilities.MessageFrames.InvokeRequestResponse(messageFrame, this.MatterDevice.EncryptionKeys.R2iKey, true, true, this.MatterDevice.Node.NodeId);
+                var invokeResponse = new Core.Utilities.MessageFrames.InvokeRequestResponse(messageFrame, GetMatterDevice().EncryptionKeys.R2iKey, true, true, GetMatterDevice().GetDevice().NodeId);
 
                 var aTlvElement = invokeResponse.GetResponseValue();
                 var aTlvContainer = aTlvElement as ATlvContainer;
@@ -127,13 +125,21 @@ namespace Zenvatix.Matter.Control.Clusters.RvcOperationalState
                     builder.Append(":");
                     builder.Append(returnValue);
                 }
-                this.WriteLog(builder.ToString());
-                this.CallBack(this.CommandEnumCallback, (ushort)returnValue);
+                this.TriggerCommandResult(builder.ToString());
+                this.BasicStatusReceiver(this.CommandEnumCallback, (ushort)returnValue);
             }
             catch (Exception ex)
             {
                 Logger.Error(this.Cluster.ToString(), "GoHomeResponse", $"failed to process the response for messageId {messageId} with exception {ex}");
             }
         }
+    }
+
+    public enum MtrControlReturn : byte
+    {
+        NoError = 0x00,
+        UnableToStartOrResume = 0x01,
+        UnableToCompleteOperation = 0x02,
+        CommandInvalidInState = 0x03,
     }
 }

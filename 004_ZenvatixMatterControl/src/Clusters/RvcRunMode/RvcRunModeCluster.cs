@@ -2,7 +2,6 @@ using System;
 using Zenvatix.Matter.Control.Clusters.ModeBase;
 using Zenvatix.Matter.Core.Utilities.Clusters;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
-using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv.TlvTypes;
 using Zenvatix.Matter.Shared;
 
 namespace Zenvatix.Matter.Control.Clusters.RvcRunMode
@@ -14,7 +13,7 @@ namespace Zenvatix.Matter.Control.Clusters.RvcRunMode
         /// </summary>
         public RvcRunModeCluster()
         {
-            base.Cluster = Core.Utilities.Clusters.Cluster.RvcRunMode;
+            base.Cluster = Core.Utilities.Clusters.Cluster.RobotVacuumRunMode;
         }
 
         /// <summary>
@@ -37,16 +36,16 @@ namespace Zenvatix.Matter.Control.Clusters.RvcRunMode
                     break;
                 case ModeBaseAttribute.CurrentMode:
                     CurrentMode = (byte)(TlvConverter.ConvertToUint(data) + (uint)1); // We increment the value by 1 as for some reasone this is 1 lower than what is reported.
-                    CallBack(this.CurrentModeCallback, this.CurrentMode);
+                    BasicStatusReceiver(this.CurrentModeCallback, this.CurrentMode);
                     break;
                 case ModeBaseAttribute.StartUpMode:
                     StartUpMode = (byte)(TlvConverter.ConvertToUint(data) + (uint)1); // We increment the value by 1 as for some reasone this is 1 lower than what is reported.
-                    CallBack(this.StartUpModeCallback, this.StartUpMode);
+                    BasicStatusReceiver(this.StartUpModeCallback, this.StartUpMode);
 
                     break;
                 case ModeBaseAttribute.OnMode:
                     OnMode = (byte)(TlvConverter.ConvertToUint(data) + (uint)1); // We increment the value by 1 as for some reasone this is 1 lower than what is reported.
-                    CallBack(this.OnModeCallback, this.OnMode);
+                    BasicStatusReceiver(this.OnModeCallback, this.OnMode);
                     break;
                 default:
                     break;

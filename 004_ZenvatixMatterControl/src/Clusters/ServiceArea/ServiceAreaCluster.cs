@@ -3,9 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Zenvatix.Matter.Core.Utilities;
 using Zenvatix.Matter.Core.Utilities.Clusters;
-using Zenvatix.Matter.Core.Utilities.Messages;
 using Zenvatix.Matter.Core.Utilities.MessageFrames;
-using Zenvatix.Matter.Core.Utilities.Serialisation.Interfaces;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
 using Zenvatix.Matter.Shared;
 
@@ -52,14 +50,14 @@ namespace Zenvatix.Matter.Control.Clusters.ServiceArea
                     break;
                 
                 case ServiceAreaAttribute.CurrentArea:
-                    mCurrentArea = TlvConverter.ConvertToUshort(data);
-                    DisplayInt(CurrentAreaCallback, (ushort)mCurrentArea);
+                    mCurrentArea = TlvConverter.ConvertToUint(data);
+                    BasicStatusReceiver(CurrentAreaCallback, (ushort)mCurrentArea);
                     break;
 
                 case ServiceAreaAttribute.EstimatedEndTime:
                 {
-                    mEstimatedEndTime = TlvConverter.ConvertToUshort(data);
-                    DisplayInt(EstimatedEndTimeCallback, (ushort)mEstimatedEndTime);
+                    mEstimatedEndTime = TlvConverter.ConvertToUint(data);
+                    BasicStatusReceiver(EstimatedEndTimeCallback, (ushort)mEstimatedEndTime);
                     break;
                 }
             }
@@ -160,7 +158,7 @@ namespace Zenvatix.Matter.Control.Clusters.ServiceArea
                     Children = { areas }
                 };
 
-                var frame = await SendInvokeCommandAsync((byte)ServiceAreaCommand.SelectAreas, tlvStructure, ClientCluster, false);
+                var frame = await SingleParameterCommandRequest((byte)ServiceAreaCommand.SelectAreas, tlvStructure, "SelectAreas", false);
 
                 ProcessCommandResponse(frame);
             }
@@ -176,19 +174,19 @@ namespace Zenvatix.Matter.Control.Clusters.ServiceArea
             StatusCode defaultStatus = StatusCode.Failure;
             if (frame == null)
             {
-                DisplayString(string.Format("Failed showing service areas: {0}", defaultStatus));
+                TriggerCommandResult(string.Format("Failed showing service areas: {0}", defaultStatus));
                 return;
             }
 
             try 
             {
                 bool encrypted = true;
-                InvokeRequestResponse response = new InvokeRequestResponse(frame, base.ClusterInformation.EncryptionKeys.R2iKey, encrypted, true, base.ClusterInformation.Node().NodeId);
+                InvokeRequestResponse response = new InvokeRequestResponse(frame, GetMatterDevice().EncryptionKeys.R2iKey, encrypted, true, GetMatterDevice().GetDevice().NodeId);
                 ushort status = TlvConverter.ConvertToUshort(response.GetResponseValue());
 
                 if (status <= 3)
                 {
-                    DisplayString(string.Format("Failed showing service areas: {0}", (SelectAreasStatus)(byte)status));
+                    TriggerCommandResult(string.Format(status == 0 ? "Service areas selected: {0}" : "Failed showing service areas: {0}", (SelectAreasStatus)(byte)status));
                     return;
                 }
                 else
@@ -202,7 +200,7 @@ namespace Zenvatix.Matter.Control.Clusters.ServiceArea
             }
             
             // show response if serialising failed for some reason
-            DisplayString(string.Format("Failed showing service areas: {0}", defaultStatus));
+            TriggerCommandResult(string.Format("Failed showing service areas: {0}", defaultStatus));
         }
 
         #endregion
@@ -223,7 +221,7 @@ namespace Zenvatix.Matter.Control.Clusters.ServiceArea
                     Children = { skippedArea }
                 };
 
-                var frame = await SendInvokeCommandAsync((byte)ServiceAreaCommand.SkipArea, tlvStructure, ClientCluster, false);
+                var frame = await SingleParameterCommandRequest((byte)ServiceAreaCommand.SkipArea, tlvStructure, "SkipArea", false);
 
                 ProcessSkipAreaCommandResponse(frame);
             }
@@ -239,19 +237,19 @@ namespace Zenvatix.Matter.Control.Clusters.ServiceArea
             StatusCode defaultStatus = StatusCode.Failure;
             if (frame == null)
             {
-                DisplayString(string.Format("Failed skipping service area: {0}", defaultStatus));
+                TriggerCommandResult(string.Format("Failed skipping service area: {0}", defaultStatus));
                 return;
             }
 
             try
             {
                 bool encrypted = true;
-                InvokeRequestResponse response = new InvokeRequestResponse(frame, base.ClusterInformation.EncryptionKeys.R2iKey, encrypted, true, base.ClusterInformation.Node().NodeId);
+                InvokeRequestResponse response = new InvokeRequestResponse(frame, GetMatterDevice().EncryptionKeys.R2iKey, encrypted, true, GetMatterDevice().GetDevice().NodeId);
                 ushort opStatus = TlvConverter.ConvertToUshort(response.GetResponseValue());
                 
                 if (opStatus <= 3)
                 {
-                    DisplayString(string.Format("Failed skipping service area: {0}", (SkipAreaStatus)opStatus));
+                    TriggerCommandResult(string.Format(opStatus == 0 ? "Service area skipped: {0}" : "Failed skipping service area: {0}", (SkipAreaStatus)opStatus));
                     return;
                 }
                 else
@@ -265,8 +263,37 @@ namespace Zenvatix.Matter.Control.Clusters.ServiceArea
             }
 
 
-            DisplayString(string.Format("Failed skipping service area: {0}", defaultStatus));
+            TriggerCommandResult(string.Format("Failed skipping service area: {0}", defaultStatus));
         }
         #endregion
+    }
+
+    public enum ServiceAreaAttribute : ushort
+    {
+        SupportedAreas = 0x0000,
+        CurrentArea = 0x0003,
+        EstimatedEndTime = 0x0004,
+    }
+
+    public enum ServiceAreaCommand : byte
+    {
+        SelectAreas = 0x00,
+        SkipArea = 0x02,
+    }
+
+    public enum SelectAreasStatus : byte
+    {
+        Success = 0x00,
+        UnsupportedArea = 0x01,
+        InvalidInMode = 0x02,
+        InvalidSet = 0x03,
+    }
+
+    public enum SkipAreaStatus : byte
+    {
+        Success = 0x00,
+        InvalidAreaList = 0x01,
+        InvalidInMode = 0x02,
+        InvalidSkippedArea = 0x03,
     }
 }
