@@ -14,8 +14,8 @@ using Zenvatix.Matter.Control.Clusters.OccupancySensing;
 using Zenvatix.Matter.Control.Clusters.OnOff;
 using Zenvatix.Matter.Control.Clusters.PowerSource;
 using Zenvatix.Matter.Control.Clusters.RelativeHumidityMeasurement;
-#if CLUSTERS_OF_ISSUES_8_9
 using Zenvatix.Matter.Control.Clusters.RvcCleanMode;
+#if CLUSTERS_OF_ISSUES_8_9
 using Zenvatix.Matter.Control.Clusters.RvcOperationalState;
 using Zenvatix.Matter.Control.Clusters.RvcRunMode;
 using Zenvatix.Matter.Control.Clusters.ServiceArea;
@@ -46,8 +46,8 @@ namespace Zenvatix.Matter.Control.Control
 			{ Cluster.OnOff, () => new OnOffCluster() },
 			{ Cluster.PowerSource, () => new PowerSourceCluster() },
 			{ Cluster.RelativeHumidityMeasurement, () => new HumidityCluster() },
+			{ Cluster.RobotVacuumCleanMode, () => new RvcCleanModeCluster() },
 #if CLUSTERS_OF_ISSUES_8_9
-			{ Cluster.RvcCleanMode, () => new RvcCleanModeCluster() },
 			{ Cluster.RvcOperationalState, () => new RvcOperationalStateCluster() },
 			{ Cluster.RvcRunMode, () => new RvcRunModeCluster() },
 			{ Cluster.ServiceArea, () => new ServiceAreaCluster() },
