@@ -71,7 +71,7 @@ const endpoints = [
     [9, D.HumiditySensorDevice, { relativeHumidityMeasurement: { measuredValue: 4500, minMeasuredValue: 0, maxMeasuredValue: 10000 } }],
     [10, D.TemperatureSensorDevice, { temperatureMeasurement: { measuredValue: 2150, minMeasuredValue: -4000, maxMeasuredValue: 8000 } }],
     [11, D.LightSensorDevice, { illuminanceMeasurement: { measuredValue: 10000, minMeasuredValue: 1, maxMeasuredValue: 65534 } }],
-    [12, D.OccupancySensorDevice, { occupancySensing: { occupancy: { occupied: false }, occupancySensorType: 0, occupancySensorTypeBitmap: { pir: true } } }],
+    [12, D.OccupancySensorDevice.with(B.OccupancySensingServer.with("PassiveInfrared")), { occupancySensing: { occupancy: { occupied: false }, occupancySensorType: 0, occupancySensorTypeBitmap: { pir: true } } }],
     [13, D.ThermostatDevice.with(B.ThermostatServer.with("Heating", "Cooling")), {
         thermostat: { localTemperature: 2100, outdoorTemperature: 1000, systemMode: 4, controlSequenceOfOperation: 4,
             occupiedHeatingSetpoint: 2000, occupiedCoolingSetpoint: 2600 } }],

@@ -22,6 +22,7 @@ namespace Zenvatix.Tests.Control
         public const ushort DeviceId = 7;
         public readonly DeviceStandIn Device = new DeviceStandIn(5551);
         public readonly OnOffCluster Light = new OnOffCluster();
+        public readonly Clusters.OtherClusters Others = new Clusters.OtherClusters();
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "control-" + Guid.NewGuid().ToString("N"));
 
         public ControlFixture()
