@@ -1247,7 +1247,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
         catch (Exception ex)
         {
             _ = Logger.Warning("ConnectedDevice", "ConnectedDevice",
-                "KeepActive failed for " + FriendlyName + ": " + ex.Message, Array.Empty<object>());
+                "RemoveFabric failed for " + FriendlyName + ": " + ex.Message, Array.Empty<object>());
             return false;
         }
     }
