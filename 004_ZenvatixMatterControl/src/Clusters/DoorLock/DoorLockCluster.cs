@@ -1,4 +1,7 @@
+using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
+using Zenvatix.Matter.Core.Utilities;
 using Zenvatix.Matter.Core.Utilities.Clusters;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
 
@@ -21,12 +24,13 @@ namespace Zenvatix.Matter.Control.Clusters.DoorLock
         LockDoor = 0x00,
         UnlockDoor = 0x01,
         UnlockWithTimeout = 0x03,
+        SetUser = 0x1A,
+        ClearUser = 0x1D,
         SetCredential = 0x22,
-        ClearCredential = 0x26,
     }
 
     /// <summary>
-    /// Door Lock cluster (0x0101). PIN codes are kept as PIN credentials (SetCredential/ClearCredential); every command is timed.
+    /// Door Lock cluster (0x0101). PIN codes are kept as users with a PIN credential; every command is timed.
     /// </summary>
     public class DoorLockCluster : AMatterCluster, IClusterDataProcessor
     {
@@ -94,9 +98,9 @@ namespace Zenvatix.Matter.Control.Clusters.DoorLock
             }
         }
 
-        public void LockDoorAsync(string pin) => SendAsync(DoorLockCommand.LockDoor, Fields(pin, 0));
+        public void LockDoorAsync(string pin) => _ = SendAsync(DoorLockCommand.LockDoor, Fields(Pin(pin, 0)));
 
-        public void UnlockDoorAsync(string pin) => SendAsync(DoorLockCommand.UnlockDoor, Fields(pin, 0));
+        public void UnlockDoorAsync(string pin) => _ = SendAsync(DoorLockCommand.UnlockDoor, Fields(Pin(pin, 0)));
 
         /// <summary>
         /// The lock has no Toggle: unlocks a locked door, else locks it.
@@ -113,58 +117,49 @@ namespace Zenvatix.Matter.Control.Clusters.DoorLock
             }
         }
 
-        public void UnlockWithTimeOutAsync(ushort timeout, string pin)
+        public void UnlockWithTimeOutAsync(ushort timeout, string pin) =>
+            _ = SendAsync(DoorLockCommand.UnlockWithTimeout, Fields(new TlvUnsignedInteger(timeout, Tag(0)), Pin(pin, 1)));
+
+        /// <summary>
+        /// The lock has no SetPINCode: adds user userId (SetUser), then the PIN as its PIN credential userId (SetCredential).
+        /// </summary>
+        public async void SetPinCodeAsync(ushort userId, ushort userStatus, ushort userType, string pin)
         {
-            var tlv = Fields(pin, 1);
-            tlv.Children.Insert(0, new TlvUnsignedInteger(timeout, new TlvTag(TagControl.ContextSpecific, 0)));
-            SendAsync(DoorLockCommand.UnlockWithTimeout, tlv);
+            var user = Fields(new TlvUnsignedInteger(0, Tag(0)), new TlvUnsignedInteger(userId, Tag(1)), new TlvNull(Tag(2)), new TlvNull(Tag(3)),
+                new TlvUnsignedInteger(userStatus, Tag(4)), new TlvUnsignedInteger(userType, Tag(5)), new TlvNull(Tag(6)));
+            if (await SendAsync(DoorLockCommand.SetUser, user) != StatusCode.Success)
+            {
+                return;
+            }
+
+            var credential = new TlvStructure(Tag(1));
+            credential.Children.Add(new TlvUnsignedInteger(PinCredential, Tag(0)));
+            credential.Children.Add(new TlvUnsignedInteger(userId, Tag(1)));
+            await SendAsync(DoorLockCommand.SetCredential, Fields(new TlvUnsignedInteger(0, Tag(0)), credential,
+                new TlvOctetString(Encoding.ASCII.GetBytes(pin ?? ""), Tag(2)), new TlvUnsignedInteger(userId, Tag(3)), new TlvNull(Tag(4)), new TlvNull(Tag(5))));
         }
 
         /// <summary>
-        /// Adds the PIN as PIN credential userId, for a new user of that status and type.
+        /// The lock has no ClearPINCode: clears user slot and so its PIN (ClearUser).
         /// </summary>
-        public void SetPinCodeAsync(ushort userId, ushort userStatus, ushort userType, string pin)
-        {
-            var tlv = Fields(null, 0);
-            tlv.Children.Add(new TlvUnsignedInteger(0, new TlvTag(TagControl.ContextSpecific, 0)));
-            tlv.Children.Add(Credential(userId, 1));
-            tlv.Children.Add(new TlvOctetString(Encoding.ASCII.GetBytes(pin ?? ""), new TlvTag(TagControl.ContextSpecific, 2)));
-            tlv.Children.Add(new TlvNull(new TlvTag(TagControl.ContextSpecific, 3)));
-            tlv.Children.Add(new TlvUnsignedInteger(userStatus, new TlvTag(TagControl.ContextSpecific, 4)));
-            tlv.Children.Add(new TlvUnsignedInteger(userType, new TlvTag(TagControl.ContextSpecific, 5)));
-            SendAsync(DoorLockCommand.SetCredential, tlv);
-        }
-
-        public void ClearPinCodeAsync(ushort slot)
-        {
-            var tlv = Fields(null, 0);
-            tlv.Children.Add(Credential(slot, 0));
-            SendAsync(DoorLockCommand.ClearCredential, tlv);
-        }
+        public void ClearPinCodeAsync(ushort slot) => _ = SendAsync(DoorLockCommand.ClearUser, Fields(new TlvUnsignedInteger(slot, Tag(0))));
 
         public void ClearAllPinCodesAsync() => ClearPinCodeAsync(0xFFFE);
 
-        private static TlvStructure Fields(string pin, ulong pinTag)
+        private static TlvTag Tag(ulong id) => new TlvTag(TagControl.ContextSpecific, id);
+
+        private static ATlvElement Pin(string pin, ulong tag) => string.IsNullOrEmpty(pin) ? null : new TlvOctetString(Encoding.ASCII.GetBytes(pin), Tag(tag));
+
+        private static TlvStructure Fields(params ATlvElement[] fields)
         {
-            var tlv = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1));
-            if (!string.IsNullOrEmpty(pin))
-            {
-                tlv.Children.Add(new TlvOctetString(Encoding.ASCII.GetBytes(pin), new TlvTag(TagControl.ContextSpecific, pinTag)));
-            }
+            var tlv = new TlvStructure(Tag(1));
+            tlv.Children.AddRange(fields.Where(f => f != null));
             return tlv;
         }
 
-        private static TlvStructure Credential(ushort index, ulong tag)
+        private async Task<StatusCode> SendAsync(DoorLockCommand command, TlvStructure fields)
         {
-            var credential = new TlvStructure(new TlvTag(TagControl.ContextSpecific, tag));
-            credential.Children.Add(new TlvUnsignedInteger(PinCredential, new TlvTag(TagControl.ContextSpecific, 0)));
-            credential.Children.Add(new TlvUnsignedInteger(index, new TlvTag(TagControl.ContextSpecific, 1)));
-            return credential;
-        }
-
-        private async void SendAsync(DoorLockCommand command, TlvStructure fields)
-        {
-            CheckStatusResponse(command.ToString(), await SingleParameterCommandRequest((byte)command, fields, command.ToString(), true));
+            return CheckStatusResponse(command.ToString(), await SingleParameterCommandRequest((byte)command, fields, command.ToString(), true));
         }
     }
 }
