@@ -23,6 +23,7 @@ namespace Zenvatix.Tests.Control
         public readonly DeviceStandIn Device = new DeviceStandIn(5551);
         public readonly OnOffCluster Light = new OnOffCluster();
         public readonly Clusters.OtherClusters Others = new Clusters.OtherClusters();
+        public readonly Clusters.ModuleClusters Modules = new Clusters.ModuleClusters();
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "control-" + Guid.NewGuid().ToString("N"));
 
         public ControlFixture()
