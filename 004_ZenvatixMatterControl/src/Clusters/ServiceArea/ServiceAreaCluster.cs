@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using Zenvatix.Matter.Core.Utilities;
 using Zenvatix.Matter.Core.Utilities.Clusters;
 using Zenvatix.Matter.Core.Utilities.MessageFrames;
@@ -80,7 +81,7 @@ namespace Zenvatix.Matter.Control.Clusters.ServiceArea
                 {
                     //0x80 Structure, AreaID
                     //  0  Unsigned integer, AreaID
-                    //  1  Unsigned integer, AreaType
+                    //  1  Unsigned integer, MapID
                     //  2  Structure
                     //  |-0 Array  label and semantic tags structure 
 
@@ -104,7 +105,7 @@ namespace Zenvatix.Matter.Control.Clusters.ServiceArea
         private void SupportedAreasChanged()
         {
             int index = 0;
-            foreach (var item in mSupportedAreaDict)
+            foreach (var item in mSupportedAreaDict.OrderBy(a => a.Key))
             {
                 SupportedAreaCallback?.Invoke(item.Value, (ushort)index, (ushort)item.Key);
                 index++;
