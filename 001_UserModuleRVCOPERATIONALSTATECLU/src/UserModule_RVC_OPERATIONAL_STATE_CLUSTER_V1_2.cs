@@ -295,9 +295,7 @@ public override object FunctionMain (  object __obj__ )
         __context__.SourceCodeLine = 161;
         WaitForInitializationComplete ( ) ; 
         __context__.SourceCodeLine = 162;
-        // Both ushort parameters widen to int, and every value from 0 to 65535 fits, so the cast
-        // cannot overflow.
-        G_CLUSTER . Initialise ( (int) ( DEVICEID  .Value ), (int) ( ENDPOINTID  .Value ) ) ; 
+        G_CLUSTER . Initialise ( (ushort) ( DEVICEID  .Value ), (ushort) ( ENDPOINTID  .Value ) ) ; 
         
         
     }

@@ -25,7 +25,7 @@ using Zenvatix.Matter.Control;
 using Zenvatix.Matter.Control.Clusters.Thermostat;
 using Zenvatix.Matter.Control.Clusters.OnOff;
 using Zenvatix.Matter.Control.Clusters.LevelControl;
-using Zenvatix.Matter.Control.Clusters.ColorControl;
+using Zenvatix.Matter.Control.Clusters.ColourControl;
 using Zenvatix.Matter.Control.Clusters.DoorLock;
 
 namespace UserModule_ON_OFF_CLUSTER_V1_2

@@ -14,6 +14,9 @@ using Crestron.SimplSharp;
 using Zenvatix.SimplSharp.Matter;
 using Zenvatix.Matter.Control;
 using Zenvatix.Matter.Control.Clusters.ServiceArea;
+using IntDisplayDelegate = Zenvatix.SimplSharp.Matter.IntDisplayDelegate;
+using StringDisplayDelegate = Zenvatix.SimplSharp.Matter.StringDisplayDelegate;
+using AreaDisplayDelegate = Zenvatix.SimplSharp.Matter.AreaDisplayDelegate;
 
 namespace UserModule_SERVICE_AREA_CLUSTER_V1_2
 {
