@@ -24,6 +24,7 @@ namespace Zenvatix.Tests.Control
         public readonly OnOffCluster Light = new OnOffCluster();
         public readonly Clusters.OtherClusters Others = new Clusters.OtherClusters();
         public readonly Clusters.ModuleClusters Modules = new Clusters.ModuleClusters();
+        public readonly SimplSharp.SimplClusters Simpl = new SimplSharp.SimplClusters();
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "control-" + Guid.NewGuid().ToString("N"));
 
         public ControlFixture()
@@ -36,7 +37,7 @@ namespace Zenvatix.Tests.Control
             FabricManager.SaveCommissionedDevice(device);
             MatterPlatform.Licence = new Licence();
             Light.Initialise(DeviceId, 1);
-            new MatterController().Init();
+            new Zenvatix.SimplSharp.Matter.RenvetraMatter().Init();
             Until(() => Connected()?.IsSubscribed == true).Wait();
         }
 
