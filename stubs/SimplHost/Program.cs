@@ -119,9 +119,15 @@ namespace Zenvatix.Stubs.SimplHost
             foreach (StringOutput o in m.m_StringOutputList.Values)
                 o.Changed += v => Print(name + " " + Name(m, o.Number, "__AnalogSerialOutput__"), v);
             m.LogosSimplSharpInitialize();
-            new Thread(() => m.FunctionMain(null)) { IsBackground = true }.Start();
+            Thread main = new Thread(() => m.FunctionMain(null)) { IsBackground = true };
+            main.Start();
             m.InitializationComplete();
+            main.Join();
             Instances[name] = m;
+            // A device already connected takes on the module's cluster when it is resumed.
+            CommissionedDevice saved = FabricManager.LoadCommissionedDevices().Find(d => d.CrestronDeviceId == deviceId);
+            if (saved != null && MatterHub.Current.TryGetDevice(saved.DeviceId, out _))
+                MatterHub.Current.ResumeAsync(saved).Wait();
         }
 
         private static IEnumerable<FieldInfo> Joins(SplusObject m, string kind) =>
