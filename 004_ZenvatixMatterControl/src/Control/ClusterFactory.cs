@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using Zenvatix.Matter.Control.Clusters.BooleanState;
 using Zenvatix.Matter.Control.Clusters.BooleanStateConfiguration;
-#if CLUSTERS_OF_ISSUES_8_9 // cluster classes that issues 8 and 9 bring into the build
 using Zenvatix.Matter.Control.Clusters.ColourControl;
 using Zenvatix.Matter.Control.Clusters.DoorLock;
-#endif
 using Zenvatix.Matter.Control.Clusters.FanControl;
 using Zenvatix.Matter.Control.Clusters.Identify;
 using Zenvatix.Matter.Control.Clusters.IlluminanceMeasurement;
@@ -15,11 +13,9 @@ using Zenvatix.Matter.Control.Clusters.OnOff;
 using Zenvatix.Matter.Control.Clusters.PowerSource;
 using Zenvatix.Matter.Control.Clusters.RelativeHumidityMeasurement;
 using Zenvatix.Matter.Control.Clusters.RvcCleanMode;
-#if CLUSTERS_OF_ISSUES_8_9
 using Zenvatix.Matter.Control.Clusters.RvcOperationalState;
 using Zenvatix.Matter.Control.Clusters.RvcRunMode;
 using Zenvatix.Matter.Control.Clusters.ServiceArea;
-#endif
 using Zenvatix.Matter.Control.Clusters.Switch;
 using Zenvatix.Matter.Control.Clusters.TemperatureMeasurement;
 using Zenvatix.Matter.Control.Clusters.Temperature;
@@ -34,10 +30,8 @@ namespace Zenvatix.Matter.Control.Control
 		{
 			{ Cluster.BooleanState, () => new BooleanStateCluster() },
 			{ Cluster.BooleanStateConfiguration, () => new BooleanStateConfigurationCluster() },
-#if CLUSTERS_OF_ISSUES_8_9
 			{ Cluster.ColourControl, () => new ColourControlCluster() },
 			{ Cluster.DoorLock, () => new DoorLockCluster() },
-#endif
 			{ Cluster.FanControl, () => new FanControlCluster() },
 			{ Cluster.Identify, () => new IdentifyCluster() },
 			{ Cluster.IlluminanceMeasurement, () => new IlluminanceMeasurementCluster() },
@@ -47,11 +41,9 @@ namespace Zenvatix.Matter.Control.Control
 			{ Cluster.PowerSource, () => new PowerSourceCluster() },
 			{ Cluster.RelativeHumidityMeasurement, () => new HumidityCluster() },
 			{ Cluster.RobotVacuumCleanMode, () => new RvcCleanModeCluster() },
-#if CLUSTERS_OF_ISSUES_8_9
-			{ Cluster.RvcOperationalState, () => new RvcOperationalStateCluster() },
-			{ Cluster.RvcRunMode, () => new RvcRunModeCluster() },
+			{ Cluster.RobotVacuumOperationalState, () => new RvcOperationalStateCluster() },
+			{ Cluster.RobotVacuumRunMode, () => new RvcRunModeCluster() },
 			{ Cluster.ServiceArea, () => new ServiceAreaCluster() },
-#endif
 			{ Cluster.Switch, () => new SwitchCluster() },
 			{ Cluster.TemperatureMeasurement, () => new TemperatureCluster() },
 			{ Cluster.Thermostat, () => new ThermostatCluster() },
