@@ -1398,7 +1398,7 @@ namespace Zenvatix.Matter.Control
                                 continue;
                             }
 
-                            if (device.TryMarkStallReported())
+                            if (device.TryBeginResubscribe())
                             {
                                 Logger.Warning(
                                     nameof(OnReaperTick),

@@ -94,10 +94,4 @@ internal sealed partial class ConnectedDevice
     {
         return IsSubscribed && HasClusterInterface(endpoint, cluster);
     }
-
-    /// <summary>Whether this stall is new, i.e. not yet reported and awaiting a resubscribe.</summary>
-    internal bool TryMarkStallReported()
-    {
-        return TryBeginResubscribe();
-    }
 }
