@@ -132,9 +132,7 @@ namespace Zenvatix.Matter.Control.Clusters.DoorLock
                 return;
             }
 
-            var credential = new TlvStructure(Tag(1));
-            credential.Children.Add(new TlvUnsignedInteger(PinCredential, Tag(0)));
-            credential.Children.Add(new TlvUnsignedInteger(userId, Tag(1)));
+            var credential = Fields(new TlvUnsignedInteger(PinCredential, Tag(0)), new TlvUnsignedInteger(userId, Tag(1)));
             await SendAsync(DoorLockCommand.SetCredential, Fields(new TlvUnsignedInteger(0, Tag(0)), credential,
                 new TlvOctetString(Encoding.ASCII.GetBytes(pin ?? ""), Tag(2)), new TlvUnsignedInteger(userId, Tag(3)), new TlvNull(Tag(4)), new TlvNull(Tag(5))));
         }

@@ -42,7 +42,7 @@ namespace Zenvatix.Matter.Control.Clusters.Temperature
         /// <summary>
         /// Each callback is paired with exactly one attribute case in ProcessData. A callback left
         /// unset does not stop its field from being updated, because the assignment happens before
-        /// FireIntValueChanged is called.
+        /// BasicStatusReceiver is called.
         /// </summary>
         public IntDisplayDelegate LocalTempCallback { get; set; }
         public IntDisplayDelegate OutdoorTempCallback { get; set; }
