@@ -1,10 +1,11 @@
 /*
- * Retry policies shared by the library: each runs an async operation up to a fixed number of
- * attempts, logging each failure, pausing between attempts and rethrowing the last exception.
+ * Retry policies shared by the library: each runs an async operation through RetryHelper with its
+ * own number of attempts and pause.
  */
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Zenvatix.Matter.Core.Utilities;
 
 namespace Zenvatix.Matter.Shared;
 
@@ -18,7 +19,6 @@ public static class RetryPolicies
 
 public sealed class RetryPolicy
 {
-    private const string MOD = "Matter/RetryPolicy";
     private readonly string _label;
     private readonly int _attempts;
     private readonly int _delayMs;
@@ -30,20 +30,8 @@ public sealed class RetryPolicy
         _delayMs = delayMs;
     }
 
-    public async Task ExecuteAsync(Func<Task> action, CancellationToken cancellationToken)
+    public Task ExecuteAsync(Func<Task> action, CancellationToken cancellationToken)
     {
-        for (int attempt = 1; ; attempt++)
-        {
-            try
-            {
-                await action();
-                return;
-            }
-            catch (Exception ex) when (attempt < _attempts && !(ex is OperationCanceledException))
-            {
-                Logger.Warning(MOD, nameof(ExecuteAsync), $"FAILED ATTEMPT #{attempt}, {_label}, Exception: {ex.GetType().Name}, Message: {ex.Message}");
-                await Task.Delay(_delayMs, cancellationToken);
-            }
-        }
+        return RetryHelper.RetryAsync(async () => { await action(); return true; }, _label, _attempts, _delayMs, cancellationToken);
     }
 }

@@ -3,6 +3,7 @@
  * attempts, and rethrowing the final exception unchanged.
  */
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using Zenvatix.Matter.Shared;
 
@@ -16,7 +17,7 @@ internal static class RetryHelper
     /// With the defaults there are 4 attempts and at most 3 pauses of 500 ms. A maxRetries below 1
     /// runs nothing and reaches the exception at the end.
     /// </summary>
-    public static async Task<T> RetryAsync<T>(Func<Task<T>> action, string label, int maxRetries = 4, int delayMs = 500)
+    public static async Task<T> RetryAsync<T>(Func<Task<T>> action, string label, int maxRetries = 4, int delayMs = 500, CancellationToken cancellationToken = default)
     {
         for (int attempt = 1; attempt <= maxRetries; attempt++)
         {
@@ -35,7 +36,7 @@ internal static class RetryHelper
                     throw;
                 }
 
-                await Task.Delay(delayMs);
+                await Task.Delay(delayMs, cancellationToken);
             }
         }
 
