@@ -3,6 +3,7 @@
  * as PacketHeader writes it, and the nonce is its security flags byte, the message counter
  * (little-endian) and the source node id as the header carries it (zero without the S flag).
  */
+using System;
 using System.Linq;
 using Org.BouncyCastle.Crypto.Engines;
 using Org.BouncyCastle.Crypto.Modes;
@@ -20,9 +21,18 @@ namespace Zenvatix.Matter.Core.Utilities.Cryptography
             ulong destNodeId, ulong sourceNodeId, byte flags)
         {
             byte[] header = new PacketHeader((MessageFlags)flags, sessionId, messageCounter, destNodeId, sourceNodeId).ToBytes();
-            byte[] sourceNodeIdBytes = ((MessageFlags)flags).HasFlag(MessageFlags.S) ? header.Skip(8).Take(8).ToArray() : new byte[8];
-            byte[] nonce = [header[3], .. header.Skip(4).Take(4), .. sourceNodeIdBytes];
-            return EncryptData(key, payload, nonce, header);
+            return EncryptMessage(payload, key, header);
+        }
+
+        /// <summary>
+        /// For the S | DSIZ8 headers of the message classes. P is cleared: the header on the wire carries no privacy flag.
+        /// </summary>
+        public static byte[] EncryptPayload(byte[] payload, byte[] key, uint messageCounter, ushort sessionId,
+            ulong destNodeId, ulong sourceNodeId, SecurityFlags flags)
+        {
+            byte[] header = new PacketHeader(MessageFlags.S | MessageFlags.DSIZ8, sessionId, messageCounter, destNodeId, sourceNodeId).ToBytes();
+            header[3] = (byte)(flags & ~SecurityFlags.P);
+            return EncryptMessage(payload, key, header);
         }
 
         public static byte[] EncryptData(byte[] key, byte[] plainText, byte[] nonce, byte[] associatedData)
@@ -33,6 +43,13 @@ namespace Zenvatix.Matter.Core.Utilities.Cryptography
             int length = ccm.ProcessBytes(plainText, 0, plainText.Length, output, 0);
             ccm.DoFinal(output, length);
             return output;
+        }
+
+        private static byte[] EncryptMessage(byte[] payload, byte[] key, byte[] header)
+        {
+            byte[] sourceNodeId = ((MessageFlags)header[0]).HasFlag(MessageFlags.S) ? header.Skip(8).Take(8).ToArray() : new byte[8];
+            byte[] nonce = [header[3], .. header.Skip(4).Take(4), .. sourceNodeId];
+            return EncryptData(key, payload, nonce, header);
         }
     }
 }

@@ -68,7 +68,7 @@ namespace Zenvatix.Matter.Core.Utilities.MessageFrames
 
             byte[] payloadBytes = payloadHeaderBytes.Concat(GetTlvBytes()).ToArray();
 
-            byte[] encPayloadBytes = Encryption.EncryptPayload(payloadBytes, _i2rKey, _messageCounter, _sessionId, _destinationNode, _sourceNode, 0x05);
+            byte[] encPayloadBytes = Encryption.EncryptPayload(payloadBytes, _i2rKey, _messageCounter, _sessionId, _destinationNode, _sourceNode, SecurityFlags.P);
             return encPayloadBytes;
         }
 

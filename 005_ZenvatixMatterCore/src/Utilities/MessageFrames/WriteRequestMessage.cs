@@ -105,7 +105,7 @@ namespace Zenvatix.Matter.Core.Utilities.MessageFrames
                 _exchangeId, 1, _ackedMessageCounter, null);
             byte[] payloadBytes = payloadHeader.ToBytes().Concat(GetTlvBytes()).ToArray();
             return Encryption.EncryptPayload(payloadBytes, _i2rKey, _packetHeader.MessageCounter,
-                _packetHeader.SessionId, _packetHeader.DestNodeId, _packetHeader.SourceNodeId, 0x05);
+                _packetHeader.SessionId, _packetHeader.DestNodeId, _packetHeader.SourceNodeId, SecurityFlags.P);
         }
 
         /// <summary>
