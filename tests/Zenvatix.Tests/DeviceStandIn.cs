@@ -10,6 +10,9 @@ using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
 
+// The stand-ins share loopback, the controller its process-wide state: the tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Zenvatix.Tests
 {
     /// <summary>

@@ -9,6 +9,7 @@ using Zenvatix.Matter.Control.Clusters.RvcOperationalState;
 using Zenvatix.Matter.Control.Clusters.RvcRunMode;
 using Zenvatix.Matter.Control.Clusters.ServiceArea;
 using Zenvatix.Tests.Control;
+using static Zenvatix.Tests.Control.ControlFixture;
 
 namespace Zenvatix.Tests.Clusters
 {
@@ -22,12 +23,6 @@ namespace Zenvatix.Tests.Clusters
         public readonly RvcOperationalStateCluster State = Init(new RvcOperationalStateCluster(), 5);
         public readonly RvcRunModeCluster RunMode = Init(new RvcRunModeCluster(), 5);
         public readonly ServiceAreaCluster Areas = Init(new ServiceAreaCluster(), 5);
-
-        private static T Init<T>(T cluster, ushort endpoint) where T : AMatterCluster
-        {
-            cluster.Initialise(ControlFixture.DeviceId, endpoint);
-            return cluster;
-        }
     }
 
     [Collection("Control")]
@@ -47,16 +42,13 @@ namespace Zenvatix.Tests.Clusters
 
         private Task<bool> Seen(string name, ushort value) => ControlFixture.Until(() => _seen.TryGetValue(name, out var q) && q.LastOrDefault() == value);
 
-        private Task<bool> OnDevice(int endpoint, string behavior, string attribute, string value) =>
-            ControlFixture.Until(() => _f.Device.Get(endpoint, behavior, attribute) == value);
-
         [Fact]
         public async Task TheLightTogglesAndItsStartUpSettingComesBack()
         {
             _f.Device.Set(1, "onOff", "onOff", false);
             _f.Light.StartUpOnOffCallback = Record("startUp");
             _f.Light.ToggleCommandAsync();
-            Assert.True(await OnDevice(1, "onOff", "onOff", "true"));
+            Assert.True(await _f.OnDevice(1, "onOff", "onOff", "true"));
             _f.Device.Set(1, "onOff", "startUpOnOff", 2);
             Assert.True(await Seen("startUp", 2));
         }
@@ -67,7 +59,7 @@ namespace Zenvatix.Tests.Clusters
             _f.Device.Set(3, "onOff", "onOff", true);
             _c.Colour.CurrentHueCallback = Record("hue");
             _c.Colour.MoveToColourTemperatureAsync(300, 0);
-            Assert.True(await OnDevice(3, "colorControl", "colorTemperatureMireds", "300"));
+            Assert.True(await _f.OnDevice(3, "colorControl", "colorTemperatureMireds", "300"));
             _f.Device.Set(3, "colorControl", "currentHue", 100);
             Assert.True(await Seen("hue", 100));
         }
@@ -78,7 +70,7 @@ namespace Zenvatix.Tests.Clusters
             _c.State.OperationalStateCallback = Record("state");
             _c.State.CommandEnumCallback = Record("result");
             _c.State.PauseAsync();
-            Assert.True(await OnDevice(5, "rvcOperationalState", "operationalState", "2"));
+            Assert.True(await _f.OnDevice(5, "rvcOperationalState", "operationalState", "2"));
             Assert.True(await Seen("state", 2) && await Seen("result", (ushort)MtrControlReturn.NoError));
             _c.State.ResumeAsync();
             Assert.True(await Seen("state", 1));
@@ -89,7 +81,7 @@ namespace Zenvatix.Tests.Clusters
         {
             _c.RunMode.CurrentModeCallback = Record("mode");
             _c.RunMode.ChangeToModeAsync(2);
-            Assert.True(await OnDevice(5, "rvcRunMode", "currentMode", "1"));
+            Assert.True(await _f.OnDevice(5, "rvcRunMode", "currentMode", "1"));
             Assert.True(await Seen("mode", 2));
             await Task.Delay(500);
             Assert.All(_seen["mode"], v => Assert.Equal(2, v));
@@ -103,7 +95,7 @@ namespace Zenvatix.Tests.Clusters
             _c.Areas.CurrentAreaCallback = Record("area");
             _c.Areas.AddArea(2);
             _c.Areas.SelectAreasAsync();
-            Assert.True(await OnDevice(5, "serviceArea", "selectedAreas", "[2]"));
+            Assert.True(await _f.OnDevice(5, "serviceArea", "selectedAreas", "[2]"));
             Assert.True(await ControlFixture.Until(() => result == "Service areas selected: Success"));
             _f.Device.Set(5, "serviceArea", "currentArea", 3);
             Assert.True(await Seen("area", 3));
@@ -117,10 +109,10 @@ namespace Zenvatix.Tests.Clusters
             _c.Lock.SetPinCodeAsync(1, 1, 0, "1234");
             Assert.True(await ControlFixture.Until(() => _f.Device.Get(4, "doorLock", "credentials").Contains("\"credentialIndex\":1")));
             _c.Lock.LockDoorAsync("1234");
-            Assert.True(await OnDevice(4, "doorLock", "lockState", "1"));
+            Assert.True(await _f.OnDevice(4, "doorLock", "lockState", "1"));
             Assert.True(await Seen("lock", 1));
             _c.Lock.ClearPinCodeAsync(1);
-            Assert.True(await OnDevice(4, "doorLock", "credentials", "[]"));
+            Assert.True(await _f.OnDevice(4, "doorLock", "credentials", "[]"));
         }
     }
 }

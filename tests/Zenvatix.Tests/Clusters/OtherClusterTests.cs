@@ -17,6 +17,7 @@ using Zenvatix.Matter.Control.Clusters.Temperature;
 using Zenvatix.Matter.Control.Clusters.TemperatureMeasurement;
 using Zenvatix.Matter.Control.Clusters.WindowCovering;
 using Zenvatix.Tests.Control;
+using static Zenvatix.Tests.Control.ControlFixture;
 
 namespace Zenvatix.Tests.Clusters
 {
@@ -39,12 +40,6 @@ namespace Zenvatix.Tests.Clusters
         public readonly WindowCoveringCluster Window = Init(new WindowCoveringCluster(), 14);
         public readonly SwitchCluster Switch = Init(new SwitchCluster(), 15);
         public readonly PowerSourceCluster Power = Init(new PowerSourceCluster(), 16);
-
-        private static T Init<T>(T cluster, ushort endpoint) where T : AMatterCluster
-        {
-            cluster.Initialise(ControlFixture.DeviceId, endpoint);
-            return cluster;
-        }
     }
 
     [Collection("Control")]
@@ -64,15 +59,12 @@ namespace Zenvatix.Tests.Clusters
 
         private Task<bool> Seen(string name, ushort value) => ControlFixture.Until(() => _seen.TryGetValue(name, out ushort v) && v == value);
 
-        private Task<bool> OnDevice(int endpoint, string behavior, string attribute, string value) =>
-            ControlFixture.Until(() => _f.Device.Get(endpoint, behavior, attribute) == value);
-
         [Fact]
         public async Task LevelAndIdentifyCommandsReachTheLightAndItsLevelComesBack()
         {
             _c.Level.CurrentLevelCallback = Record("level");
             _c.Level.MoveToLevelCommandAsync(32768, 0, 1);
-            Assert.True(await OnDevice(2, "levelControl", "currentLevel", "127"));
+            Assert.True(await _f.OnDevice(2, "levelControl", "currentLevel", "127"));
             _f.Device.Set(2, "levelControl", "currentLevel", 254);
             Assert.True(await Seen("level", 65535));
             _c.Identify.IdentifyCommandAsync(30);
@@ -84,7 +76,7 @@ namespace Zenvatix.Tests.Clusters
         {
             _c.CleanMode.CurrentModeCallback = Record("clean");
             _c.CleanMode.ChangeToModeAsync(2);
-            Assert.True(await OnDevice(5, "rvcCleanMode", "currentMode", "1"));
+            Assert.True(await _f.OnDevice(5, "rvcCleanMode", "currentMode", "1"));
             Assert.True(await Seen("clean", 2));
         }
 
@@ -93,7 +85,7 @@ namespace Zenvatix.Tests.Clusters
         {
             _c.Thermostat.OccupiedHeatSettingPointCallback = Record("heat");
             _c.Thermostat.SetpointRaiseLowerAsync(0, unchecked((ushort)-10));
-            Assert.True(await OnDevice(13, "thermostat", "occupiedHeatingSetpoint", "1900"));
+            Assert.True(await _f.OnDevice(13, "thermostat", "occupiedHeatingSetpoint", "1900"));
             Assert.True(await Seen("heat", 1900));
         }
 
@@ -102,9 +94,9 @@ namespace Zenvatix.Tests.Clusters
         {
             _c.Window.ModeCallback = Record("mode");
             _c.Window.GoToLiftPercentageCommandAsync(5000);
-            Assert.True(await OnDevice(14, "windowCovering", "targetPositionLiftPercent100ths", "5000"));
+            Assert.True(await _f.OnDevice(14, "windowCovering", "targetPositionLiftPercent100ths", "5000"));
             _c.Window.OpenCommandAsync();
-            Assert.True(await OnDevice(14, "windowCovering", "targetPositionLiftPercent100ths", "0"));
+            Assert.True(await _f.OnDevice(14, "windowCovering", "targetPositionLiftPercent100ths", "0"));
             _f.Device.Set(14, "windowCovering", "mode", new { ledFeedback = true });
             Assert.True(await Seen("mode", 8));
         }
@@ -115,7 +107,7 @@ namespace Zenvatix.Tests.Clusters
             bool changed = false;
             _c.Alarm.AlarmsEnabledCallback = Record("alarms");
             _c.Alarm.EnableDisableAlarmCommandAsync(1);
-            Assert.True(await OnDevice(7, "booleanStateConfiguration", "alarmsEnabled", "{\"visual\":true,\"audible\":false}"));
+            Assert.True(await _f.OnDevice(7, "booleanStateConfiguration", "alarmsEnabled", "{\"visual\":true,\"audible\":false}"));
             Assert.True(await Seen("alarms", 1));
             _c.Contact.BoolCallback = Record("contact");
             _c.Contact.StateChangedEventCallback = () => changed = true;

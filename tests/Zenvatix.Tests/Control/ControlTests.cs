@@ -21,24 +21,38 @@ namespace Zenvatix.Tests.Control
     {
         public const ushort DeviceId = 7;
         public readonly DeviceStandIn Device = new DeviceStandIn(5551);
-        public readonly OnOffCluster Light = new OnOffCluster();
+        public readonly OnOffCluster Light = Init(new OnOffCluster(), 1);
         public readonly Clusters.OtherClusters Others = new Clusters.OtherClusters();
         public readonly Clusters.ModuleClusters Modules = new Clusters.ModuleClusters();
         public readonly SimplSharp.SimplClusters Simpl = new SimplSharp.SimplClusters();
-        public readonly string Folder = Path.Combine(Path.GetTempPath(), "control-" + Guid.NewGuid().ToString("N"));
+        public readonly string Folder = NewFabric();
 
         public ControlFixture()
         {
-            FabricManager.SetDataDirectory(Folder);
-            FabricManager.GetCoreCertificates();
             CommissionedDevice device = new CommissionManager()
                 .CommissionDeviceAsync(IPAddress.Loopback, (ushort)Device.ListenPort, DeviceStandIn.Passcode.ToString()).Result;
             device.DeviceId = device.CrestronDeviceId = DeviceId;
             FabricManager.SaveCommissionedDevice(device);
             MatterPlatform.Licence = new Licence();
-            Light.Initialise(DeviceId, 1);
             new Zenvatix.SimplSharp.Matter.RenvetraMatter().Init();
             Until(() => Connected()?.IsSubscribed == true).Wait();
+        }
+
+        /// <summary>Points the fabric at a new temporary data folder, devices file included, with its certificates.</summary>
+        public static string NewFabric()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "fabric-" + Guid.NewGuid().ToString("N"));
+            FabricManager.SetDataDirectory(dir);
+            FabricManager.SetDevicesFilePath(null);
+            FabricManager.GetCoreCertificates();
+            return dir;
+        }
+
+        /// <summary>A cluster object registered on an endpoint of device 7.</summary>
+        public static T Init<T>(T cluster, ushort endpoint) where T : AMatterCluster
+        {
+            cluster.Initialise(DeviceId, endpoint);
+            return cluster;
         }
 
         public MatterHub Hub => MatterHub.Current;
@@ -54,6 +68,9 @@ namespace Zenvatix.Tests.Control
             return condition();
         }
 
+        public Task<bool> OnDevice(int endpoint, string behavior, string attribute, string value) =>
+            Until(() => Device.Get(endpoint, behavior, attribute) == value);
+
         public void Dispose()
         {
             Device.Dispose();
@@ -68,7 +85,7 @@ namespace Zenvatix.Tests.Control
         }
     }
 
-    [CollectionDefinition("Control", DisableParallelization = true)]
+    [CollectionDefinition("Control")]
     public class ControlCollection : ICollectionFixture<ControlFixture> { }
 
     [Collection("Control")]

@@ -4,32 +4,19 @@ using System.Threading.Tasks;
 using Xunit;
 using Zenvatix.Matter.Core.Commissioning;
 using Zenvatix.Matter.Core.Commissioning.NetworkCommissioning;
-using Zenvatix.Matter.Core.Commissioning.OperationalCredentials;
 using Zenvatix.Matter.Core.Discovery;
 using Zenvatix.Stubs.Ble;
+using Zenvatix.Tests.Control;
 
 namespace Zenvatix.Tests.Core
 {
-    [CollectionDefinition(nameof(BleTests), DisableParallelization = true)]
-    public class BleCollection
-    {
-    }
-
     /// <summary>
     /// The BLE stand-ins in front of the device stand-in, which must be on port 5540 (the port the code reaches
     /// it at after network commissioning); inside the network namespace only, apart from other device tests.
     /// </summary>
-    [Collection(nameof(BleTests))]
     public class BleTests
     {
-        static BleTests()
-        {
-            if (RootCertificate.RootCert == null)
-            {
-                RootCertificate.CreateCertificate();
-                CoreNodeCertificate.CreateCertificate();
-            }
-        }
+        static BleTests() => ControlFixture.NewFabric();
 
         [Fact]
         public async Task ScanReportsTheStandInsAdvertisement()

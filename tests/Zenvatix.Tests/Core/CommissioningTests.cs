@@ -1,29 +1,19 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using Xunit;
 using Zenvatix.Matter.Core.Commissioning;
-using Zenvatix.Matter.Core.Fabric;
+using Zenvatix.Tests.Control;
 
 namespace Zenvatix.Tests.Core
 {
     /// <summary>
     /// Commissioning over IP against the device stand-in: run inside the network namespace (.ci/netns-run) only.
     /// </summary>
-    [CollectionDefinition(nameof(CommissioningTests), DisableParallelization = true)]
-    [Collection(nameof(CommissioningTests))]
     public class CommissioningTests
     {
-        static CommissioningTests()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "zenvatix-fabric-" + Guid.NewGuid().ToString("N"));
-            FabricManager.SetDataDirectory(dir);
-            FabricManager.SetDevicesFilePath(Path.Combine(dir, "CommissionedDevices.json"));
-            Directory.CreateDirectory(dir);
-            FabricManager.GetCoreCertificates();
-        }
+        static CommissioningTests() => ControlFixture.NewFabric();
 
         [Fact]
         public async Task CommissionsTheStandInOverIp()

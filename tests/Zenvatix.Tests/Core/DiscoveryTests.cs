@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
@@ -8,19 +7,15 @@ using Zenvatix.Matter.Core.Commissioning;
 using Zenvatix.Matter.Core.Commissioning.Identity;
 using Zenvatix.Matter.Core.Discovery;
 using Zenvatix.Matter.Core.Discovery.Clients;
-using Zenvatix.Matter.Core.Fabric;
 using Zenvatix.Protocol.Mdns;
+using Zenvatix.Tests.Control;
 
 namespace Zenvatix.Tests.Core
 {
-    [CollectionDefinition(nameof(DiscoveryTests), DisableParallelization = true)]
-    public class DiscoveryCollection { }
-
     /// <summary>
     /// mDNS: run inside the network namespace (.ci/netns-run) only, with no other stand-in
     /// advertising meanwhile (all matter.js stand-ins on lo share one host name).
     /// </summary>
-    [Collection(nameof(DiscoveryTests))]
     public class DiscoveryTests
     {
         [Fact]
@@ -42,11 +37,7 @@ namespace Zenvatix.Tests.Core
         [Fact]
         public async Task CommissionedStandInIsFoundUnderItsOperationalInstanceName()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "zenvatix-fabric-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            FabricManager.SetDataDirectory(dir);
-            FabricManager.SetDevicesFilePath(Path.Combine(dir, "CommissionedDevices.json"));
-            FabricManager.GetCoreCertificates();
+            ControlFixture.NewFabric();
             using var device = new DeviceStandIn(5543);
             using var manager = new CommissionManager();
             var commissioned = await manager.CommissionDeviceAsync(IPAddress.Loopback, 5543, DeviceStandIn.Passcode.ToString());

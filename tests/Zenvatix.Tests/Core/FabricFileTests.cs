@@ -1,29 +1,23 @@
-using System;
 using System.IO;
 using System.Reflection;
 using Xunit;
 using Zenvatix.Matter.Core.Commissioning;
 using Zenvatix.Matter.Core.Fabric;
+using Zenvatix.Tests.Control;
 
 namespace Zenvatix.Tests.Core
 {
     /// <summary>
     /// FabricManager's folders and import flag are process-wide: these run alone and put them back.
     /// </summary>
-    [CollectionDefinition(nameof(FabricFileTests), DisableParallelization = true)]
-    [Collection(nameof(FabricFileTests))]
     public class FabricFileTests
     {
         [Fact]
         public void AnExportImportedIntoAnEmptyFolderGivesBackTheSameFabric()
         {
-            string dir = FabricManager.DataDirectory;
-            string from = Path.Combine(Path.GetTempPath(), "fabric-" + Guid.NewGuid().ToString("N")), to = from + "-import";
+            string dir = FabricManager.DataDirectory, from = ControlFixture.NewFabric(), to = from + "-import";
             try
             {
-                FabricManager.SetDataDirectory(from);
-                FabricManager.SetDevicesFilePath(null);
-                FabricManager.GetCoreCertificates();
                 FabricManager.SaveCommissionedDevice(new CommissionedDevice { NodeId = 41, FriendlyName = "a" });
                 Assert.Equal(DeviceFileResult.Updated, FabricManager.RenameCommissionedDevice(41, "Hall"));
                 FabricBackup backup = FabricManager.ExportFabric();

@@ -54,9 +54,6 @@ namespace Zenvatix.Tests.Modules
             m.m_DigitalInputList[input].SetValue(false);
         }
 
-        private Task<bool> OnDevice(int endpoint, string behavior, string attribute, string value) =>
-            ControlFixture.Until(() => _f.Device.Get(endpoint, behavior, attribute) == value);
-
         private static Task<bool> Shown(SplusObject m, uint output, int value) => ControlFixture.Until(() => m.m_AnalogOutputList[output].Value == value);
 
         [Fact]
@@ -67,7 +64,7 @@ namespace Zenvatix.Tests.Modules
             {
                 _f.Device.Set(2, "onOff", "onOff", false);
                 Push(m, 0); // TURNON
-                Assert.True(await OnDevice(2, "onOff", "onOff", "true"));
+                Assert.True(await _f.OnDevice(2, "onOff", "onOff", "true"));
                 Assert.True(await ControlFixture.Until(() => m.m_DigitalOutputList[0].Value == 1)); // ONOFF_FB
                 _f.Device.Set(2, "onOff", "onOff", false);
                 Assert.True(await ControlFixture.Until(() => m.m_DigitalOutputList[0].Value == 0));
@@ -81,7 +78,7 @@ namespace Zenvatix.Tests.Modules
             return Run(m, 5, async () =>
             {
                 Push(m, 0); // PAUSE
-                Assert.True(await OnDevice(5, "rvcOperationalState", "operationalState", "2"));
+                Assert.True(await _f.OnDevice(5, "rvcOperationalState", "operationalState", "2"));
                 Assert.True(await Shown(m, 0, 2)); // ACTIVESTATE_FB#
                 _f.Device.Set(5, "rvcOperationalState", "operationalState", 0);
                 Assert.True(await Shown(m, 0, 0));
@@ -96,7 +93,7 @@ namespace Zenvatix.Tests.Modules
             {
                 _f.Device.Set(5, "rvcRunMode", "currentMode", 0);
                 m.m_AnalogInputList[0].SetValue(2); // MODE#
-                Assert.True(await OnDevice(5, "rvcRunMode", "currentMode", "1"));
+                Assert.True(await _f.OnDevice(5, "rvcRunMode", "currentMode", "1"));
                 Assert.True(await Shown(m, 0, 2)); // CURRENTMODE_FB#
                 _f.Device.Set(5, "rvcRunMode", "currentMode", 0);
                 Assert.True(await Shown(m, 0, 1));
@@ -112,7 +109,7 @@ namespace Zenvatix.Tests.Modules
                 m.m_AnalogInputList[0].SetValue(3); // AREA#
                 Push(m, 2); // ADDAREA
                 Push(m, 0); // SELECTAREAS
-                Assert.True(await OnDevice(5, "serviceArea", "selectedAreas", "[3]"));
+                Assert.True(await _f.OnDevice(5, "serviceArea", "selectedAreas", "[3]"));
                 _f.Device.Set(5, "serviceArea", "currentArea", 2);
                 Assert.True(await Shown(m, 0, 2)); // CURRENTAREA_FB#
             });
@@ -128,7 +125,7 @@ namespace Zenvatix.Tests.Modules
                 m.m_AnalogInputList[2].SetValue(350); // COLOURTEMPERATUREMIREDS#
                 m.m_AnalogInputList[4].SetValue(0); // TRANSITIONTIME#
                 Push(m, 11); // MOVETOCOLOURTEMPERATURE
-                Assert.True(await OnDevice(3, "colorControl", "colorTemperatureMireds", "350"));
+                Assert.True(await _f.OnDevice(3, "colorControl", "colorTemperatureMireds", "350"));
                 _f.Device.Set(3, "colorControl", "currentHue", 120);
                 Assert.True(await Shown(m, 0, 120)); // CURRENTHUE_FB#
             });
@@ -142,7 +139,7 @@ namespace Zenvatix.Tests.Modules
             {
                 _f.Device.Set(4, "doorLock", "lockState", 2);
                 Push(m, 0); // LOCK
-                Assert.True(await OnDevice(4, "doorLock", "lockState", "1"));
+                Assert.True(await _f.OnDevice(4, "doorLock", "lockState", "1"));
                 Assert.True(await Shown(m, 0, 1)); // LOCKSTATE_FB#
                 _f.Device.Set(4, "doorLock", "lockState", 2);
                 Assert.True(await Shown(m, 0, 2));

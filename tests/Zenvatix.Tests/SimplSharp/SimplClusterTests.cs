@@ -16,14 +16,8 @@ namespace Zenvatix.Tests.SimplSharp
     /// </summary>
     public sealed class SimplClusters
     {
-        public readonly SimplOnOffCluster OnOff = new SimplOnOffCluster();
-        public readonly SimplLevelControlCluster Level = new SimplLevelControlCluster();
-
-        public SimplClusters()
-        {
-            OnOff.Initialise(ControlFixture.DeviceId, 3);
-            Level.Initialise(ControlFixture.DeviceId, 3);
-        }
+        public readonly SimplOnOffCluster OnOff = ControlFixture.Init(new SimplOnOffCluster(), 3);
+        public readonly SimplLevelControlCluster Level = ControlFixture.Init(new SimplLevelControlCluster(), 3);
     }
 
     [Collection("Control")]
