@@ -14,13 +14,13 @@ using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
 namespace Zenvatix.Tests.Control
 {
     /// <summary>
-    /// The stand-in, commissioned and saved into a temporary data folder, then started through
-    /// MatterController.Init with the tests' own licence. Inside the network namespace only.
+    /// Two stand-ins (device 7, and device 9 for the SIMPL+ modules), commissioned and saved into a temporary data folder,
+    /// then started through MatterController.Init with the tests' own licence. Inside the network namespace only.
     /// </summary>
     public sealed class ControlFixture : IDisposable
     {
-        public const ushort DeviceId = 7;
-        public readonly DeviceStandIn Device = new DeviceStandIn(5551);
+        public const ushort DeviceId = 7, ModuleDeviceId = 9;
+        public readonly DeviceStandIn Device, ModuleDevice;
         public readonly OnOffCluster Light = Init(new OnOffCluster(), 1);
         public readonly Clusters.OtherClusters Others = new Clusters.OtherClusters();
         public readonly Clusters.ModuleClusters Modules = new Clusters.ModuleClusters();
@@ -29,13 +29,22 @@ namespace Zenvatix.Tests.Control
 
         public ControlFixture()
         {
-            CommissionedDevice device = new CommissionManager()
-                .CommissionDeviceAsync(IPAddress.Loopback, (ushort)Device.ListenPort, DeviceStandIn.Passcode.ToString()).Result;
-            device.DeviceId = device.CrestronDeviceId = DeviceId;
-            FabricManager.SaveCommissionedDevice(device);
+            Task<DeviceStandIn> second = Task.Run(() => new DeviceStandIn(5552));
+            Device = new DeviceStandIn(5551);
+            ModuleDevice = second.Result;
+            Commission(Device, DeviceId);
+            Commission(ModuleDevice, ModuleDeviceId);
             MatterPlatform.Licence = new Licence();
             new Zenvatix.SimplSharp.Matter.RenvetraMatter().Init();
             Until(() => Connected()?.IsSubscribed == true).Wait();
+        }
+
+        private static void Commission(DeviceStandIn standIn, ushort deviceId)
+        {
+            CommissionedDevice device = new CommissionManager()
+                .CommissionDeviceAsync(IPAddress.Loopback, (ushort)standIn.ListenPort, DeviceStandIn.Passcode.ToString()).Result;
+            device.DeviceId = device.CrestronDeviceId = deviceId;
+            FabricManager.SaveCommissionedDevice(device);
         }
 
         /// <summary>Points the fabric at a new temporary data folder, devices file included, with its certificates.</summary>
@@ -74,6 +83,7 @@ namespace Zenvatix.Tests.Control
         public void Dispose()
         {
             Device.Dispose();
+            ModuleDevice.Dispose();
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }
 

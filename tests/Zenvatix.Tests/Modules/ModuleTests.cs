@@ -3,15 +3,13 @@ using System.Threading;
 using System.Threading.Tasks;
 using Crestron.Logos.SplusObjects;
 using Xunit;
-using Zenvatix.Matter.Control;
 using Zenvatix.Matter.Core.Fabric;
 using Zenvatix.Tests.Control;
 
 namespace Zenvatix.Tests.Modules
 {
     /// <summary>
-    /// Each SIMPL+ module started as the SIMPL runtime starts it, on the stand-in's device 7. One cluster object per endpoint
-    /// and cluster attaches, the newest registration first: a module takes its endpoint from the fixture's objects and gives it back.
+    /// Each SIMPL+ module started as the SIMPL runtime starts it, on a stand-in of its own (device 9) whose endpoints no other object holds.
     /// </summary>
     [Collection("Control")]
     public class ModuleTests
@@ -21,31 +19,20 @@ namespace Zenvatix.Tests.Modules
 
         public ModuleTests(ControlFixture fixture) => _f = fixture;
 
+        private DeviceStandIn Device => _f.ModuleDevice;
+
         private async Task Run(SplusObject m, ushort endpoint, Func<Task> test)
         {
             m.LogosSplusInitialize();
-            m.m_ParameterList[10].Value = ControlFixture.DeviceId;
+            m.m_ParameterList[10].Value = ControlFixture.ModuleDeviceId;
             m.m_ParameterList[11].Value = endpoint;
             m.LogosSimplSharpInitialize();
-            try
-            {
-                await OnNewThread(() => m.FunctionMain(null), m.InitializationComplete);
-                await test();
-            }
-            finally
-            {
-                AMatterCluster[] own = { _f.Modules.Colour, _f.Modules.Lock, _f.Modules.State, _f.Modules.RunMode, _f.Modules.Areas };
-                await OnNewThread(() => Array.ForEach(own, c => c.Initialise(c.DeviceId, c.Endpoint)), () => { });
-            }
-        }
-
-        private async Task OnNewThread(Action register, Action then)
-        {
-            Thread thread = new Thread(() => register());
-            thread.Start();
-            then();
-            thread.Join();
-            Assert.True(await _f.Hub.ResumeAsync(FabricManager.LoadCommissionedDevices()[0]));
+            Thread main = new Thread(() => m.FunctionMain(null));
+            main.Start();
+            m.InitializationComplete();
+            main.Join();
+            Assert.True(await _f.Hub.ResumeAsync(FabricManager.LoadCommissionedDevices().Find(d => d.DeviceId == ControlFixture.ModuleDeviceId)));
+            await test();
         }
 
         private static void Push(SplusObject m, uint input)
@@ -53,6 +40,9 @@ namespace Zenvatix.Tests.Modules
             m.m_DigitalInputList[input].SetValue(true);
             m.m_DigitalInputList[input].SetValue(false);
         }
+
+        private Task<bool> OnDevice(int endpoint, string behavior, string attribute, string value) =>
+            ControlFixture.Until(() => Device.Get(endpoint, behavior, attribute) == value);
 
         private static Task<bool> Shown(SplusObject m, uint output, int value) => ControlFixture.Until(() => m.m_AnalogOutputList[output].Value == value);
 
@@ -62,11 +52,11 @@ namespace Zenvatix.Tests.Modules
             var m = new UserModule_ON_OFF_CLUSTER_V1_2.UserModuleClass_ON_OFF_CLUSTER_V1_2("onoff", "1", Ascii);
             return Run(m, 2, async () =>
             {
-                _f.Device.Set(2, "onOff", "onOff", false);
+                Device.Set(2, "onOff", "onOff", false);
                 Push(m, 0); // TURNON
-                Assert.True(await _f.OnDevice(2, "onOff", "onOff", "true"));
+                Assert.True(await OnDevice(2, "onOff", "onOff", "true"));
                 Assert.True(await ControlFixture.Until(() => m.m_DigitalOutputList[0].Value == 1)); // ONOFF_FB
-                _f.Device.Set(2, "onOff", "onOff", false);
+                Device.Set(2, "onOff", "onOff", false);
                 Assert.True(await ControlFixture.Until(() => m.m_DigitalOutputList[0].Value == 0));
             });
         }
@@ -78,9 +68,9 @@ namespace Zenvatix.Tests.Modules
             return Run(m, 5, async () =>
             {
                 Push(m, 0); // PAUSE
-                Assert.True(await _f.OnDevice(5, "rvcOperationalState", "operationalState", "2"));
+                Assert.True(await OnDevice(5, "rvcOperationalState", "operationalState", "2"));
                 Assert.True(await Shown(m, 0, 2)); // ACTIVESTATE_FB#
-                _f.Device.Set(5, "rvcOperationalState", "operationalState", 0);
+                Device.Set(5, "rvcOperationalState", "operationalState", 0);
                 Assert.True(await Shown(m, 0, 0));
             });
         }
@@ -91,11 +81,11 @@ namespace Zenvatix.Tests.Modules
             var m = new UserModule_RVC_RUN_MODE_CLUSTER_V1_2.UserModuleClass_RVC_RUN_MODE_CLUSTER_V1_2("mode", "1", Ascii);
             return Run(m, 5, async () =>
             {
-                _f.Device.Set(5, "rvcRunMode", "currentMode", 0);
+                Device.Set(5, "rvcRunMode", "currentMode", 0);
                 m.m_AnalogInputList[0].SetValue(2); // MODE#
-                Assert.True(await _f.OnDevice(5, "rvcRunMode", "currentMode", "1"));
+                Assert.True(await OnDevice(5, "rvcRunMode", "currentMode", "1"));
                 Assert.True(await Shown(m, 0, 2)); // CURRENTMODE_FB#
-                _f.Device.Set(5, "rvcRunMode", "currentMode", 0);
+                Device.Set(5, "rvcRunMode", "currentMode", 0);
                 Assert.True(await Shown(m, 0, 1));
             });
         }
@@ -109,8 +99,8 @@ namespace Zenvatix.Tests.Modules
                 m.m_AnalogInputList[0].SetValue(3); // AREA#
                 Push(m, 2); // ADDAREA
                 Push(m, 0); // SELECTAREAS
-                Assert.True(await _f.OnDevice(5, "serviceArea", "selectedAreas", "[3]"));
-                _f.Device.Set(5, "serviceArea", "currentArea", 2);
+                Assert.True(await OnDevice(5, "serviceArea", "selectedAreas", "[3]"));
+                Device.Set(5, "serviceArea", "currentArea", 2);
                 Assert.True(await Shown(m, 0, 2)); // CURRENTAREA_FB#
             });
         }
@@ -121,12 +111,12 @@ namespace Zenvatix.Tests.Modules
             var m = new UserModule_COLOUR_CONTROL_CLUSTER_V1_2.UserModuleClass_COLOUR_CONTROL_CLUSTER_V1_2("colour", "1", Ascii);
             return Run(m, 3, async () =>
             {
-                _f.Device.Set(3, "onOff", "onOff", true);
+                Device.Set(3, "onOff", "onOff", true);
                 m.m_AnalogInputList[2].SetValue(350); // COLOURTEMPERATUREMIREDS#
                 m.m_AnalogInputList[4].SetValue(0); // TRANSITIONTIME#
                 Push(m, 11); // MOVETOCOLOURTEMPERATURE
-                Assert.True(await _f.OnDevice(3, "colorControl", "colorTemperatureMireds", "350"));
-                _f.Device.Set(3, "colorControl", "currentHue", 120);
+                Assert.True(await OnDevice(3, "colorControl", "colorTemperatureMireds", "350"));
+                Device.Set(3, "colorControl", "currentHue", 120);
                 Assert.True(await Shown(m, 0, 120)); // CURRENTHUE_FB#
             });
         }
@@ -137,11 +127,11 @@ namespace Zenvatix.Tests.Modules
             var m = new UserModule_DOOR_LOCK_CLUSTER_V1_2.UserModuleClass_DOOR_LOCK_CLUSTER_V1_2("lock", "1", Ascii);
             return Run(m, 4, async () =>
             {
-                _f.Device.Set(4, "doorLock", "lockState", 2);
+                Device.Set(4, "doorLock", "lockState", 2);
                 Push(m, 0); // LOCK
-                Assert.True(await _f.OnDevice(4, "doorLock", "lockState", "1"));
+                Assert.True(await OnDevice(4, "doorLock", "lockState", "1"));
                 Assert.True(await Shown(m, 0, 1)); // LOCKSTATE_FB#
-                _f.Device.Set(4, "doorLock", "lockState", 2);
+                Device.Set(4, "doorLock", "lockState", 2);
                 Assert.True(await Shown(m, 0, 2));
             });
         }
