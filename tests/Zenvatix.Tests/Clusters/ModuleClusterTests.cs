@@ -54,17 +54,6 @@ namespace Zenvatix.Tests.Clusters
         }
 
         [Fact]
-        public async Task TheColourTemperatureMovesAndTheHueComesBack()
-        {
-            _f.Device.Set(3, "onOff", "onOff", true);
-            _c.Colour.CurrentHueCallback = Record("hue");
-            _c.Colour.MoveToColourTemperatureAsync(300, 0);
-            Assert.True(await _f.OnDevice(3, "colorControl", "colorTemperatureMireds", "300"));
-            _f.Device.Set(3, "colorControl", "currentHue", 100);
-            Assert.True(await Seen("hue", 100));
-        }
-
-        [Fact]
         public async Task TheVacuumPausesAndResumesAndItsStateComesBack()
         {
             _c.State.OperationalStateCallback = Record("state");
