@@ -3,7 +3,9 @@
  * the BTP handshake, checks and acknowledges the central's segments, reassembles them, relays each
  * Matter message to the matter.js device stand-in over UDP on loopback, and sends each UDP reply back
  * as indications, segmented within the agreed window. The framing is the core's own (BtpPacket,
- * BtpSegmenter, BtpReassembler, BtpHandshake). All BTP state is handled on one work loop.
+ * BtpSegmenter, BtpReassembler, BtpHandshake). All BTP state is handled on one work loop; indications
+ * and disconnects are handed on from a loop of their own, as a radio's thread does, and a close relays
+ * what was written before it.
  */
 using System;
 using System.Collections.Generic;
@@ -26,6 +28,7 @@ namespace Zenvatix.Stubs.Ble
 
         private readonly int _port;
         private readonly Channel<Action> _work = Channel.CreateUnbounded<Action>(new UnboundedChannelOptions { SingleReader = true });
+        private readonly Channel<Action> _radio = Channel.CreateUnbounded<Action>(new UnboundedChannelOptions { SingleReader = true });
         private readonly BtpReassembler _reassembler = new BtpReassembler();
         private readonly Queue<byte[]> _outgoing = new Queue<byte[]>();
         /// <summary>Data segments sent and not yet acknowledged.</summary>
@@ -60,6 +63,7 @@ namespace Zenvatix.Stubs.Ble
             _udp.Connect(IPAddress.Loopback, _port);
             Connected = true;
             _ = Task.Run(RunAsync);
+            _ = Task.Run(HandOnAsync);
             _ = Task.Run(ReceiveUdpAsync);
             return Task.CompletedTask;
         }
@@ -74,11 +78,11 @@ namespace Zenvatix.Stubs.Ble
             return Task.CompletedTask;
         }
 
+        /// <summary>The work loop relays the writes queued before this, then closes the relay.</summary>
         public Task CloseAsync()
         {
             Connected = false;
             _work.Writer.TryComplete();
-            _udp?.Dispose();
             return Task.CompletedTask;
         }
 
@@ -94,10 +98,20 @@ namespace Zenvatix.Stubs.Ble
                 }
                 catch (Exception e)
                 {
+                    if (Connected)
+                        _radio.Writer.TryWrite(() => Disconnected?.Invoke(this, new BleDisconnectedEventArgs(false, e.Message)));
                     await CloseAsync();
-                    Disconnected?.Invoke(this, new BleDisconnectedEventArgs(false, e.Message));
                 }
             }
+
+            _udp.Dispose();
+            _radio.Writer.TryComplete();
+        }
+
+        private async Task HandOnAsync()
+        {
+            await foreach (Action action in _radio.Reader.ReadAllAsync())
+                action();
         }
 
         private async Task ReceiveUdpAsync()
@@ -192,6 +206,6 @@ namespace Zenvatix.Stubs.Ble
             return ack;
         }
 
-        private void Indicate(byte[] data) => IndicationReceived?.Invoke(this, new BleDataReceivedEventArgs(data));
+        private void Indicate(byte[] data) => _radio.Writer.TryWrite(() => IndicationReceived?.Invoke(this, new BleDataReceivedEventArgs(data)));
     }
 }

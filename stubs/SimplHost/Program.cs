@@ -93,6 +93,7 @@ namespace Zenvatix.Stubs.SimplHost
                     }
                     cluster.Initialise(ushort.Parse(a[3]), ushort.Parse(a[4]));
                     Instances[a[1]] = cluster;
+                    Attach(ushort.Parse(a[3]));
                     break;
                 case "call":
                     object target = Instances[a[1]];
@@ -124,7 +125,12 @@ namespace Zenvatix.Stubs.SimplHost
             m.InitializationComplete();
             main.Join();
             Instances[name] = m;
-            // A device already connected takes on the module's cluster when it is resumed.
+            Attach(deviceId);
+        }
+
+        /// <summary>A device already connected takes on a new module's or wrapper's cluster when it is resumed.</summary>
+        private static void Attach(ushort deviceId)
+        {
             CommissionedDevice saved = FabricManager.LoadCommissionedDevices().Find(d => d.CrestronDeviceId == deviceId);
             if (saved != null && MatterHub.Current.TryGetDevice(saved.DeviceId, out _))
                 MatterHub.Current.ResumeAsync(saved).Wait();

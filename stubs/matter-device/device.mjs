@@ -1,4 +1,4 @@
-// Stand-in for a real Matter device (one matter.js server node), for the tests only.
+// Stand-in for a real Matter device (one matter.js server node), for the tests and the start (stubs/SimplHost/start.sh).
 // Usage: node device.mjs [--port 5540] [--passcode 20202021] [--discriminator 3840] [--storage DIR]
 // Prints "READY <port>" once online; stdin takes one command a line, each answered by one line
 // (OK | VALUE <json> | ERR <message>): set <ep> <behavior> <attr> <json>, get <ep> <behavior> <attr>,
@@ -42,6 +42,15 @@ class WiFiServer extends B.NetworkCommissioningServer.with("WiFiNetworkInterface
     }
 }
 
+// Step moves speedSetting by one, wrapping or stopping at either end (lowest: 0 with lowestOff, else 1); percentSetting follows.
+class FanServer extends B.FanControlServer.with("MultiSpeed", "AirflowDirection", "Step") {
+    step({ direction, wrap, lowestOff }) {
+        const low = lowestOff ? 0 : 1, max = this.state.speedMax, next = this.state.speedSetting + (direction === 0 ? 1 : -1);
+        const speed = next > max ? (wrap ? low : max) : next < low ? (wrap ? max : low) : next;
+        Object.assign(this.state, { speedSetting: speed, percentSetting: Math.floor(speed * 100 / max) });
+    }
+}
+
 const opState = id => function () { this.state.operationalState = id; return { commandResponseState: { errorStateId: 0 } }; };
 class RvcStateServer extends B.RvcOperationalStateServer.enable({ commands: { pause: true, resume: true } }) {}
 Object.assign(RvcStateServer.prototype, { pause: opState(2), resume: opState(1), goHome: opState(64) });
@@ -67,7 +76,7 @@ const endpoints = [
         booleanState: { stateValue: false },
         booleanStateConfiguration: { supportedSensitivityLevels: 3, currentSensitivityLevel: 1, defaultSensitivityLevel: 1,
             alarmsActive: {}, alarmsSuppressed: {}, alarmsEnabled: { visual: true, audible: true }, alarmsSupported: { visual: true, audible: true } } }],
-    [8, D.FanDevice.with(B.FanControlServer.with("MultiSpeed", "AirflowDirection")), { fanControl: { fanMode: 0, fanModeSequence: 0, percentSetting: 0, percentCurrent: 0, airflowDirection: 0, speedMax: 10, speedSetting: 0, speedCurrent: 0 } }],
+    [8, D.FanDevice.with(FanServer), { fanControl: { fanMode: 0, fanModeSequence: 0, percentSetting: 0, percentCurrent: 0, airflowDirection: 0, speedMax: 10, speedSetting: 0, speedCurrent: 0 } }],
     [9, D.HumiditySensorDevice, { relativeHumidityMeasurement: { measuredValue: 4500, minMeasuredValue: 0, maxMeasuredValue: 10000 } }],
     [10, D.TemperatureSensorDevice, { temperatureMeasurement: { measuredValue: 2150, minMeasuredValue: -4000, maxMeasuredValue: 8000 } }],
     [11, D.LightSensorDevice, { illuminanceMeasurement: { measuredValue: 10000, minMeasuredValue: 1, maxMeasuredValue: 65534 } }],

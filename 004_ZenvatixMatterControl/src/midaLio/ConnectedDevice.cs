@@ -943,6 +943,27 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     }
 
     /// <summary>
+    ///     Records event numbers delivered by this live report frame.
+    /// </summary>
+    private void RecordEventNumbers(List<EventDataIb> list)
+    {
+        if (list == null || list.Count == 0)
+        {
+            return;
+        }
+
+        foreach (var eventData in list)
+        {
+            if (eventData.EventNumber > _lastEventNumber)
+            {
+                _lastEventNumber = eventData.EventNumber;
+            }
+        }
+
+        _eventBaselineEstablished = true;
+    }
+
+    /// <summary>
     ///     Logs an exchange timeout reported by the exchange manager.
     /// </summary>
     private void OnExchangeTimeout()

@@ -43,40 +43,6 @@ namespace Zenvatix.Tests.Clusters
         private Task<bool> Seen(string name, ushort value) => ControlFixture.Until(() => _seen.TryGetValue(name, out var q) && q.LastOrDefault() == value);
 
         [Fact]
-        public async Task TheLightTogglesAndItsStartUpSettingComesBack()
-        {
-            _f.Device.Set(1, "onOff", "onOff", false);
-            _f.Light.StartUpOnOffCallback = Record("startUp");
-            _f.Light.ToggleCommandAsync();
-            Assert.True(await _f.OnDevice(1, "onOff", "onOff", "true"));
-            _f.Device.Set(1, "onOff", "startUpOnOff", 2);
-            Assert.True(await Seen("startUp", 2));
-        }
-
-        [Fact]
-        public async Task TheVacuumPausesAndResumesAndItsStateComesBack()
-        {
-            _c.State.OperationalStateCallback = Record("state");
-            _c.State.CommandEnumCallback = Record("result");
-            _c.State.PauseAsync();
-            Assert.True(await _f.OnDevice(5, "rvcOperationalState", "operationalState", "2"));
-            Assert.True(await Seen("state", 2) && await Seen("result", (ushort)MtrControlReturn.NoError));
-            _c.State.ResumeAsync();
-            Assert.True(await Seen("state", 1));
-        }
-
-        [Fact]
-        public async Task ARunModeChangeIsShownOneHigherOnly()
-        {
-            _c.RunMode.CurrentModeCallback = Record("mode");
-            _c.RunMode.ChangeToModeAsync(2);
-            Assert.True(await _f.OnDevice(5, "rvcRunMode", "currentMode", "1"));
-            Assert.True(await Seen("mode", 2));
-            await Task.Delay(500);
-            Assert.All(_seen["mode"], v => Assert.Equal(2, v));
-        }
-
-        [Fact]
         public async Task SelectedAreasReachTheVacuumAsSelectedAndTheCurrentAreaComesBack()
         {
             string result = null;
@@ -88,20 +54,6 @@ namespace Zenvatix.Tests.Clusters
             Assert.True(await ControlFixture.Until(() => result == "Service areas selected: Success"));
             _f.Device.Set(5, "serviceArea", "currentArea", 3);
             Assert.True(await Seen("area", 3));
-        }
-
-        [Fact]
-        public async Task APinIsSetLocksTheDoorAndIsCleared()
-        {
-            _f.Device.Set(4, "doorLock", "lockState", 2);
-            _c.Lock.LockStateCallback = Record("lock");
-            _c.Lock.SetPinCodeAsync(1, 1, 0, "1234");
-            Assert.True(await ControlFixture.Until(() => _f.Device.Get(4, "doorLock", "credentials").Contains("\"credentialIndex\":1")));
-            _c.Lock.LockDoorAsync("1234");
-            Assert.True(await _f.OnDevice(4, "doorLock", "lockState", "1"));
-            Assert.True(await Seen("lock", 1));
-            _c.Lock.ClearPinCodeAsync(1);
-            Assert.True(await _f.OnDevice(4, "doorLock", "credentials", "[]"));
         }
     }
 }

@@ -22,13 +22,12 @@ using static Zenvatix.Tests.Control.ControlFixture;
 namespace Zenvatix.Tests.Clusters
 {
     /// <summary>
-    /// The issue-9 cluster objects on the stand-in's endpoints, registered by ControlFixture before Init.
+    /// The cluster objects of the other device kinds (light level, sensors, fan, thermostat, covering, switch, battery) on the stand-in's endpoints, registered by ControlFixture before Init.
     /// </summary>
     public sealed class OtherClusters
     {
         public readonly LevelControlCluster Level = Init(new LevelControlCluster(), 2);
         public readonly IdentifyCluster Identify = Init(new IdentifyCluster(), 2);
-        public readonly RvcCleanModeCluster CleanMode = Init(new RvcCleanModeCluster(), 5);
         public readonly BooleanStateCluster Contact = Init(new BooleanStateCluster(), 6);
         public readonly BooleanStateConfigurationCluster Alarm = Init(new BooleanStateConfigurationCluster(), 7);
         public readonly FanControlCluster Fan = Init(new FanControlCluster(), 8);
@@ -72,12 +71,13 @@ namespace Zenvatix.Tests.Clusters
         }
 
         [Fact]
-        public async Task ACleanModeChangeReachesTheVacuumAndComesBackOneHigher()
+        public async Task AFanStepMovesItsSpeedAndTheSpeedComesBack()
         {
-            _c.CleanMode.CurrentModeCallback = Record("clean");
-            _c.CleanMode.ChangeToModeAsync(2);
-            Assert.True(await _f.OnDevice(5, "rvcCleanMode", "currentMode", "1"));
-            Assert.True(await Seen("clean", 2));
+            _f.Device.Set(8, "fanControl", "speedSetting", 0);
+            _c.Fan.SpeedSettingCallback = Record("speed");
+            _c.Fan.StepCommandAsync(0, 0, 0);
+            Assert.True(await _f.OnDevice(8, "fanControl", "speedSetting", "1"));
+            Assert.True(await Seen("speed", 1));
         }
 
         [Fact]

@@ -32,12 +32,14 @@ namespace Zenvatix.Tests.Core
         }
 
         [Fact]
-        public async Task CommissionOverBleWithWiFiEndsReachableOverUdp()
+        public async Task CommissionOverBleWithWiFiAfterAWrongPasscodeEndsReachableOverUdp()
         {
             using var device = new DeviceStandIn();
             using var central = new StandInBleCentral(device.ListenPort);
             using var manager = new CommissionManager();
 
+            await Assert.ThrowsAnyAsync<Exception>(async () => await manager.CommissionOverBleAsync(await central.ConnectAsync(StandInBleCentral.Address, 1000),
+                "12345679", new WiFiCredentials("StandInWiFi", "passphrase"), (node, timeout) => Task.FromResult<OperationalNode>(null)));
             var commissioned = await manager.CommissionOverBleAsync(await central.ConnectAsync(StandInBleCentral.Address, 1000),
                 DeviceStandIn.Passcode.ToString(), new WiFiCredentials("StandInWiFi", "passphrase"), (node, timeout) => Task.FromResult<OperationalNode>(null));
 

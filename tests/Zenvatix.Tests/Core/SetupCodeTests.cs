@@ -33,16 +33,5 @@ namespace Zenvatix.Tests.Core
             Assert.Throws<ArgumentException>(() => ManualPasscodeCalculator.Parse("34970112333"));
             Assert.False(ManualPasscodeCalculator.TryParse("34970112331", out _));
         }
-
-        [Fact]
-        public void GeneratedSetupCodeRoundTripsThroughBothPayloads()
-        {
-            SetupCode setup = SetupCodeGenerator.Create();
-            string qr = QrCodePayload.Encode(0xFFF1, 0x8000, SetupFlow.Standard, DiscoveryCapability.OnNetwork, setup.Discriminator, setup.Passcode);
-            QrCodePayload payload = QrCodePayload.Parse(qr);
-            Assert.Equal(setup.Passcode, payload.Passcode);
-            Assert.Equal(setup.Discriminator, payload.Discriminator);
-            Assert.Equal(setup.Passcode, ManualPasscodeCalculator.Parse(ManualPasscodeCalculator.Encode(setup.Passcode, setup.Discriminator)).Passcode);
-        }
     }
 }

@@ -122,17 +122,25 @@ namespace Zenvatix.Tests.Modules
         }
 
         [Fact]
-        public Task DoorLockLocksAndShowsTheLockState()
+        public Task DoorLockSetsAPinLocksWithItShowsTheLockStateAndClearsThePin()
         {
             var m = new UserModule_DOOR_LOCK_CLUSTER_V1_2.UserModuleClass_DOOR_LOCK_CLUSTER_V1_2("lock", "1", Ascii);
             return Run(m, 4, async () =>
             {
                 Device.Set(4, "doorLock", "lockState", 2);
+                m.m_AnalogInputList[1].SetValue(1); // USERID#
+                m.m_AnalogInputList[2].SetValue(1); // USERSTATUS#
+                m.m_StringInputList[5].SetValue("1234"); // PINCODE
+                Push(m, 4); // SETPINCODE
+                Assert.True(await ControlFixture.Until(() => Device.Get(4, "doorLock", "credentials").Contains("\"credentialIndex\":1")));
                 Push(m, 0); // LOCK
                 Assert.True(await OnDevice(4, "doorLock", "lockState", "1"));
                 Assert.True(await Shown(m, 0, 1)); // LOCKSTATE_FB#
                 Device.Set(4, "doorLock", "lockState", 2);
                 Assert.True(await Shown(m, 0, 2));
+                m.m_AnalogInputList[4].SetValue(1); // PINSLOT#
+                Push(m, 5); // CLEARPINCODE
+                Assert.True(await OnDevice(4, "doorLock", "credentials", "[]"));
             });
         }
     }

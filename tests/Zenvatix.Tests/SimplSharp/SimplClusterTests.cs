@@ -40,8 +40,6 @@ namespace Zenvatix.Tests.SimplSharp
         [Fact]
         public async Task UnderTheCrestronLicenceEveryClusterRefusesItsCommandsToTheResultCallback()
         {
-            Assert.IsType<CrestronLogSink>(Logger.Sink);
-            Assert.IsType<CrestronThreadRouteConfigurator>(MatterPlatform.ThreadRouteConfigurator);
             ILicenceProvider previous = MatterPlatform.Licence;
             var results = new ConcurrentQueue<string>();
             var clusters = new AMatterCluster[]

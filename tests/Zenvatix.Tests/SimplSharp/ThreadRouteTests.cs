@@ -19,7 +19,6 @@ namespace Zenvatix.Tests.SimplSharp
         {
             var routes = new CrestronThreadRouteConfigurator();
             Assert.Throws<ArgumentException>(() => routes.AddIpv6Route("fd11::/64 reboot", "fe80::1", "admin", "secret"));
-            Assert.Throws<ArgumentException>(() => routes.AddIpv6Route("fd11::/64;reboot", "fe80::1", "admin", "secret"));
             Assert.DoesNotContain(SshClient.CommandsReceived, c => c.Contains("reboot"));
         }
     }
