@@ -11,7 +11,6 @@ using Zenvatix.Matter.Control.Clusters.LevelControl;
 using Zenvatix.Matter.Control.Clusters.OccupancySensing;
 using Zenvatix.Matter.Control.Clusters.PowerSource;
 using Zenvatix.Matter.Control.Clusters.RelativeHumidityMeasurement;
-using Zenvatix.Matter.Control.Clusters.RvcCleanMode;
 using Zenvatix.Matter.Control.Clusters.Switch;
 using Zenvatix.Matter.Control.Clusters.Temperature;
 using Zenvatix.Matter.Control.Clusters.TemperatureMeasurement;

@@ -5,7 +5,6 @@ using Crestron.SimplSharp;
 using Xunit;
 using Zenvatix.Matter.Control;
 using Zenvatix.Matter.Core.Fabric;
-using Zenvatix.Matter.Shared;
 using Zenvatix.SimplSharp.Matter;
 using Zenvatix.Tests.Control;
 
