@@ -177,33 +177,7 @@ namespace Zenvatix.Matter.Core.Commissioning.OperationalCredentials
             FabricIdBytes = HexHelper.ToByteArray(FABRIC_ID);
             CoreNodeId = BitConverter.ToUInt64(NodeIdBytes, 0);
 
-            using (var sr = new StreamReader(filePath))
-            {
-                var pr = new PemReader(sr);
-
-                // Load certificate
-                CoreNodeCert = (X509Certificate)pr.ReadObject();
-
-                // Load private key
-                var keyObj = pr.ReadObject();
-
-                // A PEM key block may yield a full key pair or only a private key; a lone private
-                // key is paired with the certificate's public key.
-                if (keyObj is AsymmetricCipherKeyPair keyPair)
-                {
-                    CoreNodeKeys = keyPair;
-                }
-                else if (keyObj is AsymmetricKeyParameter privateKeyParam)
-                {
-                    CoreNodeKeys = new AsymmetricCipherKeyPair(CoreNodeCert.GetPublicKey(), privateKeyParam);
-                }
-                else
-                {
-                    // Also reached when the file ends after the certificate, since ReadObject then
-                    // returns null.
-                    throw new InvalidDataException("No valid private key found in PEM file");
-                }
-            }
+            CoreNodeKeys = ReadCertificateAndKey(filePath, out CoreNodeCert);
 
             // GetExtensionValue returns an octet string wrapping the DER extension value, so the
             // inner bytes are parsed again to reach the identifier.
@@ -218,6 +192,40 @@ namespace Zenvatix.Matter.Core.Commissioning.OperationalCredentials
             byte[] signature = GetSignature(CoreNodeCert);
 
             CoreNodeBytes = GetCertificateTlvBytes(signature);
+        }
+
+        /// <summary>
+        /// Reads a PEM file that holds a certificate first and its private key second, in file order.
+        /// </summary>
+        internal static AsymmetricCipherKeyPair ReadCertificateAndKey(string filePath, out X509Certificate certificate)
+        {
+            using (var sr = new StreamReader(filePath))
+            {
+                var pr = new PemReader(sr);
+
+                // Load certificate
+                certificate = (X509Certificate)pr.ReadObject();
+
+                // Load private key
+                var keyObj = pr.ReadObject();
+
+                // A PEM key block may yield a full key pair or only a private key; a lone private
+                // key is paired with the certificate's public key.
+                if (keyObj is AsymmetricCipherKeyPair keyPair)
+                {
+                    return keyPair;
+                }
+                else if (keyObj is AsymmetricKeyParameter privateKeyParam)
+                {
+                    return new AsymmetricCipherKeyPair(certificate.GetPublicKey(), privateKeyParam);
+                }
+                else
+                {
+                    // Also reached when the file ends after the certificate, since ReadObject then
+                    // returns null.
+                    throw new InvalidDataException("No valid private key found in PEM file");
+                }
+            }
         }
 
         /// <summary>

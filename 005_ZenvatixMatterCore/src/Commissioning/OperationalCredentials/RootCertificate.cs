@@ -7,13 +7,11 @@
  */
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Operators;
 using Org.BouncyCastle.Crypto.Parameters;
-using Org.BouncyCastle.OpenSsl;
 using Org.BouncyCastle.X509;
 using Org.BouncyCastle.X509.Extension;
 using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
@@ -68,26 +66,7 @@ namespace Zenvatix.Matter.Core.Commissioning.OperationalCredentials
         /// </summary>
         public static void LoadRootCertificate(string filePath)
         {
-            using (var sr = new StreamReader(filePath))
-            {
-                var pr = new PemReader(sr);
-                RootCert = (X509Certificate)pr.ReadObject();
-                var keyObj = pr.ReadObject();
-
-                if (keyObj is AsymmetricCipherKeyPair keyPair)
-                {
-                    RootCertKeyPair = keyPair;
-                }
-                else if (keyObj is AsymmetricKeyParameter privateKeyParam)
-                {
-                    RootCertKeyPair = new AsymmetricCipherKeyPair(RootCert.GetPublicKey(), privateKeyParam);
-                }
-                else
-                {
-                    throw new InvalidDataException("No valid private key found in PEM file");
-                }
-            }
-
+            RootCertKeyPair = CoreNodeCertificate.ReadCertificateAndKey(filePath, out RootCert);
             SetFromCertificate();
         }
 
