@@ -21,10 +21,16 @@ namespace Zenvatix.Matter.Core.Utilities.Cryptography
             byte[] header = [(byte)frame.MessageFlag, .. frame.SessionId, (byte)frame.SecurityFlag, .. frame.MessageCounter,
                 .. frame.SourceNodeId ?? [], .. frame.DestinationNodeId ?? []];
             byte[] nonce = [(byte)frame.SecurityFlag, .. frame.MessageCounter, .. commissioned ? nodeIdBytes : new byte[8]];
-            byte[] cipherText = frame.Payload.FullPayloadBytes;
+            return DecryptData(key, frame.Payload.FullPayloadBytes, nonce, header);
+        }
 
+        /// <summary>
+        /// The counterpart of Encryption.EncryptData: cipher text and MIC in, plain text out; throws when the MIC does not match.
+        /// </summary>
+        public static byte[] DecryptData(byte[] key, byte[] cipherText, byte[] nonce, byte[] associatedData)
+        {
             CcmBlockCipher ccm = new CcmBlockCipher(new AesEngine());
-            ccm.Init(false, new AeadParameters(new KeyParameter(key), 128, nonce, header));
+            ccm.Init(false, new AeadParameters(new KeyParameter(key), 128, nonce, associatedData));
             byte[] output = new byte[ccm.GetOutputSize(cipherText.Length)];
             int length = ccm.ProcessBytes(cipherText, 0, cipherText.Length, output, 0);
             ccm.DoFinal(output, length);

@@ -7,9 +7,7 @@ using System;
 using System.Linq;
 using System.Security.Cryptography;
 using Org.BouncyCastle.Crypto;
-using Org.BouncyCastle.Crypto.Engines;
-using Org.BouncyCastle.Crypto.Modes;
-using Org.BouncyCastle.Crypto.Parameters;
+using Zenvatix.Matter.Core.Utilities.Cryptography;
 
 namespace Zenvatix.Matter.Core.Utilities.Icd
 {
@@ -29,13 +27,10 @@ namespace Zenvatix.Matter.Core.Utilities.Icd
             }
 
             byte[] nonce = payload.Take(NONCE_LENGTH).ToArray();
-            CcmBlockCipher ccm = new CcmBlockCipher(new AesEngine());
-            ccm.Init(false, new AeadParameters(new KeyParameter(key), 128, nonce, []));
-            byte[] plainText = new byte[ccm.GetOutputSize(payload.Length - NONCE_LENGTH)];
+            byte[] plainText;
             try
             {
-                int length = ccm.ProcessBytes(payload, NONCE_LENGTH, payload.Length - NONCE_LENGTH, plainText, 0);
-                ccm.DoFinal(plainText, length);
+                plainText = Decryption.DecryptData(key, payload.Skip(NONCE_LENGTH).ToArray(), nonce, []);
             }
             catch (InvalidCipherTextException)
             {
