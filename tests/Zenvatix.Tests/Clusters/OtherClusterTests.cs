@@ -70,6 +70,20 @@ namespace Zenvatix.Tests.Clusters
         }
 
         [Fact]
+        public async Task SelectedAreasReachTheVacuumAsSelectedAndTheCurrentAreaComesBack()
+        {
+            string result = null;
+            _f.Modules.Areas.CommandResultCallback = s => result = s;
+            _f.Modules.Areas.CurrentAreaCallback = Record("area");
+            _f.Modules.Areas.AddArea(2);
+            _f.Modules.Areas.SelectAreasAsync();
+            Assert.True(await _f.OnDevice(5, "serviceArea", "selectedAreas", "[2]"));
+            Assert.True(await ControlFixture.Until(() => result == "Service areas selected: Success"));
+            _f.Device.Set(5, "serviceArea", "currentArea", 3);
+            Assert.True(await Seen("area", 3));
+        }
+
+        [Fact]
         public async Task AFanStepMovesItsSpeedAndTheSpeedComesBack()
         {
             _f.Device.Set(8, "fanControl", "speedSetting", 0);
