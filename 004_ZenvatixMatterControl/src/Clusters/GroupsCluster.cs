@@ -44,10 +44,10 @@ namespace Zenvatix.Matter.Control.Clusters
         /// </summary>
         public async void AddGroup(ushort groupId, string groupName)
         {
-            await AddGroupAsync((byte)groupId, groupName);
+            await AddGroupAsync(groupId, groupName);
         }
 
-        private async Task AddGroupAsync(byte groupId, string groupName)
+        private async Task AddGroupAsync(ushort groupId, string groupName)
         {
 
             TlvStructure fields = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1));
@@ -62,10 +62,10 @@ namespace Zenvatix.Matter.Control.Clusters
 
         public async void ViewGroup(ushort groupId)
         {
-            await ViewGroupAsync((byte)groupId);
+            await ViewGroupAsync(groupId);
         }
 
-        private async Task ViewGroupAsync(byte groupId)
+        private async Task ViewGroupAsync(ushort groupId)
         {
             TlvStructure fields = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1));
             fields.Children.Add(new TlvUnsignedInteger(groupId, new TlvTag(TagControl.ContextSpecific, 0)));
@@ -79,10 +79,10 @@ namespace Zenvatix.Matter.Control.Clusters
 
         public async void GetGroupMembership(ushort groupId)
         {
-            await GetGroupMembershipAsync((byte)groupId);
+            await GetGroupMembershipAsync(groupId);
         }
 
-        private async Task GetGroupMembershipAsync(byte groupId)
+        private async Task GetGroupMembershipAsync(ushort groupId)
         {
             TlvStructure fields = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1));
             fields.Children.Add(new TlvUnsignedInteger(groupId, new TlvTag(TagControl.ContextSpecific, 0)));
@@ -97,10 +97,10 @@ namespace Zenvatix.Matter.Control.Clusters
 
         public async void RemoveGroup(ushort groupId)
         {
-            await RemoveGroupAsync((byte)groupId);
+            await RemoveGroupAsync(groupId);
         }
 
-        private async Task RemoveGroupAsync(byte groupId)
+        private async Task RemoveGroupAsync(ushort groupId)
         {
 
             TlvStructure fields = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1));
@@ -109,7 +109,7 @@ namespace Zenvatix.Matter.Control.Clusters
             var response = await SingleParameterCommandRequest((byte)GroupsCommand.RemoveGroup, fields, "RemoveGroup", false);
             
             // The trace line is written only when the check returns true, and it shows the id
-            // after the byte cast.
+            // that was sent.
             if (CheckStatusResponse("RemoveGroup", response) == StatusCode.Success)
             {
                 Tracer.EarlyTrace("  Removed Group = " + groupId);
@@ -141,10 +141,10 @@ namespace Zenvatix.Matter.Control.Clusters
         /// </summary>
         public async void AddGroupIfIdentifying(ushort groupId, string groupName)
         {
-            await AddGroupIfIdentifyingAsync((byte)groupId, groupName);
+            await AddGroupIfIdentifyingAsync(groupId, groupName);
         }
 
-        private async Task AddGroupIfIdentifyingAsync(byte groupId, string groupName)
+        private async Task AddGroupIfIdentifyingAsync(ushort groupId, string groupName)
         {
 
             TlvStructure fields = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1));
