@@ -177,7 +177,7 @@ public class OperationalCredentialsManager {
         Noc = new NodeOperationalCertificate( _csrElements!.Csr! );
 
         var nocCertificateBytes = Noc.NocBytes;
-        var ipk = new byte[] {0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+        var ipk = CoreNodeCertificate.IPK;
 
         // The structure carries the NOC at tag 0, the key bytes at tag 2, the root's Matter id at
         // tag 3 and 6789 at tag 4. No tag 1 is sent.

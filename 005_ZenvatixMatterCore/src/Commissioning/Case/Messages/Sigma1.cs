@@ -43,7 +43,6 @@ namespace Zenvatix.Matter.Core.Commissioning.Case.Messages
         readonly ushort _sessionId;
         byte[] _resumptionId;
         byte[] _destinationIdentifier;
-        readonly byte[] _ipk = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
 
         /// <summary>
         /// INITIATOR_RANDOM_LENGTH is 32 bytes; FABRIC_ID_LENGTH also sets the 16-byte output of
@@ -109,9 +108,9 @@ namespace Zenvatix.Matter.Core.Commissioning.Case.Messages
 
             // To generate the 16 byte key, use HKDF with the SHA-256 message digest
             HkdfBytesGenerator hkdf = new HkdfBytesGenerator(new Sha256Digest());
-            // HKDF-SHA256 uses _ipk as input key material, the compressed fabric identifier as
-            // salt and the group key label as info, and yields 16 bytes.
-            hkdf.Init(new HkdfParameters(_ipk, salt, info));
+            // HKDF-SHA256 uses the certificate IPK as input key material, the compressed fabric
+            // identifier as salt and the group key label as info, and yields 16 bytes.
+            hkdf.Init(new HkdfParameters(certIpk, salt, info));
 
             byte[] okm = new byte[FABRIC_ID_LENGTH];
             hkdf.GenerateBytes(okm, 0, FABRIC_ID_LENGTH);
