@@ -76,6 +76,12 @@ namespace Zenvatix.Matter.Core.Commissioning
         /// </summary>
         private CaseResult _caseResult;
 
+        /// <summary>
+        /// Message counter for the next CommissioningComplete attempt. It advances on every
+        /// attempt so that a resend over the same CASE session never repeats a counter.
+        /// </summary>
+        private uint _commissioningCompleteCounter = 213758388;
+
         // Until a store is set the device's certificates are presented but never checked, which the
         // verdict says plainly rather than pretending.
         public IAttestationTrustStore AttestationTrustStore;
@@ -1519,7 +1525,7 @@ namespace Zenvatix.Matter.Core.Commissioning
 
         private async Task<bool> SendCommissioningComplete()
         {
-            uint localMessageCounter = 213758388; 
+            uint localMessageCounter = _commissioningCompleteCounter++;
             Exchange exchange = _exchangeManager.CreateExchange(_connection);
             exchange.ChangeMessageCounter(localMessageCounter);
 
