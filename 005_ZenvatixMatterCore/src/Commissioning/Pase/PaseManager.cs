@@ -289,7 +289,7 @@ namespace Zenvatix.Matter.Core.Commissioning.Pase
             if (!_cbVerified || response.Payload.StatusReport.GeneralCodeEnum != GeneralCode.Success) throw new Exception("PASE Failed");
 
             // Acknowledges the device's final status report, then disposes the exchange.
-            SendAckNoData();
+            await SendAckNoData();
 
             // Create session keys
             var keys = CreateSessionKeys();
@@ -331,7 +331,7 @@ namespace Zenvatix.Matter.Core.Commissioning.Pase
             return await _exchange.SendRequestAsync(pake3, OpCodes.StatusResponse);
         }
 
-        private async void SendAckNoData()
+        private async Task SendAckNoData()
         {
             // Session ID 0, the unsecured session the handshake packets also use.
             ushort sessionId = 0;
