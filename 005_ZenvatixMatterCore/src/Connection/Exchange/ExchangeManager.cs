@@ -258,9 +258,16 @@ namespace Zenvatix.Matter.Core.Connection.Exchange
             // Every inbound frame, repeats included, marks the peer active for RetransmitSchedule.
             NotePeerActivity();
 
-            // Routes by the manager's most recently allocated or restarted id, not by any id read
-            // from the frame.
+            // Routes an unsecured frame by the exchange id carried in its payload. A secured
+            // frame's payload is still encrypted here, so it goes to the manager's most recently
+            // allocated or restarted id.
             ushort exchangeId = this._exchangeId;
+            var parsedFrame = new MessageFrame(frame);
+            if (BitConverter.ToUInt16(parsedFrame.SessionId, 0) == 0)
+            {
+                parsedFrame.Payload.DecodePayload(parsedFrame.Payload.FullPayloadBytes);
+                exchangeId = BitConverter.ToUInt16(parsedFrame.Payload.ExchangeId, 0);
+            }
 
             // A frame whose counter has already gone to an exchange is the peer retransmitting,
             // because it never heard our answer. Frames arriving within MIN_RETRANSMIT_MS of
