@@ -149,16 +149,8 @@ namespace Zenvatix.Matter.Core.Discovery.Clients
                 // Get discovered services and convert to Matter devices
                 foreach (var service in Zenvatix.Protocol.Mdns.MdnsManager.Services)
                 {
-                    // Try both service types since we don't know which one this service represents
-                    var device = ConvertToDiscoveredDevice(service, "_matterc._udp.local");
-                    // `CreateCommissionableDevice` returns null only when the service has no
-                    // address or conversion throws. So any service that has an address is reported
-                    // as commissionable here, and the commissioned path is tried only after that
-                    // failure.
-                    if (device == null)
-                    {
-                        device = ConvertToDiscoveredDevice(service, "_matter._tcp.local");
-                    }
+                    // The service type string decides which converter runs, as in `OnMdnsUpdate`
+                    var device = ConvertToDiscoveredDevice(service, DetermineServiceType(service));
 
                     if (device != null)
                     {
