@@ -75,6 +75,7 @@ namespace Zenvatix.Matter.Core.Discovery
             // Clearing drops everything gathered before, including devices from continuous
             // discovery, without raising DeviceLost for them.
             _discoveredDevices.Clear();
+            var wasDiscovering = _isDiscovering;
             _isDiscovering = true;
 
             try
@@ -124,12 +125,13 @@ namespace Zenvatix.Matter.Core.Discovery
             {
                 Logger.Error(MOD, "DiscoverDevicesAsync", $"Discovery failed: {ex.Message}");
                 // Other failures are logged and rethrown, while finally still clears the
-                // discovering flag.
+                // discovering flag unless continuous discovery was already running.
                 throw;
             }
             finally
             {
-                _isDiscovering = false;
+                if (!wasDiscovering)
+                    _isDiscovering = false;
             }
 
             // Returns a fresh snapshot, which can also include devices added through the event
