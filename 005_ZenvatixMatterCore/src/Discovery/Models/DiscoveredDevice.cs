@@ -211,7 +211,8 @@ namespace Zenvatix.Matter.Core.Discovery.Models
             }
             // A null IP address contributes zero.
             hash = hash * HASH_PRIME_2 + (IpAddress?.GetHashCode() ?? 0);
-            hash = hash * HASH_PRIME_2 + Port.GetHashCode();
+            if (Discriminator == 0)
+                hash = hash * HASH_PRIME_2 + Port.GetHashCode();
             return hash;
         }
 
