@@ -71,6 +71,9 @@ namespace Zenvatix.Matter.Core.Pase.Connection.Transport.Btp
         // sends before the first wait.
         private SemaphoreSlim _sendCredit;
 
+        // Cancelled when the session fails, closes or the link drops, so credit waits end.
+        private CancellationTokenSource _closing;
+
         /// <summary>
         /// One-shot delayed-ack timer; null when not armed, and at most one exists at a time.
         /// </summary>
@@ -256,6 +259,7 @@ namespace Zenvatix.Matter.Core.Pase.Connection.Transport.Btp
                 // Count and maximum both equal the window; with window 4, four segments may be in
                 // flight, and releasing past the maximum throws SemaphoreFullException.
                 _sendCredit = new SemaphoreSlim(windowSize, windowSize);
+                _closing = new CancellationTokenSource();
                 _localReceiveWindow = windowSize;
                 _handshakeCompletion = null;
                 _open = true;
@@ -298,7 +302,7 @@ namespace Zenvatix.Matter.Core.Pase.Connection.Transport.Btp
                 {
                     // Blocks here once the peer's window of unacknowledged segments is
                     // full, and resumes when an acknowledgement retires one.
-                    await _sendCredit.WaitAsync().ConfigureAwait(false);
+                    await _sendCredit.WaitAsync(_closing.Token).ConfigureAwait(false);
 
                     byte sequenceNumber;
                     byte? acknowledgement;
@@ -558,24 +562,24 @@ private async Task SendStandaloneAckAsync()
     byte sequenceNumber;
     byte? acknowledgement;
 
+    // A standalone ack still carries a sequence number, so it is subject to the
+    // same send window.
+    await _sendCredit.WaitAsync(_closing.Token).ConfigureAwait(false);
+
     lock (_stateLock)
     {
-        if (!_open) return;
+        if (!_open) { _sendCredit.Release(); return; }
 
         // If a data packet went out between the timer firing and now, it took the
         // acknowledgement with it and there is nothing more to send.
         acknowledgement = TakePendingAckLocked();
         // Nothing is owed because a data segment already took the ack, so no packet is sent.
-        if (!acknowledgement.HasValue) return;
+        if (!acknowledgement.HasValue) { _sendCredit.Release(); return; }
 
-        // The sequence number is reserved under the lock before waiting for send credit.
+        // The sequence number is reserved under the lock after send credit is held.
         sequenceNumber = _nextTxSequence;
         _nextTxSequence++;
     }
-
-    // A standalone ack still carries a sequence number, so it is subject to the
-    // same send window.
-    await _sendCredit.WaitAsync().ConfigureAwait(false);
 
     var packet = new BtpPacket(
         BtpFlags.Acknowledgement, sequenceNumber, acknowledgement, 0, null);
@@ -708,6 +712,7 @@ private void OnPeripheralDisconnected(object sender, BleDisconnectedEventArgs ar
     // Unlike FailSession, this raises SessionError even if the session was never open or already
     // closed, and it neither stops timers nor resets reassembly.
     lock (_stateLock) _open = false;
+    _closing?.Cancel();
 
     // Expected is passed through from the peripheral's disconnect event.
     SessionError?.Invoke(this,
@@ -731,6 +736,7 @@ private void FailSession(Exception error)
         _open = false;
     }
 
+    _closing?.Cancel();
     _reassembler.Reset();
 
     SessionError?.Invoke(this, new BtpSessionErrorEventArgs(error, expected: false));
@@ -741,6 +747,7 @@ internal async Task CloseAsync()
     // Clearing _open first makes in-flight indications, timer callbacks and standalone acks return
     // without acting.
     lock (_stateLock) _open = false;
+    _closing?.Cancel();
 
     StopAckSendTimer();
     // StopAckReceiveTimer expects the lock to be held, so it is taken explicitly here.
