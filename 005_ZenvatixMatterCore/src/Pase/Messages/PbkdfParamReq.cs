@@ -71,14 +71,13 @@ namespace Zenvatix.Matter.Core.Pase.Messages
         {
             // A null random value throws here, before any other property is set.
             InitiatorRandom = initiatorRandom ?? throw new ArgumentNullException(nameof(initiatorRandom));
-            // The stored session id is the caller's value with its two bytes swapped, so 0x0001 is
-            // stored and encoded as 0x0100.
-            InitiatorSessionId = ReverseInitiatorSessionIdBytes(initiatorSessionId);
+            // The stored session id is the caller's value as given, so 0x0001 is stored and
+            // encoded as 0x0001.
+            InitiatorSessionId = initiatorSessionId;
             PasscodeId = passcodeId;
             HasPBKDFParameters = hasPBKDFParameters;
 
-            // The check runs on the swapped id, and a zero id is still zero after the swap, so it
-            // is rejected either way.
+            // The check runs on the stored id, so a zero id is rejected.
             Validate();
         }
 
@@ -115,13 +114,6 @@ namespace Zenvatix.Matter.Core.Pase.Messages
             // The four fields are written under context tags 1 to 4 in this order, inside an
             // anonymous structure.
             return TlvSerialiser.Serialise(tlvStructure);
-        }
-
-        private ushort ReverseInitiatorSessionIdBytes(ushort initiatorSessionId)
-        {
-            // GetBytes and ToUInt16 use the same byte order, so reversing the array always swaps
-            // the high and low bytes, whatever the platform's endianness.
-            return BitConverter.ToUInt16(BitConverter.GetBytes(initiatorSessionId).Reverse().ToArray(), 0);
         }
 
         /// <summary>
