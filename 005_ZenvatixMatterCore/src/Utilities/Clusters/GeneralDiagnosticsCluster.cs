@@ -19,11 +19,11 @@ public enum GeneralDiagnosticsClusterAttribute : byte
 }
 
 /// <summary>
-/// Numbering starts at 0x01, not zero, so TimeSnapshot is 2 and PayloadTestResponse is 5.
+/// Numbering starts at zero, so TimeSnapshot is 1 and PayloadTestResponse is 4.
 /// </summary>
 public enum GeneralDiagnosticsClusterCommand : byte
 {
-    TestEventTrigger = 0x01,
+    TestEventTrigger = 0x00,
     TimeSnapshot,
     TimeSnapshotResponse,
     PayloadTestRequest,
