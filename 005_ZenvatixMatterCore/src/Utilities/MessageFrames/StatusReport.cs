@@ -34,11 +34,11 @@ namespace Zenvatix.Matter.Core.Utilities.MessageFrames
         
         public StatusReport(GeneralCode code, byte protocolId = 0, byte protocolCode = 1)
         {
-            // Each field is stored as BitConverter bytes in machine byte order: four for the
-            // general code, two each for the protocol id and code, and no protocol data.
-            _generalCode = BitConverter.GetBytes((int)code);
+            // Each field is stored as BitConverter bytes in machine byte order: two for the
+            // general code, four for the protocol id, two for the code, and no protocol data.
+            _generalCode = BitConverter.GetBytes((short)code);
             GeneralCodeEnum = code;
-            _protocolId = BitConverter.GetBytes((short)protocolId);
+            _protocolId = BitConverter.GetBytes((int)protocolId);
             _protocolCode = BitConverter.GetBytes((short)protocolCode);
             _protocolData = new byte[] { };
             PrintStatusReport();
