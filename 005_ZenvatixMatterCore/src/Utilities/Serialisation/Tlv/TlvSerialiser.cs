@@ -102,12 +102,12 @@ namespace Zenvatix.Matter.Core.Utilities.Serialisation.Tlv
                     tagLen = 1;
                     break;
                 case TagControl.CommonProfile:
-                    ctrl |= (byte)(tagExp == 1 ? 0x60 : 0x40);
-                    tagLen = (byte)(1 << tagExp);
+                    ctrl |= (byte)(tagExp >= 2 ? 0x60 : 0x40);
+                    tagLen = (byte)(tagExp >= 2 ? 4 : 2);
                     break;
                 case TagControl.ImplicitProfile:
-                    ctrl |= (byte)(tagExp == 1 ? 0xA0 : 0x80);
-                    tagLen = (byte)(1 << tagExp);
+                    ctrl |= (byte)(tagExp >= 2 ? 0xA0 : 0x80);
+                    tagLen = (byte)(tagExp >= 2 ? 4 : 2);
                     break;
                 case TagControl.FullyQualified:
                     ctrl |= (byte)(tagExp == 3 ? 0xE0 : 0xC0);
