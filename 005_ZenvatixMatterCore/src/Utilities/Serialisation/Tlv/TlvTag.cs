@@ -152,7 +152,9 @@ public abstract class ATlvContainer : ATlvElement
                 if ( !(this[childTag] is ATlvContainer childContainer))
                     throw new Exception($"Tag '{childTag}' does not reference a valid TLV Container");
 
-                return childContainer?[tag.Substring(idx+1)];
+                // The rest of the path is passed with a "0-" prefix so that only this prefix is
+                // stripped and a leading zero segment in the rest is kept.
+                return childContainer?["0-" + tag.Substring(idx+1)];
             }
             else
             {
