@@ -1,7 +1,7 @@
 /*
  * Stands in for the Crestron SDK's SSH client (Crestron.SimplSharp.Ssh). It reaches the processor's
  * own console, which is this host: each command is shown on the console and kept in
- * CommandsReceived; the result is empty.
+ * CommandsReceived; the result and error are empty and the exit status is 0.
  */
 using System;
 using System.Collections.Concurrent;
@@ -25,6 +25,10 @@ namespace Crestron.SimplSharp.Ssh
     public class SshCommand
     {
         public string Result => string.Empty;
+
+        public int ExitStatus => 0;
+
+        public string Error => string.Empty;
     }
 
     public class SshClient : IDisposable

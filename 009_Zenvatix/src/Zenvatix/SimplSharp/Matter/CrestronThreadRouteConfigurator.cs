@@ -8,6 +8,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using Crestron.SimplSharp.Ssh;
 using Zenvatix.Matter.Control;
+using Zenvatix.Matter.Shared;
 
 namespace Zenvatix.SimplSharp.Matter
 {
@@ -39,6 +40,10 @@ namespace Zenvatix.SimplSharp.Matter
                 ssh.Connect();
                 var cmd = $"ipv6routeadd {prefix} {nextHop}";
                 var output = ssh.RunCommand(cmd);
+                // A refused route is logged, not thrown: the caller still connects, as the route
+                // may already be in place.
+                if (output.ExitStatus != 0)
+                    Logger.Error(nameof(CrestronThreadRouteConfigurator), nameof(AddIpv6Route), "Route command failed with exit status " + output.ExitStatus + ": " + output.Error);
             }
         }
 
