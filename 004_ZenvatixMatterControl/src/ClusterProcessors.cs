@@ -5,7 +5,7 @@ namespace midaLio
     /// <summary>
     /// A cluster object that takes attribute reports.
     /// </summary>
-    internal interface L
+    internal interface IAttributeReportProcessor
     {
         void ProcessData(ushort attribute, ATlvElement data);
     }
@@ -13,7 +13,7 @@ namespace midaLio
     /// <summary>
     /// A cluster object that takes event reports.
     /// </summary>
-    internal interface M
+    internal interface IEventReportProcessor
     {
         void ProcessEvent(uint eventId, ATlvContainer data);
     }
@@ -21,24 +21,24 @@ namespace midaLio
 
 namespace Zenvatix.Matter.Control
 {
-    internal interface IClusterDataProcessor : midaLio.L { }
+    internal interface IClusterDataProcessor : midaLio.IAttributeReportProcessor { }
 
-    internal interface ICluster : midaLio.L { }
+    internal interface ICluster : midaLio.IAttributeReportProcessor { }
 
-    internal interface IClusterAttribute : midaLio.L { }
+    internal interface IClusterAttribute : midaLio.IAttributeReportProcessor { }
 
-    internal interface IClusterEvent : midaLio.M { }
+    internal interface IClusterEvent : midaLio.IEventReportProcessor { }
 
-    internal interface IMatterCluster : midaLio.L { }
+    internal interface IMatterCluster : midaLio.IAttributeReportProcessor { }
 
-    internal interface IMatterGenericCluster : midaLio.L { }
+    internal interface IMatterGenericCluster : midaLio.IAttributeReportProcessor { }
 
-    internal interface IWindowCoveringCluster : midaLio.L { }
+    internal interface IWindowCoveringCluster : midaLio.IAttributeReportProcessor { }
 }
 
 namespace Zenvatix.Matter.Control.Common.Interfaces.DeviceToControl
 {
-    internal interface IMatterDeviceAttribute : midaLio.L { }
+    internal interface IMatterDeviceAttribute : midaLio.IAttributeReportProcessor { }
 
-    internal interface IMatterDeviceEvent : midaLio.M { }
+    internal interface IMatterDeviceEvent : midaLio.IEventReportProcessor { }
 }

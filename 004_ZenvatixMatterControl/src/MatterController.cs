@@ -9,7 +9,7 @@ namespace Zenvatix.Matter.Control
 
 		public async void Init()
 		{
-			Zenvatix.Matter.Core.Fabric.FabricManager.SetDevicesFilePath(midaLio.f.gf(""));
+			Zenvatix.Matter.Core.Fabric.FabricManager.SetDevicesFilePath(midaLio.FabricFiles.PathOf(""));
 
 			Zenvatix.Matter.Core.Fabric.FabricManager.GetCoreCertificates();
 

@@ -88,7 +88,7 @@ namespace Zenvatix.Matter.Control
         /// <summary>
         /// An ICD checked in, so it holds no subscription: reconnect and resubscribe.
         /// </summary>
-        internal void hb(ConnectedDevice device)
+        internal void OnCheckIn(ConnectedDevice device)
         {
             ReconnectInBackground(device);
         }
@@ -96,7 +96,7 @@ namespace Zenvatix.Matter.Control
         /// <summary>
         /// The device's parts list changed: re-read its topology shortly.
         /// </summary>
-        internal void f(ulong nodeId)
+        internal void OnPartsListChanged(ulong nodeId)
         {
             ScheduleReconnect(nodeId, PeriodicRetryDelay);
         }

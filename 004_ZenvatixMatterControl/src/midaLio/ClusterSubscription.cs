@@ -60,18 +60,18 @@ namespace midaLio
         internal void ProcessData(Cluster cluster, ushort attributeId, ATlvElement value)
         {
             this.ForwardAttribute(cluster, attributeId, value);
-            if (Clusters().TryGetValue(cluster, out Zenvatix.Matter.Control.AMatterCluster matterCluster) && matterCluster is L)
+            if (Clusters().TryGetValue(cluster, out Zenvatix.Matter.Control.AMatterCluster matterCluster) && matterCluster is IAttributeReportProcessor)
             {
-                (matterCluster as L).ProcessData(attributeId, value);
+                (matterCluster as IAttributeReportProcessor).ProcessData(attributeId, value);
             }
         }
 
         internal void ProcessEvent(Cluster cluster, uint eventId, ATlvContainer data)
         {
             this.ForwardEvent(cluster, eventId, data);
-            if (Clusters().TryGetValue(cluster, out Zenvatix.Matter.Control.AMatterCluster matterCluster) && matterCluster is M)
+            if (Clusters().TryGetValue(cluster, out Zenvatix.Matter.Control.AMatterCluster matterCluster) && matterCluster is IEventReportProcessor)
             {
-                (matterCluster as M).ProcessEvent(eventId, data);
+                (matterCluster as IEventReportProcessor).ProcessEvent(eventId, data);
             }
         }
 

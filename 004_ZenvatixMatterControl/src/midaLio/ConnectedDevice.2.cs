@@ -17,7 +17,7 @@ using Zenvatix.Matter.Core.Utilities.Serialisation.Tlv;
 internal sealed partial class ConnectedDevice
 {
     /// <summary>Reads an attribute; a null endpoint reads it from every endpoint.</summary>
-    private async Task<List<AttributeReport>> f(ushort? endpoint, Cluster cluster, uint attribute)
+    private async Task<List<AttributeReport>> ReadAttributeReportsAsync(ushort? endpoint, Cluster cluster, uint attribute)
     {
         var report = await MessageSender.SendStandardReadRequestAsync(this, GetExchangeManager(), GetConnection(),
             endpoint, cluster, attribute, true);
@@ -25,7 +25,7 @@ internal sealed partial class ConnectedDevice
     }
 
     /// <summary>Writes one attribute and returns the write response, or null.</summary>
-    private async Task<MessageFrame> f(AttributeWrite write, Cluster cluster, bool timed)
+    private async Task<MessageFrame> SendWriteRequestAsync(AttributeWrite write, Cluster cluster, bool timed)
     {
         var exchange = GetExchangeManager().CreateExchange(GetConnection());
         var ackCounter = timed ? await SendTimedRequestAsync(exchange, cluster, 10000) : 0u;
@@ -40,7 +40,7 @@ internal sealed partial class ConnectedDevice
     }
 
     /// <summary>Invokes a command and returns the invoke response, or null.</summary>
-    private async Task<MessageFrame> L(ushort endpoint, Cluster cluster, byte command, TlvStructure fields, bool timed)
+    private async Task<MessageFrame> SendInvokeRequestAsync(ushort endpoint, Cluster cluster, byte command, TlvStructure fields, bool timed)
     {
         var exchange = GetExchangeManager().CreateExchange(GetConnection());
         var ackCounter = timed ? await SendTimedRequestAsync(exchange, cluster, 10000) : 0u;
@@ -72,7 +72,7 @@ internal sealed partial class ConnectedDevice
     ///     Handles a frame on no open exchange: a subscription report is answered with a status response,
     ///     then passed to the cluster objects.
     /// </summary>
-    private async Task ig(MessageFrame messageFrame)
+    private async Task HandleUnsolicitedFrameAsync(MessageFrame messageFrame)
     {
         if (messageFrame.Payload.ProtocolOpcode != (byte)OpCodes.ReportDataMessage)
         {

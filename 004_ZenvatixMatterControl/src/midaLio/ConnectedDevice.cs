@@ -165,7 +165,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     /// </summary>
     internal bool IsIcdDevice()
     {
-        return GetTopology().Values.Any(clusters => clusters.Contains((Cluster)0x0046));
+        return GetTopology().Values.Any(clusters => clusters.Contains(Cluster.IcdManagement));
     }
 
     /// <summary>The device's node ID.</summary>
@@ -251,7 +251,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     /// <summary>Whether the device exposes the Bridged Device Basic Information cluster (0x0039).</summary>
     internal bool IsBridge()
     {
-        return GetTopology().Values.Any(clusters => clusters.Contains((Cluster)0x0039));
+        return GetTopology().Values.Any(clusters => clusters.Contains(Cluster.BridgedDeviceBasicInformation));
     }
 
     internal IReadOnlyList<SubscriptionAttributePath> GetBridgeSubscriptionPaths()
@@ -270,9 +270,9 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
 
     internal async Task<List<EndpointInfo>> ReadEndpointTopologyAsync()
     {
-        var descriptorReports = await f(null, (Cluster)0x001D, 0);
+        var descriptorReports = await ReadAttributeReportsAsync(null, Cluster.Descriptor, 0);
         var bridgeReports = IsBridge()
-            ? await f(null, (Cluster)0x0039, 5)
+            ? await ReadAttributeReportsAsync(null, Cluster.BridgedDeviceBasicInformation, 5)
             : [];
         return EndpointTopology.Build(GetTopology(), descriptorReports, bridgeReports);
     }
@@ -306,14 +306,14 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     /// </summary>
     private async Task<List<ushort>> ReadPartsListAsync()
     {
-        var report = await ReadAttributeAsync(0, (Cluster)0x001D, 3);
+        var report = await ReadAttributeAsync(0, Cluster.Descriptor, 3);
         return ParseUshortList(report, "Descriptor.PartsList");
     }
 
     /// <summary>Reads the cluster list for a single endpoint.</summary>
     private async Task<Cluster[]> ReadServerListAsync(ushort endpoint)
     {
-        var report = await ReadAttributeAsync(endpoint, (Cluster)0x001D, 1);
+        var report = await ReadAttributeAsync(endpoint, Cluster.Descriptor, 1);
         return ParseUshortList(report, $"Descriptor.ServerList ep={endpoint}")
             .Select(v => (Cluster)v)
             .ToArray();
@@ -339,7 +339,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     /// </summary>
     internal async Task<AttributeReport> ReadAttributeAsync(ushort endpoint, Cluster cluster, uint attribute)
     {
-        var reports = await f((ushort?)endpoint, cluster, attribute);
+        var reports = await ReadAttributeReportsAsync((ushort?)endpoint, cluster, attribute);
         return reports.FirstOrDefault(report => report.EndpointId == endpoint &&
                                                 report.ClusterId == (uint)(int)cluster &&
                                                 report.AttributeId == attribute);
@@ -642,7 +642,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
                 return;
             }
 
-            await ig(messageFrame);
+            await HandleUnsolicitedFrameAsync(messageFrame);
         }
         catch (Exception ex)
         {
@@ -705,7 +705,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
                 .IcdCheckInCounter = counter;
             _ = Logger.Info("ConnectedDevice", "CheckIn",
                 $"{this.GetDevice().FriendlyName} checked in (counter {counter})", Array.Empty<object>());
-            MatterHub.Current.hb(this);
+            MatterHub.Current.OnCheckIn(this);
         }
         catch (Exception ex)
         {
@@ -839,7 +839,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
                 {
                     var aTlvContainer2 = element as ATlvContainer;
                     var endpoint = (ushort)0;
-                    var cluster = (Cluster)0;
+                    var cluster = Cluster.Unknown;
                     ushort attribute = 0;
                     ATlvElement data = null;
                     if (aTlvContainer2.TryGetTlvElement(1uL, out var element2))
@@ -885,10 +885,10 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
         {
             try
             {
-                if (!isSubscriptionReport && attributeData.Endpoint == 0 && attributeData.Cluster == (Cluster)29 &&
+                if (!isSubscriptionReport && attributeData.Endpoint == 0 && attributeData.Cluster == Cluster.Descriptor &&
                     attributeData.Attribute == 3)
                 {
-                    MatterHub.Current?.f(GetDevice().NodeId);
+                    MatterHub.Current?.OnPartsListChanged(GetDevice().NodeId);
                 }
 
                 if (GetEndpoints().TryGetValue(attributeData.Endpoint, out var endpointInterface))
@@ -897,7 +897,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
                     continue;
                 }
 
-                if (attributeData.Cluster == (Cluster)57)
+                if (attributeData.Cluster == Cluster.BridgedDeviceBasicInformation)
                 {
                     ClusterSubscription.PublishAttribute(GetDevice().NodeId, attributeData.Endpoint, attributeData.Cluster, attributeData.Attribute,
                         attributeData.Data);
@@ -1018,7 +1018,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
         MessageFrame messageFrame;
         try
         {
-            messageFrame = await L(endpoint, cluster, command, fields, timed);
+            messageFrame = await SendInvokeRequestAsync(endpoint, cluster, command, fields, timed);
         }
         finally
         {
@@ -1077,7 +1077,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
         await _sendLock.WaitAsync();
         try
         {
-            return await L(endpoint, cluster, command, fields, timed);
+            return await SendInvokeRequestAsync(endpoint, cluster, command, fields, timed);
         }
         finally
         {
@@ -1149,13 +1149,13 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
         }
 
         var attributeWrite = new AttributeWrite(endpoint, (uint)(int)cluster, attribute, value, false);
-        var messageFrame = await f(attributeWrite, cluster, timed);
+        var messageFrame = await SendWriteRequestAsync(attributeWrite, cluster, timed);
         if (messageFrame == null)
         {
             var hub = MatterHub.Current;
             if (hub != null && await hub.TryReconnectAsync(this, true))
             {
-                messageFrame = await f(attributeWrite, cluster, timed);
+                messageFrame = await SendWriteRequestAsync(attributeWrite, cluster, timed);
             }
         }
 
@@ -1209,7 +1209,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     /// </summary>
     private async Task<byte?> ReadCurrentFabricIndexAsync()
     {
-        var report = await ReadAttributeAsync(0, (Cluster)0x003E, 5);
+        var report = await ReadAttributeAsync(0, Cluster.OperationalCredentials, 5);
         if (report is { IsStatus: false } &&
             report.Value is TlvUnsignedInteger tlvSafe)
         {
@@ -1240,7 +1240,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
                 }
             };
             var matterInvokeResult =
-                await InvokeCommandDirectAsync(0, (Cluster)0x003E, 10, tlvStructure, false);
+                await InvokeCommandDirectAsync(0, Cluster.OperationalCredentials, 10, tlvStructure, false);
             return matterInvokeResult.ResponseFields?.GetTlvElement(0uL) is TlvUnsignedInteger tlvSafe &&
                    tlvSafe.Value == 0L;
         }
@@ -1293,7 +1293,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
                 new TlvOctetString(salt, new TlvTag(TagControl.ContextSpecific, 4uL))
             }
         };
-        return InvokeCommandDirectAsync(0, (Cluster)0x003C, 0, request, true);
+        return InvokeCommandDirectAsync(0, Cluster.AdministratorCommissioning, 0, request, true);
     }
 
     /// <summary>
@@ -1301,6 +1301,6 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     /// </summary>
     internal Task<MatterInvokeResult> RevokeCommissioningAsync()
     {
-        return InvokeCommandDirectAsync(0, (Cluster)0x003C, 2, null, true);
+        return InvokeCommandDirectAsync(0, Cluster.AdministratorCommissioning, 2, null, true);
     }
 }
