@@ -1154,7 +1154,7 @@ namespace Zenvatix.Matter.Control
             ATlvContainer payload = frame.Payload.PayloadStructure;
             TlvUnsignedInteger idElement =
                 payload?.GetTlvElement(0) as TlvUnsignedInteger;
-            subscriptionId = idElement != null ? (uint?)(uint)idElement.Value : null;
+            subscriptionId = idElement != null ? (uint)idElement.Value : null;
 
             TlvUnsignedInteger intervalElement =
                 payload?.GetTlvElement(2) as TlvUnsignedInteger;

@@ -36,7 +36,7 @@ namespace midaLio
         {
             try
             {
-                connection = ConnectionManager.CreateConnection(device.IpAddress, (int)device.PortOf());
+                connection = ConnectionManager.CreateConnection(device.IpAddress, device.PortOf());
                 ConfigureRetransmission(device);
                 if (connection == null)
                 {
@@ -49,7 +49,7 @@ namespace midaLio
                     return null;
                 }
                 device.SharedSecret = caseResult.SharedSecret;
-                ConnectedDevice result = new ConnectedDevice(((Zenvatix.Matter.Core.Utilities.AResult)caseResult).EncryptionKeys, device, ((Zenvatix.Matter.Core.Utilities.AResult)caseResult).SessionId, exchange, connection, caseResult.ResumptionId);
+                ConnectedDevice result = new ConnectedDevice(caseResult.EncryptionKeys, device, caseResult.SessionId, exchange, connection, caseResult.ResumptionId);
                 connection.DataReceived += result.GetDataReceivedHandler();
                 return result;
             }
@@ -64,7 +64,7 @@ namespace midaLio
         {
             try
             {
-                connection = ConnectionManager.CreateConnection(device.IpAddress, (int)device.PortOf());
+                connection = ConnectionManager.CreateConnection(device.IpAddress, device.PortOf());
                 if (connection == null)
                 {
                     return null;

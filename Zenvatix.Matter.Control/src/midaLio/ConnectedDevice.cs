@@ -339,7 +339,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     /// </summary>
     internal async Task<AttributeReport> ReadAttributeAsync(ushort endpoint, Cluster cluster, uint attribute)
     {
-        var reports = await ReadAttributeReportsAsync((ushort?)endpoint, cluster, attribute);
+        var reports = await ReadAttributeReportsAsync(endpoint, cluster, attribute);
         return reports.FirstOrDefault(report => report.EndpointId == endpoint &&
                                                 report.ClusterId == (uint)(int)cluster &&
                                                 report.AttributeId == attribute);

@@ -460,7 +460,7 @@ namespace Zenvatix.Matter.Core.Commissioning
                     // When no Wi-Fi interface is found, the feature map is reported as 0 rather
                     // than read from a manager that located nothing.
                     survey.WiFiFeatureMap = survey.WiFiEndpoint.HasValue
-                        ? (uint)network.FeatureMap
+                        ? network.FeatureMap
                         : 0;
 
                     if (survey.WiFiEndpoint.HasValue)
@@ -498,7 +498,7 @@ namespace Zenvatix.Matter.Core.Commissioning
                         NetworkCommissioningFeature.ThreadNetworkInterface).ConfigureAwait(false);
 
                     survey.ThreadFeatureMap = survey.ThreadEndpoint.HasValue
-                        ? (uint)threadNetwork.FeatureMap
+                        ? threadNetwork.FeatureMap
                         : 0;
 
                     return survey;
@@ -1025,7 +1025,7 @@ namespace Zenvatix.Matter.Core.Commissioning
                 // null, just as an exception does.
                 return await network.LocateAsync(context.GeneralInformation, feature)
                     .ConfigureAwait(false)
-                    ? (byte?)network.Endpoint
+                    ? network.Endpoint
                     : null;
             }
             catch (Exception)
@@ -1686,7 +1686,7 @@ namespace Zenvatix.Matter.Core.Commissioning
             // Each list element is converted to a uint and cast to Cluster, so ids with no named
             // member keep their numeric value.
             List<Cluster> clusterEnums = clusterListContainer.Children
-                .Select(c => (Cluster)(uint)TlvConverter.ConvertToUint(c)).ToList();
+                .Select(c => (Cluster)TlvConverter.ConvertToUint(c)).ToList();
 
             endpointInfo.Clusters.AddRange(clusterEnums);
 

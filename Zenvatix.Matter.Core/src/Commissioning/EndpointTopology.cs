@@ -82,7 +82,7 @@ namespace Zenvatix.Matter.Core.Commissioning
             }
 
             // A null previous list counts as empty, and Changed then comes out true.
-            foreach (var endpoint in previous ?? (IReadOnlyList<EndpointInfo>)new List<EndpointInfo>())
+            foreach (var endpoint in previous ?? new List<EndpointInfo>())
             {
                 if (currentIds.Contains(endpoint.EndpointId))
                 {

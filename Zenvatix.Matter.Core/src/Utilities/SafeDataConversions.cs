@@ -53,7 +53,7 @@ public static class SafeDataConversions
     /// </summary>
     public static ushort ScaleValue(ushort valueToScale, ushort currentMaxValue, ushort newMaxValue)
     {
-        double fractionalPart = (double)valueToScale / (double)currentMaxValue;
+        double fractionalPart = valueToScale / (double)currentMaxValue;
         return (ushort)Math.Round(fractionalPart * newMaxValue);
     }
 }

@@ -199,7 +199,7 @@ namespace Zenvatix.Matter.Control.Clusters.FanControl
             bool lowestOff = lowestOffValue == 1;
             // The fields are tagged 0 for direction, 1 for wrap and 2 for lowest-off, inside a
             // structure that carries context-specific tag 1.
-            TlvStructure fields = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1)) { Children = { new TlvUnsignedInteger((ulong)direction, new TlvTag(TagControl.ContextSpecific, 0)), new TlvBoolean(wrap, new TlvTag(TagControl.ContextSpecific, 1)), new TlvBoolean(lowestOff, new TlvTag(TagControl.ContextSpecific, 2)) } };
+            TlvStructure fields = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1)) { Children = { new TlvUnsignedInteger(direction, new TlvTag(TagControl.ContextSpecific, 0)), new TlvBoolean(wrap, new TlvTag(TagControl.ContextSpecific, 1)), new TlvBoolean(lowestOff, new TlvTag(TagControl.ContextSpecific, 2)) } };
 
             var response = await SingleParameterCommandRequest((byte)FanControlCommand.Step, fields, "StepCommandAsync", false);
             // The status result is discarded, so a failing status changes nothing in this class.

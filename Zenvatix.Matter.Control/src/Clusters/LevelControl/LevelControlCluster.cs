@@ -114,10 +114,10 @@ public class LevelControlCluster : AMatterCluster, IClusterDataProcessor
                       }
                   };
 
-        var command = (LevelControlCommand)(withOnOff == 1
+        var command = withOnOff == 1
                                                 ? // this value is a boolean so convert from uint to boolean
                                                 LevelControlCommand.MoveToLevelWithOnOff
-                                                : LevelControlCommand.MoveToLevel);
+                                                : LevelControlCommand.MoveToLevel;
 
         var message = await SingleParameterCommandRequest((byte)command, tlv, "MoveToLevelCommandAsync", false).ConfigureAwait(false);
 

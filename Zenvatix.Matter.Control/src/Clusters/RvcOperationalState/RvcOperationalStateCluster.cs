@@ -80,7 +80,7 @@ namespace Zenvatix.Matter.Control.Clusters.RvcOperationalState
                 var errorState = ((element as ATlvContainer).GetTlvElement(0ul));
                 var errorStateId = (byte)TlvConverter.ConvertToUshort(errorState);
 
-                this.BasicStatusReceiver(this.OperationalErrorCallback, (ushort)errorStateId);
+                this.BasicStatusReceiver(this.OperationalErrorCallback, errorStateId);
             }
             catch (Exception ex)
             {

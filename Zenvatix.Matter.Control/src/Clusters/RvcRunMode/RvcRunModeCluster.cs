@@ -35,16 +35,16 @@ namespace Zenvatix.Matter.Control.Clusters.RvcRunMode
                     this.ProcessSupportedModesTlv(data);
                     break;
                 case ModeBaseAttribute.CurrentMode:
-                    CurrentMode = (byte)(TlvConverter.ConvertToUint(data) + (uint)1); // We increment the value by 1 as for some reasone this is 1 lower than what is reported.
+                    CurrentMode = (byte)(TlvConverter.ConvertToUint(data) + 1); // We increment the value by 1 as for some reasone this is 1 lower than what is reported.
                     BasicStatusReceiver(this.CurrentModeCallback, this.CurrentMode);
                     break;
                 case ModeBaseAttribute.StartUpMode:
-                    StartUpMode = (byte)(TlvConverter.ConvertToUint(data) + (uint)1); // We increment the value by 1 as for some reasone this is 1 lower than what is reported.
+                    StartUpMode = (byte)(TlvConverter.ConvertToUint(data) + 1); // We increment the value by 1 as for some reasone this is 1 lower than what is reported.
                     BasicStatusReceiver(this.StartUpModeCallback, this.StartUpMode);
 
                     break;
                 case ModeBaseAttribute.OnMode:
-                    OnMode = (byte)(TlvConverter.ConvertToUint(data) + (uint)1); // We increment the value by 1 as for some reasone this is 1 lower than what is reported.
+                    OnMode = (byte)(TlvConverter.ConvertToUint(data) + 1); // We increment the value by 1 as for some reasone this is 1 lower than what is reported.
                     BasicStatusReceiver(this.OnModeCallback, this.OnMode);
                     break;
                 default:

@@ -115,7 +115,7 @@ namespace Zenvatix.Matter.Control.Clusters.ServiceArea
         public void AddArea(ushort area)
         {
             // illegal selections will be dealt with later
-            mSelectedAreas.TryAdd(area, (byte)0);
+            mSelectedAreas.TryAdd(area, 0);
         }
 
         public void RemoveArea(ushort area)

@@ -142,16 +142,16 @@ namespace Zenvatix.Matter.Control.Clusters.Temperature
 
             // mode is written as an unsigned integer, widened from ushort without any change in
             // value.
-            cmdData.Children.Add(new TlvUnsignedInteger((ulong)mode,
+            cmdData.Children.Add(new TlvUnsignedInteger(mode,
                 new TlvTag(TagControl.ContextSpecific, 0)));
 
             // amount is read as a signed 16-bit value, so 65535 lowers the setpoint by one step.
-            cmdData.Children.Add(new TlvSignedInteger((long)(short)amount,
+            cmdData.Children.Add(new TlvSignedInteger((short)amount,
                 new TlvTag(TagControl.ContextSpecific, 1)));
 
             // Sends command id 0 on this cluster with the built structure, passing the method name
             // along with the call.
-            var setPointResponse = await SingleParameterCommandRequest((byte)0, cmdData, nameof(SetpointRaiseLowerAsync), false);
+            var setPointResponse = await SingleParameterCommandRequest(0, cmdData, nameof(SetpointRaiseLowerAsync), false);
             // Runs only after the awaited response arrives, and reports its status.
             CheckStatusResponse(nameof(SetpointRaiseLowerAsync), setPointResponse);
         }

@@ -490,12 +490,12 @@ namespace Zenvatix.Matter.Core.Commissioning.DeviceAttestation
             if (declaration.DacOriginVendorId.HasValue)
             {
                 // The declaration names the DAC's origin: the DAC and PAI must carry those ids.
-                if (dac.VendorId != (int?)declaration.DacOriginVendorId
-                    || pai.VendorId != (int?)declaration.DacOriginVendorId)
+                if (dac.VendorId != declaration.DacOriginVendorId
+                    || pai.VendorId != declaration.DacOriginVendorId)
                     return AttestationResult.CertificationDeclarationVendorIdMismatch;
                 // As elsewhere, a PAI without a product id is not compared.
-                if (dac.ProductId != (int?)declaration.DacOriginProductId
-                    || (pai.ProductId != null && pai.ProductId != (int?)declaration.DacOriginProductId))
+                if (dac.ProductId != declaration.DacOriginProductId
+                    || (pai.ProductId != null && pai.ProductId != declaration.DacOriginProductId))
                     return AttestationResult.CertificationDeclarationProductIdMismatch;
             }
             else

@@ -553,7 +553,7 @@ namespace Zenvatix.Matter.Core.Discovery.Clients
             // because `uint.TryParse` rejects negative and non-numeric text.
             return txtRecords.TryGetValue(key, out var raw) && uint.TryParse(raw, out var ms)
                 ? ms
-                : (uint?)null;
+                : null;
         }
 
         /// <summary>

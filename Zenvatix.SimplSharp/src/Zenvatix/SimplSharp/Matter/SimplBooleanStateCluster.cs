@@ -22,7 +22,7 @@ namespace Zenvatix.SimplSharp.Matter
                 // The two IntDisplayDelegate types are distinct delegate types and do not convert
                 // to each other, so the lambda adapts one to the other. Assigning null also clears
                 // the library callback.
-                BoolCallback = value == null ? (Zenvatix.Matter.Control.IntDisplayDelegate)null : f => value(f);
+                BoolCallback = value == null ? null : f => value(f);
             }
         }
 
@@ -34,7 +34,7 @@ namespace Zenvatix.SimplSharp.Matter
             {
                 _commandEnumDisplay = value;
                 // Command enum values are forwarded through the same kind of int adapter.
-                CommandEnumCallback = value == null ? (Zenvatix.Matter.Control.IntDisplayDelegate)null : f => value(f);
+                CommandEnumCallback = value == null ? null : f => value(f);
             }
         }
 
@@ -47,7 +47,7 @@ namespace Zenvatix.SimplSharp.Matter
                 _commandResultDisplay = value;
                 // Command result strings are adapted to the library's StringDisplayDelegate in the
                 // same way.
-                CommandResultCallback = value == null ? (Zenvatix.Matter.Control.StringDisplayDelegate)null : f => value(f);
+                CommandResultCallback = value == null ? null : f => value(f);
             }
         }
 
@@ -59,7 +59,7 @@ namespace Zenvatix.SimplSharp.Matter
             {
                 _stateChangedEvent = value;
                 // The same adapter pattern, for the parameterless state-changed event.
-                StateChangedEventCallback = value == null ? (Zenvatix.Matter.Control.EventDisplayDelegate)null : () => value();
+                StateChangedEventCallback = value == null ? null : () => value();
             }
         }
     }
