@@ -462,8 +462,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
                 continue;
             }
 
-            ClusterSubscription endpointInterface = null;
-            if (!GetEndpoints().TryGetValue(matterCluster.Endpoint, out endpointInterface))
+            if (!GetEndpoints().TryGetValue(matterCluster.Endpoint, out ClusterSubscription endpointInterface))
             {
                 endpointInterface = new ClusterSubscription(matterCluster.Endpoint, this);
                 GetEndpoints().Add(matterCluster.Endpoint, endpointInterface);

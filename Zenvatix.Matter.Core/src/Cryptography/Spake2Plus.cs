@@ -205,8 +205,6 @@ namespace Zenvatix.Matter.Core.Cryptography
                 K = sha256.ComputeHash(TT);
             }
 
-            var Khex = BitConverter.ToString(K);
-
             // 2️⃣ Split K into Ka and Ke
             byte[] Ka = K.AsSpan(0, 16).ToArray();
             byte[] Ke = K.AsSpan(16, 16).ToArray();

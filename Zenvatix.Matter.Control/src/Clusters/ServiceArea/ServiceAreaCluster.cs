@@ -120,8 +120,7 @@ namespace Zenvatix.Matter.Control.Clusters.ServiceArea
 
         public void RemoveArea(ushort area)
         {
-            byte result;
-            mSelectedAreas.TryRemove(area, out result);
+            mSelectedAreas.TryRemove(area, out _);
         }
 
         public void ClearAreas()

@@ -209,7 +209,6 @@ namespace Zenvatix.Matter.Core.Commissioning.Case
             // _sigma1 is assigned through the out parameter before anything is sent, so later
             // steps can read it.
             var sigma1Request = CreateSigma1(out _sigma1);
-            var sigma1MessageFrame = new MessageFrame(sigma1Request);
 
             if (_exchange == null)
             {
@@ -260,7 +259,6 @@ namespace Zenvatix.Matter.Core.Commissioning.Case
         private async Task<MessageFrame> SendSigma3(byte[] messageCounter)
         {
             var sigma3Request = CreateSigma3(messageCounter, out _sigma3);
-            var sigma1MessageFrame = new MessageFrame(sigma3Request);
 
             if (_exchange == null)
             {

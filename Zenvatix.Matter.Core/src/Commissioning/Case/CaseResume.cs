@@ -165,9 +165,7 @@ namespace Zenvatix.Matter.Core.Commissioning.Case
         {
             byte[] statusResponse = CreateStatusReport(sigma2Response, payload, result);
 
-            MessageFrame frame = new MessageFrame(statusResponse);
-
-            MessageFrame nextFrame = await _exchange.SendRequestAsync(statusResponse, OpCodes.AckNoData);
+            await _exchange.SendRequestAsync(statusResponse, OpCodes.AckNoData);
         }
 
         byte[] CreateStatusReport(MessageFrame response, byte[] payload, CaseResult result)
@@ -238,8 +236,6 @@ namespace Zenvatix.Matter.Core.Commissioning.Case
         async Task<MessageFrame> SendSigma1Resume()
         {
             byte[] sigma1 = CreateSigma1Resume();
-
-            MessageFrame frame = new MessageFrame(sigma1);
 
             return await _exchange.SendRequestAsync(sigma1, OpCodes.CaseSigma2Resume, OpCodes.CaseSigma2, OpCodes.StatusResponse);
         }

@@ -353,7 +353,7 @@ namespace Zenvatix.Matter.Core.Commissioning.DeviceInformation
             string backup = "NOTSUPPORTED";
 
             // A status response where the attribute value should be is how a device says it lacks the attribute.
-            UniqueId = reportDataMessage.Data is TlvUnsignedInteger reportDataStatus ? backup : TlvConverter.ConvertToString(reportDataMessage.Data);
+            UniqueId = reportDataMessage.Data is TlvUnsignedInteger ? backup : TlvConverter.ConvertToString(reportDataMessage.Data);
         }
 
         /// <summary>

@@ -110,7 +110,7 @@ namespace Zenvatix.Matter.Core.Commissioning.OperationalCredentials
             BigInteger r = AsnDecoder.ReadInteger(seqContent, AsnEncodingRules.DER, out int readBytes);
             // readBytes from the first read is the size of r's full encoding, so slicing past it
             // starts exactly at s.
-            BigInteger s = AsnDecoder.ReadInteger(seqContent.AsSpan().Slice(readBytes), AsnEncodingRules.DER, out readBytes);
+            BigInteger s = AsnDecoder.ReadInteger(seqContent.AsSpan().Slice(readBytes), AsnEncodingRules.DER, out _);
 
             var concatenatedSignatureBytes = ToSignatureHalf(r).Concat(ToSignatureHalf(s));
 

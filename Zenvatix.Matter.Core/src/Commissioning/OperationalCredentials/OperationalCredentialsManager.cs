@@ -101,8 +101,6 @@ public class OperationalCredentialsManager {
         var request = MessageBuilder.BuildInvokeRequest( _paseResult, exchange, Cluster.OperationalCredentials, 4, structure );
         var response = await exchange.SendRequestAsync( request );
 
-        //Response Ack only needed
-        var responseAck = MessageBuilder.BuildAck(exchange, _sessionId, BitConverter.ToUInt32(response.MessageCounter, 0),0,0,_paseResult.EncryptionKeys.I2rKey);
         // Acknowledges the device's reply by reading the first four bytes of its MessageCounter as
         // a UInt32. Outgoing messages use I2rKey, while replies are decoded with R2iKey.
         var ack = MessageBuilder.BuildAck( exchange, _sessionId, BitConverter.ToUInt32( response.MessageCounter, 0 ), 0, 0, _paseResult.EncryptionKeys.I2rKey );

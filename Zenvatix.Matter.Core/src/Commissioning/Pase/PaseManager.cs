@@ -315,7 +315,6 @@ namespace Zenvatix.Matter.Core.Commissioning.Pase
         {
             // Create Pake1 message with PA
             var pake1 = CreatePake1(out _spake);
-            var pakeFrame = new MessageFrame(pake1);
 
             return await _exchange.SendRequestAsync(pake1, OpCodes.PasePake2
             );

@@ -362,11 +362,10 @@ namespace Zenvatix.SimplSharp
 
         /// <summary>
         /// Stores a storable object under its own StoreKey. The value must not be null, because
-        /// both GetType and StoreKey are read from it.
+        /// its StoreKey is read from it.
         /// </summary>
         public void Set(AStorableObject value)
         {
-            var type = value.GetType();
             // Although T is AStorableObject here, SerializeObject writes the public members of the
             // runtime type. A derived object is therefore saved whole, and Get<Derived>(StoreKey)
             // can rebuild it.

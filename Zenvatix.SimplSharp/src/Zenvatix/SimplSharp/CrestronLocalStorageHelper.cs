@@ -382,11 +382,10 @@ namespace Zenvatix.SimplSharp
         }
 
         /// <summary>
-        /// Stores an object under its StoreKey; a null value fails at the GetType call.
+        /// Stores an object under its StoreKey; a null value fails at the StoreKey read.
         /// </summary>
         public void Set(AStorableObject value)
         {
-            var type = value.GetType();
             // SerializeObject works from the runtime type, so every public member of the derived
             // class is saved, and Get<ThatType>(StoreKey) restores it.
             this.SetObject<AStorableObject>(value.StoreKey, value);
