@@ -270,7 +270,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
 
     internal async Task<List<EndpointInfo>> ReadEndpointTopologyAsync()
     {
-        var descriptorReports = await ReadAttributeReportsAsync(null, Cluster.Descriptor, 0);
+        var descriptorReports = await ReadAttributeReportsAsync(null, Cluster.Descriptor, (uint)DescriptorAttributes.DeviceTypeList);
         var bridgeReports = IsBridge()
             ? await ReadAttributeReportsAsync(null, Cluster.BridgedDeviceBasicInformation, 5)
             : [];
@@ -306,14 +306,14 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     /// </summary>
     private async Task<List<ushort>> ReadPartsListAsync()
     {
-        var report = await ReadAttributeAsync(0, Cluster.Descriptor, 3);
+        var report = await ReadAttributeAsync(0, Cluster.Descriptor, (uint)DescriptorAttributes.PartsList);
         return ParseUshortList(report, "Descriptor.PartsList");
     }
 
     /// <summary>Reads the cluster list for a single endpoint.</summary>
     private async Task<Cluster[]> ReadServerListAsync(ushort endpoint)
     {
-        var report = await ReadAttributeAsync(endpoint, Cluster.Descriptor, 1);
+        var report = await ReadAttributeAsync(endpoint, Cluster.Descriptor, (uint)DescriptorAttributes.ServerList);
         return ParseUshortList(report, $"Descriptor.ServerList ep={endpoint}")
             .Select(v => (Cluster)v)
             .ToArray();
@@ -885,7 +885,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
             try
             {
                 if (!isSubscriptionReport && attributeData.Endpoint == 0 && attributeData.Cluster == Cluster.Descriptor &&
-                    attributeData.Attribute == 3)
+                    attributeData.Attribute == (ushort)DescriptorAttributes.PartsList)
                 {
                     MatterHub.Current?.OnPartsListChanged(GetDevice().NodeId);
                 }
@@ -1208,7 +1208,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     /// </summary>
     private async Task<byte?> ReadCurrentFabricIndexAsync()
     {
-        var report = await ReadAttributeAsync(0, Cluster.OperationalCredentials, 5);
+        var report = await ReadAttributeAsync(0, Cluster.OperationalCredentials, (uint)OperationalCredentialsClusterAttribute.CurrentFabricIndex);
         if (report is { IsStatus: false } &&
             report.Value is TlvUnsignedInteger tlvSafe)
         {
@@ -1239,7 +1239,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
                 }
             };
             var matterInvokeResult =
-                await InvokeCommandDirectAsync(0, Cluster.OperationalCredentials, 10, tlvStructure, false);
+                await InvokeCommandDirectAsync(0, Cluster.OperationalCredentials, (byte)OperationalCredentialsClusterCommand.RemoveFabric, tlvStructure, false);
             return matterInvokeResult.ResponseFields?.GetTlvElement(0uL) is TlvUnsignedInteger tlvSafe &&
                    tlvSafe.Value == 0L;
         }
@@ -1292,7 +1292,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
                 new TlvOctetString(salt, new TlvTag(TagControl.ContextSpecific, 4uL))
             }
         };
-        return InvokeCommandDirectAsync(0, Cluster.AdministratorCommissioning, 0, request, true);
+        return InvokeCommandDirectAsync(0, Cluster.AdministratorCommissioning, (byte)AdministratorCommissioningClusterCommand.OpenCommissioningWindow, request, true);
     }
 
     /// <summary>
@@ -1300,6 +1300,6 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     /// </summary>
     internal Task<MatterInvokeResult> RevokeCommissioningAsync()
     {
-        return InvokeCommandDirectAsync(0, Cluster.AdministratorCommissioning, 2, null, true);
+        return InvokeCommandDirectAsync(0, Cluster.AdministratorCommissioning, (byte)AdministratorCommissioningClusterCommand.RevokeCommissioning, null, true);
     }
 }
