@@ -324,12 +324,12 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     /// </summary>
     private List<ushort> ParseUshortList(AttributeReport attributeReport, string label)
     {
-        if (attributeReport is not { IsStatus: false } || attributeReport.Value is not ATlvContainer aTlvContainer)
+        if (attributeReport is not { IsStatus: false } || attributeReport.Value is not ATlvContainer values)
         {
             throw new InvalidOperationException(FriendlyName + ": could not read " + label + ".");
         }
 
-        return aTlvContainer.Children.OfType<TlvUnsignedInteger>()
+        return values.Children.OfType<TlvUnsignedInteger>()
             .Select(element => (ushort)element.Value)
             .ToList();
     }
@@ -729,19 +729,19 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
                 continue;
             }
 
-            if (tlvStructure.TryGetTlvElement(1uL, out var element) &&
-                element is ATlvContainer aTlvContainer)
+            if (tlvStructure.TryGetTlvElement(1uL, out var attributeReportsElement) &&
+                attributeReportsElement is ATlvContainer attributeReports)
             {
-                attributes.AddRange(ParseAttributeReports(aTlvContainer));
+                attributes.AddRange(ParseAttributeReports(attributeReports));
             }
 
-            if (!tlvStructure.TryGetTlvElement(2uL, out var element2) ||
-                !(element2 is ATlvContainer tlvContainer))
+            if (!tlvStructure.TryGetTlvElement(2uL, out var eventReportsElement) ||
+                !(eventReportsElement is ATlvContainer eventReports))
             {
                 continue;
             }
 
-            events.AddRange(ParseEventReports(tlvContainer));
+            events.AddRange(ParseEventReports(eventReports));
         }
 
         DispatchEvents(events);
@@ -769,49 +769,49 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
                     continue;
                 }
 
-                if (!eventReport.TryGetTlvElement(1uL, out var element))
+                if (!eventReport.TryGetTlvElement(1uL, out var eventDataElement))
                 {
                     continue;
                 }
 
-                var aTlvContainer = element as ATlvContainer;
+                var eventData = eventDataElement as ATlvContainer;
                 EventPathIB eventPath = null;
-                if (aTlvContainer.TryGetTlvElement(0uL, out var element2))
+                if (eventData.TryGetTlvElement(0uL, out var pathElement))
                 {
-                    var tlvContainer = element2 as ATlvContainer;
-                    var endpoint = tlvContainer.TryGetTlvElement(1uL, out var element3)
-                        ? TlvConverter.ConvertToUshort(element3)
+                    var path = pathElement as ATlvContainer;
+                    var endpoint = path.TryGetTlvElement(1uL, out var endpointElement)
+                        ? TlvConverter.ConvertToUshort(endpointElement)
                         : (ushort)0;
-                    var cluster = (Cluster)(tlvContainer.TryGetTlvElement(2uL, out var element4)
-                        ? TlvConverter.ConvertToUshort(element4)
+                    var cluster = (Cluster)(path.TryGetTlvElement(2uL, out var clusterElement)
+                        ? TlvConverter.ConvertToUshort(clusterElement)
                         : 0);
-                    var eventId = (uint)(tlvContainer.TryGetTlvElement(3uL, out var element5)
-                        ? TlvConverter.ConvertToUshort(element5)
+                    var eventId = (uint)(path.TryGetTlvElement(3uL, out var eventIdElement)
+                        ? TlvConverter.ConvertToUshort(eventIdElement)
                         : 0);
-                    var isUrgent = tlvContainer.TryGetTlvElement(4uL, out var element6) &&
-                                   TlvConverter.ConvertToBool(element6);
+                    var isUrgent = path.TryGetTlvElement(4uL, out var urgentElement) &&
+                                   TlvConverter.ConvertToBool(urgentElement);
                     eventPath = new EventPathIB(endpoint, cluster, eventId, isUrgent);
                 }
 
-                var num = 0uL;
-                if (aTlvContainer.TryGetTlvElement(1uL, out var element7))
+                var eventNumber = 0uL;
+                if (eventData.TryGetTlvElement(1uL, out var eventNumberElement))
                 {
-                    num = TlvConverter.ConvertToUlong(element7);
+                    eventNumber = TlvConverter.ConvertToUlong(eventNumberElement);
                 }
 
                 var eventPriority = (EventPriority)0;
-                if (aTlvContainer.TryGetTlvElement(2uL, out var element8))
+                if (eventData.TryGetTlvElement(2uL, out var priorityElement))
                 {
-                    eventPriority = (EventPriority)TlvConverter.ConvertToUshort(element8);
+                    eventPriority = (EventPriority)TlvConverter.ConvertToUshort(priorityElement);
                 }
 
-                ATlvContainer aTlvContainer2 = null;
-                if (aTlvContainer.TryGetTlvElement(7uL, out var element9))
+                ATlvContainer data = null;
+                if (eventData.TryGetTlvElement(7uL, out var dataElement))
                 {
-                    aTlvContainer2 = element9 as ATlvContainer;
+                    data = dataElement as ATlvContainer;
                 }
 
-                var item = new EventDataIb(eventPath, num, eventPriority, aTlvContainer2);
+                var item = new EventDataIb(eventPath, eventNumber, eventPriority, data);
                 result.Add(item);
             }
             catch (Exception ex)
@@ -834,31 +834,31 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
         {
             try
             {
-                if (child is ATlvContainer aTlvContainer && aTlvContainer.TryGetTlvElement(1uL, out var element))
+                if (child is ATlvContainer attributeReport && attributeReport.TryGetTlvElement(1uL, out var attributeDataElement))
                 {
-                    var aTlvContainer2 = element as ATlvContainer;
+                    var attributeData = attributeDataElement as ATlvContainer;
                     var endpoint = (ushort)0;
                     var cluster = Cluster.Unknown;
                     ushort attribute = 0;
                     ATlvElement data = null;
-                    if (aTlvContainer2.TryGetTlvElement(1uL, out var element2))
+                    if (attributeData.TryGetTlvElement(1uL, out var pathElement))
                     {
-                        var aTlvContainer3 = element2 as ATlvContainer;
-                        endpoint = aTlvContainer3.TryGetTlvElement(2uL, out var element3)
-                            ? TlvConverter.ConvertToUshort(element3)
+                        var path = pathElement as ATlvContainer;
+                        endpoint = path.TryGetTlvElement(2uL, out var endpointElement)
+                            ? TlvConverter.ConvertToUshort(endpointElement)
                             : (ushort)0;
-                        var clusterId = aTlvContainer3.TryGetTlvElement(3uL, out var element4)
-                            ? TlvConverter.ConvertToUshort(element4)
+                        var clusterId = path.TryGetTlvElement(3uL, out var clusterElement)
+                            ? TlvConverter.ConvertToUshort(clusterElement)
                             : 0;
                         cluster = (Cluster)clusterId;
-                        attribute = aTlvContainer3.TryGetTlvElement(4uL, out var element5)
-                            ? TlvConverter.ConvertToUshort(element5)
+                        attribute = path.TryGetTlvElement(4uL, out var attributeElement)
+                            ? TlvConverter.ConvertToUshort(attributeElement)
                             : (ushort)0;
                     }
 
-                    if (aTlvContainer2.TryGetTlvElement(2uL, out var element6))
+                    if (attributeData.TryGetTlvElement(2uL, out var dataElement))
                     {
-                        data = element6;
+                        data = dataElement;
                     }
 
                     var item = new AttributeDataIb(endpoint, cluster, attribute, data);

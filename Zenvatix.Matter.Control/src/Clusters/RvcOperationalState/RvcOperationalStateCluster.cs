@@ -108,20 +108,19 @@ namespace Zenvatix.Matter.Control.Clusters.RvcOperationalState
             {
                 var invokeResponse = new Core.Utilities.MessageFrames.InvokeRequestResponse(messageFrame, GetMatterDevice().EncryptionKeys.R2iKey, true, true, GetMatterDevice().GetDevice().NodeId);
 
-                var aTlvElement = invokeResponse.GetResponseValue();
-                var aTlvContainer = aTlvElement as ATlvContainer;
+                var responseValue = invokeResponse.GetResponseValue();
+                var operationalCommandResponse = responseValue as ATlvContainer;
                 MtrControlReturn returnValue;
 
-                if (aTlvContainer != null)
+                if (operationalCommandResponse != null)
                 {
-                    returnValue = (MtrControlReturn)TlvConverter.ConvertToUshort(aTlvContainer.GetTlvElement(0uL));
+                    returnValue = (MtrControlReturn)TlvConverter.ConvertToUshort(operationalCommandResponse.GetTlvElement(0uL));
                     builder.Append(returnValue);
                 }
                 else
                 {
-                    var statusCode = TlvConverter.ConvertToUshort(aTlvElement);
                     returnValue = MtrControlReturn.UnableToCompleteOperation;
-                    builder.Append((StatusCode)TlvConverter.ConvertToUshort(aTlvElement));
+                    builder.Append((StatusCode)TlvConverter.ConvertToUshort(responseValue));
                     builder.Append(":");
                     builder.Append(returnValue);
                 }
