@@ -24,7 +24,7 @@ namespace Zenvatix.Matter.Core.Utilities.Clusters;
             Identify = 0x03,
             Groups = 0x04,
 
-            FiveCluster = 0x05,
+            Scenes = 0x05,
 
             OnOff = 0x06,
 
