@@ -427,9 +427,8 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
         }
 
         SetEndpoints(endpoints);
-        _ = Logger.Info("Device", "Device",
-            $"{GetDevice().FriendlyName}: Discovered {GetEndpoints().Values.Sum(e => e.Clusters().Count)} clusters across {GetEndpoints().Count} endpoints",
-            Array.Empty<object>());
+        Logger.Info("Device", "Device",
+            $"{GetDevice().FriendlyName}: Discovered {GetEndpoints().Values.Sum(e => e.Clusters().Count)} clusters across {GetEndpoints().Count} endpoints");
     }
 
     /// <summary>
@@ -447,18 +446,16 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
 
             if (!GetTopology().ContainsKey(matterCluster.Endpoint))
             {
-                _ = Logger.Warning("Device", "Device",
-                    $"Device {matterCluster.DeviceId:X} @{matterCluster.Endpoint:X} has no Matter Cluster",
-                    Array.Empty<object>());
+                Logger.Warning("Device", "Device",
+                    $"Device {matterCluster.DeviceId:X} @{matterCluster.Endpoint:X} has no Matter Cluster");
                 continue;
             }
 
             if (!GetTopology()[matterCluster.Endpoint]
                     .Contains(matterCluster.Cluster))
             {
-                _ = Logger.Warning("Device", "Device",
-                    $"Device {matterCluster.DeviceId} @{matterCluster.Cluster:X} has no Matter Cluster cluster",
-                    Array.Empty<object>());
+                Logger.Warning("Device", "Device",
+                    $"Device {matterCluster.DeviceId} @{matterCluster.Cluster:X} has no Matter Cluster cluster");
                 continue;
             }
 
@@ -645,8 +642,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
         }
         catch (Exception ex)
         {
-            _ = Logger.Error("ConnectedDevice", "PASE", $"Failed to decrypt feedback: {ex}",
-                Array.Empty<object>());
+            Logger.Error("ConnectedDevice", "PASE", $"Failed to decrypt feedback: {ex}");
         }
     }
 
@@ -680,17 +676,16 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
                 .IcdSymmetricKey;
             if (icdKey == null || icdKey.Length != 16)
             {
-                _ = Logger.Warning("ConnectedDevice", "CheckIn",
-                    "No ICD key for " + this.GetDevice().FriendlyName + ", ignoring check-in.",
-                    Array.Empty<object>());
+                Logger.Warning("ConnectedDevice", "CheckIn",
+                    "No ICD key for " + this.GetDevice().FriendlyName + ", ignoring check-in.");
                 return;
             }
 
             uint counter = 0;
             if (!CheckInMessage.TryParse(messageFrame.Payload.PayloadBytes, icdKey, out counter))
             {
-                _ = Logger.Warning("ConnectedDevice", "CheckIn",
-                    "Invalid check-in message from " + this.GetDevice().FriendlyName + ".", Array.Empty<object>());
+                Logger.Warning("ConnectedDevice", "CheckIn",
+                    "Invalid check-in message from " + this.GetDevice().FriendlyName + ".");
                 return;
             }
 
@@ -702,14 +697,13 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
 
             this.GetDevice()
                 .IcdCheckInCounter = counter;
-            _ = Logger.Info("ConnectedDevice", "CheckIn",
-                $"{this.GetDevice().FriendlyName} checked in (counter {counter})", Array.Empty<object>());
+            Logger.Info("ConnectedDevice", "CheckIn",
+                $"{this.GetDevice().FriendlyName} checked in (counter {counter})");
             MatterHub.Current.OnCheckIn(this);
         }
         catch (Exception ex)
         {
-            _ = Logger.Error("ConnectedDevice", "CheckIn", "Failed to handle check-in: " + ex.Message,
-                Array.Empty<object>());
+            Logger.Error("ConnectedDevice", "CheckIn", "Failed to handle check-in: " + ex.Message);
         }
     }
 
@@ -725,7 +719,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
             var tlvStructure = messageFrame.Payload.PayloadStructure;
             if (tlvStructure == null)
             {
-                _ = Logger.Debug("Device", "Device", "Report: NO TLV structure", Array.Empty<object>());
+                Logger.Debug("Device", "Device", "Report: NO TLV structure");
                 continue;
             }
 
@@ -816,8 +810,8 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
             }
             catch (Exception ex)
             {
-                _ = Logger.Error("ConnectedDevice", "ConnectedDevice",
-                    $"Error extracting event data: {ex}", Array.Empty<object>());
+                Logger.Error("ConnectedDevice", "ConnectedDevice",
+                    $"Error extracting event data: {ex}");
             }
         }
 
@@ -867,8 +861,8 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
             }
             catch (Exception ex)
             {
-                _ = Logger.Error("ConnectedDevice", "ConnectedDevice",
-                    "Error extracting attribute data: " + ex.Message, Array.Empty<object>());
+                Logger.Error("ConnectedDevice", "ConnectedDevice",
+                    "Error extracting attribute data: " + ex.Message);
             }
         }
 
@@ -904,9 +898,8 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
             }
             catch (Exception ex)
             {
-                _ = Logger.Error("ConnectedDevice", "ConnectedDevice",
-                    $"Error dispatching Attribute: {attributeData.Cluster}.{attributeData.Attribute} ep={attributeData.Endpoint}: {ex}",
-                    Array.Empty<object>());
+                Logger.Error("ConnectedDevice", "ConnectedDevice",
+                    $"Error dispatching Attribute: {attributeData.Cluster}.{attributeData.Attribute} ep={attributeData.Endpoint}: {ex}");
             }
         }
     }
@@ -967,7 +960,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     /// </summary>
     private void OnExchangeTimeout()
     {
-        _ = Logger.Warning("ConnectedDevice", "ConnectedDevice", "Exchange timed out.", Array.Empty<object>());
+        Logger.Warning("ConnectedDevice", "ConnectedDevice", "Exchange timed out.");
     }
 
     /// <summary>
@@ -1057,8 +1050,8 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
         }
         catch (Exception ex)
         {
-            _ = Logger.Error("ConnectedDevice", "ConnectedDevice",
-                $"Error parsing Invoke response for {command}/0x{cluster:X4}: {ex.Message}", Array.Empty<object>());
+            Logger.Error("ConnectedDevice", "ConnectedDevice",
+                $"Error parsing Invoke response for {command}/0x{cluster:X4}: {ex.Message}");
             return MatterInvokeResult.Fail(MatterInvokeStatus.Failed, "Matter invoke response could not be parsed.");
         }
     }
@@ -1068,8 +1061,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
     {
         if (!IsLicenced)
         {
-            _ = Logger.Error("ConnectedDevice", "ConnectedDevice", "Device not licenced, cannot invoke command.",
-                Array.Empty<object>());
+            Logger.Error("ConnectedDevice", "ConnectedDevice", "Device not licenced, cannot invoke command.");
             return null;
         }
 
@@ -1094,16 +1086,16 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
         var messageFrame = await exchange.SendRequestAsync(request);
         if (messageFrame == null)
         {
-            _ = Logger.Warning("ConnectedDevice", "ConnectedDevice", "No timed request response from " +
+            Logger.Warning("ConnectedDevice", "ConnectedDevice", "No timed request response from " +
                                                                      this.GetDevice()
-                                                                         .FriendlyName + ".", Array.Empty<object>());
+                                                                         .FriendlyName + ".");
             return null;
         }
 
         if (IsStatusFailure(messageFrame, out var status))
         {
-            _ = Logger.Warning("ConnectedDevice", "ConnectedDevice",
-                $"Timed request rejected by {this.GetDevice().FriendlyName}: status={status}", Array.Empty<object>());
+            Logger.Warning("ConnectedDevice", "ConnectedDevice",
+                $"Timed request rejected by {this.GetDevice().FriendlyName}: status={status}");
             return null;
         }
 
@@ -1129,8 +1121,8 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
         }
         catch (Exception ex)
         {
-            _ = Logger.Debug("ConnectedDevice", "ConnectedDevice",
-                "Failed to parse as status: " + FriendlyName + " - " + ex.Message, Array.Empty<object>());
+            Logger.Debug("ConnectedDevice", "ConnectedDevice",
+                "Failed to parse as status: " + FriendlyName + " - " + ex.Message);
         }
 
         return false;
@@ -1179,9 +1171,8 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
         }
         catch (Exception ex)
         {
-            _ = Logger.Error("ConnectedDevice", "PASE",
-                $"Failed to parse status response (Attr {attribute} Cl 0x{cluster:X4}): {ex.Message}",
-                Array.Empty<object>());
+            Logger.Error("ConnectedDevice", "PASE",
+                $"Failed to parse status response (Attr {attribute} Cl 0x{cluster:X4}): {ex.Message}");
             return MatterWriteResult.Fail(MatterInvokeStatus.Failed, "Matter write response could not be parsed.");
         }
     }
@@ -1245,8 +1236,8 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
         }
         catch (Exception ex)
         {
-            _ = Logger.Warning("ConnectedDevice", "ConnectedDevice",
-                "RemoveFabric failed for " + FriendlyName + ": " + ex.Message, Array.Empty<object>());
+            Logger.Warning("ConnectedDevice", "ConnectedDevice",
+                "RemoveFabric failed for " + FriendlyName + ": " + ex.Message);
             return false;
         }
     }
