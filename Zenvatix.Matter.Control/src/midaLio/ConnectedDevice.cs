@@ -10,6 +10,7 @@ using Zenvatix.Matter.Control.Control;
 using Zenvatix.Matter.Core.Commissioning;
 using Zenvatix.Matter.Core.Commissioning.Case.Status;
 using Zenvatix.Matter.Core.Connection.Exchange;
+using Zenvatix.Matter.Core.Connection.Protocol;
 using Zenvatix.Matter.Core.Pase.Connection.Events;
 using Zenvatix.Matter.Core.Pase.Connection.Transport;
 using Zenvatix.Matter.Core.Utilities;
@@ -619,19 +620,19 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
                 .NodeId)));
             this.GetExchangeManager()
                 .NotePeerActivity();
-            if (messageFrame.Payload.ProtocolOpcode != 1)
+            if (messageFrame.Payload.ProtocolOpcode != (byte)OpCodes.StatusResponseMessage)
             {
                 this.MarkReportReceived();
             }
 
-            var flag = this.GetExchangeManager()
+            var onOpenExchange = this.GetExchangeManager()
                 .HasExchange(SafeDataConversions.ConvertToUshort(messageFrame.Payload.ExchangeId));
-            if (!flag && messageFrame.Payload.ProtocolOpcode == 16)
+            if (!onOpenExchange && messageFrame.Payload.ProtocolOpcode == (byte)OpCodes.AckNoData)
             {
                 return;
             }
 
-            if (flag)
+            if (onOpenExchange)
             {
                 GetExchangeManager()
                     .HandleIncomingFrame(messageFrame);
@@ -667,7 +668,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
         try
         {
             messageFrame.Payload.DecodePayload(messageFrame.Payload.FullPayloadBytes);
-            if (messageFrame.Payload.ProtocolOpcode != 80)
+            if (messageFrame.Payload.ProtocolOpcode != (byte)OpCodes.IcdCheckIn)
             {
                 return;
             }

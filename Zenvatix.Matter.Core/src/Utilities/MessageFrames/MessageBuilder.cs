@@ -246,12 +246,12 @@ public class MessagePayload
         }
 
         PayloadBytes = span.Slice(eaten).ToArray();
-        if (ProtocolOpcode == 0x40)
+        if (ProtocolOpcode == (byte)OpCodes.StatusResponse)
         {
             StatusReport = new(PayloadBytes);
             return;
         }
-        else if (ProtocolOpcode == 0x50)
+        else if (ProtocolOpcode == (byte)OpCodes.IcdCheckIn)
         {
             return;
         }
