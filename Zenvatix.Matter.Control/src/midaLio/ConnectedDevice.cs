@@ -794,7 +794,7 @@ internal sealed partial class ConnectedDevice : AResult, IConnectedDevice
                     eventNumber = TlvConverter.ConvertToUlong(eventNumberElement);
                 }
 
-                var eventPriority = (EventPriority)0;
+                var eventPriority = EventPriority.DEBUG;
                 if (eventData.TryGetTlvElement(2uL, out var priorityElement))
                 {
                     eventPriority = (EventPriority)TlvConverter.ConvertToUshort(priorityElement);
