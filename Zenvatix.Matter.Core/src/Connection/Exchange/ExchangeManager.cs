@@ -274,7 +274,7 @@ namespace Zenvatix.Matter.Core.Connection.Exchange
             // the original are the same flight duplicated by the transport (Wi-Fi can deliver the
             // same datagram twice in one go) - drop them silently. One that arrives later means
             // the original answer was lost, so re-send whatever we last sent under that counter.
-            ulong frameKey = GetFrameKey(frame);
+            ulong frameKey = GetFrameKey(parsedFrame);
             if (!RecordDeliveredFrame(frameKey, out int firstSeenTicks))
             {
                 // Example: a copy arriving 40 ms after the first is dropped silently, while one
@@ -328,11 +328,10 @@ namespace Zenvatix.Matter.Core.Connection.Exchange
         /// message counter. Retransmissions of a message reuse the same counter, while a
         /// genuinely new message always carries a higher one.
         /// </summary>
-        private static ulong GetFrameKey(byte[] frame)
+        private static ulong GetFrameKey(MessageFrame frame)
         {
-            var parsedFrame = new MessageFrame(frame);
-            // Parses the frame only to read its 16-bit session id and 32-bit message counter.
-            return GetFrameKey(BitConverter.ToUInt16(parsedFrame.SessionId, 0), BitConverter.ToUInt32(parsedFrame.MessageCounter, 0));
+            // Reads the frame's 16-bit session id and 32-bit message counter.
+            return GetFrameKey(BitConverter.ToUInt16(frame.SessionId, 0), BitConverter.ToUInt32(frame.MessageCounter, 0));
         }
 
         /// <summary>
