@@ -158,7 +158,7 @@ namespace Zenvatix.Matter.Core.Fabric
 
         /// <summary>
         /// Each of the two files is decided on its own: if it exists it is loaded, and if not it is
-        /// created and written at once with its private key, so the next start loads the same
+        /// created and written at once with its private key (the node's with the IPK), so the next start loads the same
         /// identity. The root is handled before the node certificate, and the devices lock is not
         /// taken.
         /// </summary>
@@ -188,7 +188,7 @@ namespace Zenvatix.Matter.Core.Fabric
             {
                 Logger.Debug(MOD, "GetCoreCertificates", "Creating and saving new CoreNodeCertificate...");
                 CoreNodeCertificate.CreateCertificate();
-                SaveCertificateToFile(CoreNodeCertificate.CoreNodeCert, CoreNodeCertificate.CoreNodeKeys, corePath);
+                SaveCertificateToFile(CoreNodeCertificate.CoreNodeCert, CoreNodeCertificate.CoreNodeKeys, corePath, CoreNodeCertificate.IPK);
             }
         }
 
@@ -924,10 +924,10 @@ namespace Zenvatix.Matter.Core.Fabric
 
         /// <summary>
         /// Writes the certificate and then its private key as two PEM blocks in one file, the order
-        /// that TryReadCertificateWithKey expects; the StreamWriter replaces any existing file at
-        /// that path.
+        /// that TryReadCertificateWithKey expects, then the IPK if one is given; the StreamWriter
+        /// replaces any existing file at that path.
         /// </summary>
-        static void SaveCertificateToFile(Org.BouncyCastle.X509.X509Certificate cert, AsymmetricCipherKeyPair keyPair, string filePath)
+        static void SaveCertificateToFile(Org.BouncyCastle.X509.X509Certificate cert, AsymmetricCipherKeyPair keyPair, string filePath, byte[] ipk = null)
         {
             // The certificates and their private keys live in the data folder, which is created on the way to the file.
             Directory.CreateDirectory(Path.GetDirectoryName(filePath));
@@ -940,6 +940,8 @@ namespace Zenvatix.Matter.Core.Fabric
 
                 // PEM private key
                 pemWriter.WriteObject(keyPair.Private);
+                if (ipk != null)
+                    pemWriter.WriteObject(new Org.BouncyCastle.Utilities.IO.Pem.PemObject("MATTER IPK", ipk));
                 writer.Flush();
             }
         }

@@ -2,8 +2,8 @@
  * Builds the controller's own node certificate as shared static state. That state is a key pair,
  * an X.509 certificate signed with the root certificate's private key, and the same certificate
  * re-encoded as TLV in CoreNodeBytes. CreateCertificate makes everything anew in a fixed order:
- * keys, then certificate, then TLV. LoadCoreCertificate instead reads the certificate and key from
- * a PEM file and rebuilds the TLV. Both paths set the ID bytes and CoreNodeId from the constant
+ * keys, then certificate, then TLV, with a new IPK. LoadCoreCertificate instead reads the
+ * certificate, key and IPK from a PEM file and rebuilds the TLV. Both paths set the ID bytes and CoreNodeId from the constant
  * IDs, and both read RootCertificate values, so the root must be available first.
  */
 using System;
@@ -45,6 +45,11 @@ namespace Zenvatix.Matter.Core.Commissioning.OperationalCredentials
         /// </summary>
         private static byte[]? _subjectKeyIdentifierBytes = null;
 
+        /// <summary>
+        /// The installation's identity protection key: CreateCertificate draws it at random and
+        /// LoadCoreCertificate reads it back from the file. A file written before the key was kept
+        /// has none, and its devices were given this all-zero key, so it stays for them.
+        /// </summary>
         public static byte[] IPK = new byte[16] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
         public static byte[] NodeIdBytes;
         public static byte[] FabricIdBytes;
@@ -75,6 +80,9 @@ namespace Zenvatix.Matter.Core.Commissioning.OperationalCredentials
         {
             var keys = GenerateKeyPair();
             CoreNodeKeys = keys;
+
+            IPK = new byte[16];
+            new SecureRandom().NextBytes(IPK);
 
             var cert = GenerateCoreCertificate();
             CoreNodeCert = cert;
@@ -178,6 +186,15 @@ namespace Zenvatix.Matter.Core.Commissioning.OperationalCredentials
             CoreNodeId = BitConverter.ToUInt64(NodeIdBytes, 0);
 
             CoreNodeKeys = ReadCertificateAndKey(filePath, out CoreNodeCert);
+
+            // The IPK follows the certificate and key as a third PEM block.
+            using (var sr = new StreamReader(filePath))
+            {
+                var pr = new PemReader(sr);
+                pr.ReadPemObject();
+                pr.ReadPemObject();
+                IPK = pr.ReadPemObject()?.Content ?? new byte[16];
+            }
 
             // GetExtensionValue returns an octet string wrapping the DER extension value, so the
             // inner bytes are parsed again to reach the identifier.
