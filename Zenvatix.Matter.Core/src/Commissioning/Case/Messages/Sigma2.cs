@@ -223,6 +223,10 @@ internal class Sigma2
                 }
         };
 
+        // A responder that sent an ICAC signed it too, between its NOC and its key.
+        if (_icacBytes != null)
+            tlvTbs.Children.Insert(1, new TlvOctetString(_icacBytes, new TlvTag(TagControl.ContextSpecific, 2)));
+
         byte[] tbsData = TlvSerialiser.Serialise(tlvTbs);
 
         //Build InitiatorPublicKeyBytes
