@@ -1,6 +1,6 @@
 /*
  * Builds UDP connections to devices and resolves device names to addresses. CreateConnection gives
- * link-local IPv6 addresses a scope ID taken from the first active interface that has one, creates
+ * link-local IPv6 addresses with none a scope ID taken from the first active interface that has one, creates
  * the UdpConnection, hooks its error event to logging and starts connecting without waiting.
  * GetIpFromMdnsName looks names up in an mDNS browse result that is run once and then cached in a
  * static list shared by every caller. The file also holds event argument types for connection and
@@ -63,14 +63,14 @@ namespace Zenvatix.Matter.Core.Pase.Connection.Management
 
                 // Link-local IPv6 addresses need a scope ID to pick an interface; other addresses
                 // pass through unchanged.
-                if (targetAddress.AddressFamily == AddressFamily.InterNetworkV6 && targetAddress.IsIPv6LinkLocal)
+                // An address that already names its interface keeps it.
+                if (targetAddress.AddressFamily == AddressFamily.InterNetworkV6 && targetAddress.IsIPv6LinkLocal && targetAddress.ScopeId == 0)
                 {
                     // Throws InvalidOperationException if no interface qualifies; the catch below
                     // logs it and rethrows.
                     var appropriateScopeId = GetLinkLocalScopeId();
-                    // targetAddress is the same object as ipAddress, so the caller's address gets
-                    // the scope ID too.
-                    targetAddress.ScopeId = appropriateScopeId;
+                    // A copy takes the scope ID, so the caller's address is left as it was.
+                    targetAddress = new IPAddress(targetAddress.GetAddressBytes(), appropriateScopeId);
                     Logger.Debug(MOD ,nameof(CreateConnection), $"Applied ScopeId {appropriateScopeId} to IPv6 {targetAddress}");
                 }                
 
