@@ -2,8 +2,8 @@
  * Builds UDP connections to devices and resolves device names to addresses. CreateConnection gives
  * link-local IPv6 addresses with none a scope ID taken from the first active interface that has one, creates
  * the UdpConnection, hooks its error event to logging and starts connecting without waiting.
- * GetIpFromMdnsName looks names up in an mDNS browse result that is run once and then cached in a
- * static list shared by every caller. The file also holds event argument types for connection and
+ * GetIpFromMdnsName looks names up in the result of an mDNS browse that it runs on each call and
+ * keeps in a static list. The file also holds event argument types for connection and
  * session creation and removal, and a session statistics record.
  */
 using System;
@@ -29,8 +29,8 @@ namespace Zenvatix.Matter.Core.Pase.Connection.Management
         private const string MOD = "Matter/ConnectionManager";
         
         /// <summary>
-        /// Filled by the first GetIpFromMdnsName call that finds it empty and reused after that, so
-        /// a device that appears later is not found while the list is non-empty.
+        /// Filled anew by each GetIpFromMdnsName call, so a device added or moved since the last
+        /// lookup is found where it is now.
         /// </summary>
         static List<DiscoveredDevice> _discoveredDevices = new List<DiscoveredDevice>();
 
@@ -100,15 +100,12 @@ namespace Zenvatix.Matter.Core.Pase.Connection.Management
         }
 
         /// <summary>
-        /// Browses only when the cache is empty; the first device whose DeviceName equals mdnsName
+        /// Browses on every call; the first device whose DeviceName equals mdnsName
         /// exactly, case-sensitive, wins, and null is returned if none does.
         /// </summary>
         public static async Task<IPAddress> GetIpFromMdnsName(MdnsClient mdnsClient, string mdnsName)
         {
-            if (_discoveredDevices == null || _discoveredDevices.Count == 0)
-            {
-                _discoveredDevices = (await mdnsClient.BrowseAllMatterServicesAsync()).ToList();
-            }
+            _discoveredDevices = (await mdnsClient.BrowseAllMatterServicesAsync()).ToList();
 
             var match = _discoveredDevices.FirstOrDefault(d => d.DeviceName == mdnsName);
             return match?.IpAddress;
