@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 using Zenvatix.Matter.Core.Commissioning;
@@ -23,8 +24,15 @@ namespace Zenvatix.Tests.Core
         {
             using var device = new DeviceStandIn();
             using var discovery = new DiscoveryManager(new MdnsClient());
+            using var continuous = new MdnsClient();
+            using var stop = new CancellationTokenSource();
+            Task browsing = continuous.StartBrowsingAsync("_matterc._udp.local", stop.Token);
 
             var found = (await discovery.DiscoverDevicesAsync(3)).Single(d => !d.IsCommissioned);
+            // The one-shot's end leaves the shared servers to the continuous browse still running.
+            Assert.True(await Until(() => MdnsManager.Services.Any()));
+            stop.Cancel();
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => browsing);
 
             Assert.Equal(DeviceStandIn.Discriminator, found.Discriminator);
             Assert.Equal((ushort)0xFFF1, found.VendorId);

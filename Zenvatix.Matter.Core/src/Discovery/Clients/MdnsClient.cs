@@ -4,9 +4,9 @@
  * browse goes through the static `Zenvatix.Protocol.Mdns.MdnsManager`, so its initialisation, its
  * `MdnsUpdate` event and `CloseServers` are shared across the whole process, not held per
  * instance. One-shot browses initialise, listen for 30 seconds, read `MdnsManager.Services` and
- * always close the servers on exit. Continuous browsing keeps the manager open and tracks devices
- * from live updates. A 30-second timer drops any tracked device that has not been refreshed for 60
- * seconds and raises `DeviceLost` for it.
+ * on exit close the servers unless another browse in the process still runs. Continuous browsing
+ * keeps the manager open and tracks devices from live updates. A 30-second timer drops any
+ * tracked device that has not been refreshed for 60 seconds and raises `DeviceLost` for it.
  */
 using Zenvatix.Matter.Core.Discovery.Interfaces;
 using Zenvatix.Matter.Core.Discovery.Models;
@@ -51,6 +51,12 @@ namespace Zenvatix.Matter.Core.Discovery.Clients
         /// initial value if no interface qualifies.
         /// </summary>
         string _nonLocalIpAddress = string.Empty;
+        /// <summary>
+        /// The browses running in the process, over every instance; the shared servers are closed
+        /// only when the last of them ends.
+        /// </summary>
+        private static int _runningBrowses;
+        private static readonly object _runningBrowsesLock = new object();
 
         /// <summary>
         /// Walks the network interfaces in the order the OS reports them, looking only at the first
@@ -113,6 +119,7 @@ namespace Zenvatix.Matter.Core.Discovery.Clients
 
             // Initialises both Matter service types whatever the caller wants, then subscribes to
             // updates, waits 30 seconds and reads the services collected by the shared manager.
+            lock (_runningBrowsesLock) _runningBrowses++;
             try
             {
                 // Initialise mDNS service with retry policy
@@ -186,10 +193,9 @@ namespace Zenvatix.Matter.Core.Discovery.Clients
             {
                 // Unsubscribe from events and cleanup mDNS resources
                 Zenvatix.Protocol.Mdns.MdnsManager.MdnsUpdate -= OnMdnsUpdate;
-                // Runs on every exit path, including cancellation and failure. It closes the
-                // process-wide mDNS servers, which continuous browsing from any instance also
-                // relies on.
-                Zenvatix.Protocol.Mdns.MdnsManager.CloseServers();
+                // Runs on every exit path, including cancellation and failure. The process-wide
+                // mDNS servers close only if no other browse, on any instance, still uses them.
+                CloseServersIfLastBrowse();
             }
 
             // Each call returns a fresh list, and that list is never added to `_trackedDevices`.
@@ -217,6 +223,7 @@ namespace Zenvatix.Matter.Core.Discovery.Clients
             
             // Follows the same initialise, wait 30 seconds, collect and close sequence as
             // `BrowseAllMatterServicesAsync`, but filters the results by type.
+            lock (_runningBrowsesLock) _runningBrowses++;
             try
             {
                 // Initialise mDNS service with retry policy
@@ -288,7 +295,7 @@ namespace Zenvatix.Matter.Core.Discovery.Clients
             {
                 // Unsubscribe from events and cleanup mDNS resources
                 Zenvatix.Protocol.Mdns.MdnsManager.MdnsUpdate -= OnMdnsUpdate;
-                Zenvatix.Protocol.Mdns.MdnsManager.CloseServers();
+                CloseServersIfLastBrowse();
             }
 
             return devices;
@@ -323,6 +330,7 @@ namespace Zenvatix.Matter.Core.Discovery.Clients
             // Order matters here. Initialisation must succeed before the update subscription and
             // the cleanup timer start; if it fails, the `finally` block still resets the flag and
             // closes the servers.
+            lock (_runningBrowsesLock) _runningBrowses++;
             try
             {
                 // Initialise mDNS service with retry policy
@@ -392,8 +400,20 @@ namespace Zenvatix.Matter.Core.Discovery.Clients
                 StopDeviceCleanupTimer();
                 Zenvatix.Protocol.Mdns.MdnsManager.MdnsUpdate -= OnMdnsUpdate;
                 // Tears down in this order: the timer is stopped before unsubscribing and closing
-                // the shared mDNS servers.
-                Zenvatix.Protocol.Mdns.MdnsManager.CloseServers();
+                // the shared mDNS servers, if no other browse uses them.
+                CloseServersIfLastBrowse();
+            }
+        }
+
+        /// <summary>
+        /// Ends one browse; the last one running in the process closes the shared servers.
+        /// </summary>
+        private static void CloseServersIfLastBrowse()
+        {
+            lock (_runningBrowsesLock)
+            {
+                if (--_runningBrowses == 0)
+                    Zenvatix.Protocol.Mdns.MdnsManager.CloseServers();
             }
         }
 
@@ -404,7 +424,7 @@ namespace Zenvatix.Matter.Core.Discovery.Clients
         {
             // Only clears the flag and does no teardown itself. The running `StartBrowsingAsync`
             // loop notices within about a second and its `finally` block stops the timer and
-            // closes the servers. One-shot browses are not affected.
+            // closes the servers if no other browse uses them. One-shot browses are not affected.
             lock (_lockObject)
             {
                 if (_isBrowsing)
@@ -860,8 +880,12 @@ namespace Zenvatix.Matter.Core.Discovery.Clients
             StopBrowsing();
             StopDeviceCleanupTimer();
             
-            // Cleanup mDNS resources if initialised
-            Zenvatix.Protocol.Mdns.MdnsManager.CloseServers();
+            // Cleanup mDNS resources if initialised and no browse, on any instance, still uses them
+            lock (_runningBrowsesLock)
+            {
+                if (_runningBrowses == 0)
+                    Zenvatix.Protocol.Mdns.MdnsManager.CloseServers();
+            }
             
             // Lost-device events are not raised for devices cleared here.
             _trackedDevices.Clear();
