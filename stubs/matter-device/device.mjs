@@ -70,7 +70,7 @@ const endpoints = [
         rvcCleanMode: { supportedModes: modes(["Vacuum", 0, 16385], ["Mop", 1, 16386]), currentMode: 0 },
         rvcOperationalState: { operationalStateList: [0, 1, 2, 3, 64, 65, 66].map(operationalStateId => ({ operationalStateId })),
             operationalState: 66, operationalError: { errorStateId: 0 } },
-        serviceArea: { supportedMaps: [{ mapId: 1, name: "Ground floor" }], supportedAreas: [area(1, "Kitchen"), area(2, "Living room"), area(3, "Bedroom")], selectedAreas: [], currentArea: null } }],
+        serviceArea: { supportedMaps: [{ mapId: 1, name: "Ground floor" }], supportedAreas: [area(1, "Kitchen"), area(2, "Living room"), area(3, "Bedroom"), { areaId: 4, mapId: 1, areaInfo: { locationInfo: null, landmarkInfo: { landmarkTag: 0x11, relativePositionTag: null } } }], selectedAreas: [], currentArea: null } }],
     [6, D.ContactSensorDevice, { booleanState: { stateValue: false } }],
     [7, D.WaterLeakDetectorDevice.with(AlarmServer), {
         booleanState: { stateValue: false },

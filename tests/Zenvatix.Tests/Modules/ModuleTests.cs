@@ -96,6 +96,7 @@ namespace Zenvatix.Tests.Modules
             var m = new UserModule_SERVICE_AREA_CLUSTER_V1_2.UserModuleClass_SERVICE_AREA_CLUSTER_V1_2("areas", "1", Ascii);
             return Run(m, 5, async () =>
             {
+                Assert.True(await Shown(m, 7, 4)); // AREAID[4]: the area known by its landmark alone
                 m.m_AnalogInputList[0].SetValue(3); // AREA#
                 Push(m, 2); // ADDAREA
                 Push(m, 0); // SELECTAREAS

@@ -90,7 +90,8 @@ namespace Zenvatix.Matter.Control.Clusters.ServiceArea
                     uint areaType = TlvConverter.ConvertToUint(childStruct.GetTlvElement(1));
                     ATlvContainer len2 = childStruct.GetTlvElement(2) as ATlvContainer;
                     ATlvContainer len3 = len2.GetTlvElement(0) as ATlvContainer;
-                    string areaLabel = TlvConverter.ConvertToString(len3.GetTlvElement(0));
+                    // An area known by a landmark alone has no location, so no name.
+                    string areaLabel = len3 == null ? string.Empty : TlvConverter.ConvertToString(len3.GetTlvElement(0));
 
                     mSupportedAreaDict.TryAdd(id, areaLabel);
                 }
