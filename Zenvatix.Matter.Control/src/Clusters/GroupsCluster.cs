@@ -1,7 +1,7 @@
 /*
  * Sends Groups cluster commands built from a group number and, for the two add commands, a name.
- * Each public method is an async void wrapper that casts the ushort id to byte and awaits a
- * private Task method. That method builds a TLV structure with the id at context tag 0 and any
+ * Each public method is an async void wrapper that awaits a private Task method. That method
+ * builds a TLV structure with the id (for GetGroupMembership, a list of it) at context tag 0 and any
  * name at tag 1, sends it through SingleParameterCommandRequest and checks the reply with
  * CheckStatusResponse. Only the two remove commands act on that check, writing a
  * trace line on success. Attribute reports are accepted through ProcessData but discarded.
@@ -39,8 +39,7 @@ namespace Zenvatix.Matter.Control.Clusters
 
         #region Commands in
         /// <summary>
-        /// Callers cannot await this wrapper or observe its exceptions; the cast to byte happens
-        /// before the private method runs.
+        /// Callers cannot await this wrapper or observe its exceptions.
         /// </summary>
         public async void AddGroup(ushort groupId, string groupName)
         {
@@ -85,10 +84,11 @@ namespace Zenvatix.Matter.Control.Clusters
         private async Task GetGroupMembershipAsync(ushort groupId)
         {
             TlvStructure fields = new TlvStructure(new TlvTag(TagControl.ContextSpecific, 1));
-            fields.Children.Add(new TlvUnsignedInteger(groupId, new TlvTag(TagControl.ContextSpecific, 0)));
+            TlvArray groupList = new TlvArray(new TlvTag(TagControl.ContextSpecific, 0));
+            groupList.Add(new TlvUnsignedInteger(groupId, new TlvTag(TagControl.Anonymous, 0)));
+            fields.Children.Add(groupList);
             
-            // The request body is the single id at tag 0, the same shape as ViewGroup and
-            // RemoveGroup.
+            // The request body is the group list at tag 0, here holding the one id asked about.
             var response = await SingleParameterCommandRequest((byte)GroupsCommand.GetGroupMembership, fields, "GetGroupMembership", false);
             
             CheckStatusResponse("GetGroupMembership", response);

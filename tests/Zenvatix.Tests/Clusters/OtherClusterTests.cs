@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using Xunit;
 using Zenvatix.Matter.Control;
+using Zenvatix.Matter.Control.Clusters;
 using Zenvatix.Matter.Control.Clusters.BooleanState;
 using Zenvatix.Matter.Control.Clusters.BooleanStateConfiguration;
 using Zenvatix.Matter.Control.Clusters.FanControl;
@@ -27,6 +28,7 @@ namespace Zenvatix.Tests.Clusters
     {
         public readonly LevelControlCluster Level = Init(new LevelControlCluster(), 2);
         public readonly IdentifyCluster Identify = Init(new IdentifyCluster(), 2);
+        public readonly GroupsCluster Groups = Init(new GroupsCluster(), 1);
         public readonly BooleanStateCluster Contact = Init(new BooleanStateCluster(), 6);
         public readonly BooleanStateConfigurationCluster Alarm = Init(new BooleanStateConfigurationCluster(), 7);
         public readonly FanControlCluster Fan = Init(new FanControlCluster(), 8);
@@ -67,6 +69,16 @@ namespace Zenvatix.Tests.Clusters
             Assert.True(await Seen("level", 65535));
             _c.Identify.IdentifyCommandAsync(30);
             Assert.True(await ControlFixture.Until(() => _f.Device.Get(2, "identify", "identifyTime") != "0"));
+        }
+
+        [Fact]
+        public async Task AGroupMembershipQueryIsAnsweredWithTheLightsGroupCapacity()
+        {
+            string result = null;
+            _c.Groups.CommandResultCallback = s => result = s;
+            _c.Groups.GetGroupMembership(1);
+            // The reply's first field, the capacity, is what the result shows.
+            Assert.True(await ControlFixture.Until(() => result == "Result of command GetGroupMembership: 254"));
         }
 
         [Fact]
