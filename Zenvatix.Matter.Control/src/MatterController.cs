@@ -9,13 +9,21 @@ namespace Zenvatix.Matter.Control
 
 		public async void Init()
 		{
-			Zenvatix.Matter.Core.Fabric.FabricManager.SetDevicesFilePath(midaLio.FabricFiles.PathOf(""));
+			// Nothing awaits this method, so a failure is logged here rather than thrown where it would end the process.
+			try
+			{
+				Zenvatix.Matter.Core.Fabric.FabricManager.SetDevicesFilePath(midaLio.FabricFiles.PathOf(""));
 
-			Zenvatix.Matter.Core.Fabric.FabricManager.GetCoreCertificates();
+				Zenvatix.Matter.Core.Fabric.FabricManager.GetCoreCertificates();
 
-			await _hub.ResumeAndSubscribeAllDevicesAsync();
+				await _hub.ResumeAndSubscribeAllDevicesAsync();
 
-			_hub.StartReaper();
+				_hub.StartReaper();
+			}
+			catch (System.Exception ex)
+			{
+				Zenvatix.Matter.Shared.Logger.Error(nameof(MatterController), nameof(Init), "Start-up failed: " + ex.Message);
+			}
 		}
 	}
 }
