@@ -1,7 +1,7 @@
 /*
  * Builds UDP connections to devices and resolves device names to addresses. CreateConnection gives
  * link-local IPv6 addresses with none a scope ID taken from the first active interface that has one, creates
- * the UdpConnection, hooks its error event to logging and starts connecting without waiting.
+ * the UdpConnection, hooks its error event to logging and connects its socket.
  * GetIpFromMdnsName looks names up in the result of an mDNS browse that it runs on each call and
  * keeps in a static list. The file also holds event argument types for connection and
  * session creation and removal, and a session statistics record.
@@ -75,8 +75,8 @@ namespace Zenvatix.Matter.Core.Pase.Connection.Management
                 }                
 
                 var endpoint = new IPEndPoint(targetAddress, port);
-                // ConnectAsync is started without being awaited, so a failure to connect never
-                // reaches the catch below.
+                // ConnectAsync binds and connects the socket before it returns, so a failure to do
+                // so reaches the catch below.
                 var connection = new UdpConnection(endpoint);
 
                 // Subscribe to events
