@@ -158,9 +158,9 @@ namespace Zenvatix.Matter.Core.Fabric
 
         /// <summary>
         /// Each of the two files is decided on its own: if it exists it is loaded, and if not it is
-        /// created and written at once with its private key (the node's with the IPK), so the next start loads the same
-        /// identity. The root is handled before the node certificate, and the devices lock is not
-        /// taken.
+        /// created and written at once with its private key (the node's with the IPK), so the next
+        /// start loads the same identity. The root is handled before the node certificate, and the
+        /// devices lock is not taken.
         /// </summary>
         public static void GetCoreCertificates()
         {

@@ -3,8 +3,9 @@
  * an X.509 certificate signed with the root certificate's private key, and the same certificate
  * re-encoded as TLV in CoreNodeBytes. CreateCertificate makes everything anew in a fixed order:
  * keys, then certificate, then TLV, with a new IPK. LoadCoreCertificate instead reads the
- * certificate, key and IPK from a PEM file and rebuilds the TLV. Both paths set the ID bytes and CoreNodeId from the constant
- * IDs, and both read RootCertificate values, so the root must be available first.
+ * certificate, key and IPK from a PEM file and rebuilds the TLV. Both paths set the ID bytes and
+ * CoreNodeId from the constant IDs, and both read RootCertificate values, so the root must be
+ * available first.
  */
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,10 @@
 /*
  * Builds UDP connections to devices and resolves device names to addresses. CreateConnection gives
- * link-local IPv6 addresses with none a scope ID taken from the first active interface that has one, creates
- * the UdpConnection, hooks its error event to logging and connects its socket.
+ * a link-local IPv6 address without a scope ID the one of the first active interface that has one,
+ * creates the UdpConnection, hooks its error event to logging and connects its socket.
  * GetIpFromMdnsName looks names up in the result of an mDNS browse that it runs on each call and
- * keeps in a static list. The file also holds event argument types for connection and
- * session creation and removal, and a session statistics record.
+ * keeps in a static list. The file also holds event argument types for connection and session
+ * creation and removal, and a session statistics record.
  */
 using System;
 using System.Collections.Generic;
@@ -100,8 +100,8 @@ namespace Zenvatix.Matter.Core.Pase.Connection.Management
         }
 
         /// <summary>
-        /// Browses on every call; the first device whose DeviceName equals mdnsName
-        /// exactly, case-sensitive, wins, and null is returned if none does.
+        /// Browses on every call; the first device whose DeviceName equals mdnsName exactly,
+        /// case-sensitive, wins, and null is returned if none does.
         /// </summary>
         public static async Task<IPAddress> GetIpFromMdnsName(MdnsClient mdnsClient, string mdnsName)
         {
